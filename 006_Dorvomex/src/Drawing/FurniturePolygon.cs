@@ -1,0 +1,36 @@
+using System.Runtime.Serialization;
+using Entity;
+using Geometry;
+using ClipperLib;
+using Dorvomex.DrawingPlan;
+using Dorvomex.Furnishing;
+using Dorvomex.Settings;
+using Dorvomex.Utils;
+
+namespace Dorvomex.Drawing;
+
+/// <summary>
+/// Furniture outline for drawing, tagged with its furniture type.
+/// </summary>
+[DataContract]
+public class FurniturePolygon
+{
+    [DataMember] public PFPolygon Polygon { get; set; }
+    [DataMember] public FurnitureType Name { get; set; }
+
+    public FurniturePolygon(PFPolygon polygon, FurnitureType name)
+    {
+        Polygon = polygon;
+        Name = name;
+    }
+
+    public void Rotate(IntPoint anchor, double angle)
+    {
+        Polygon.Rotate(anchor, angle);
+    }
+
+    public void Translate(IntPoint vector)
+    {
+        Polygon.Translate(vector);
+    }
+}
