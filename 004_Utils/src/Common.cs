@@ -158,7 +158,7 @@ public static class Common
 
             return counts;
         }
-        public static List<T> SortListByOtherList<T>(IEnumerable<T> toSort, IEnumerable<double> sorter, bool reverse)
+        public static List<T> SortListByOtherList<T>(this IEnumerable<T> toSort, IEnumerable<double> sorter, bool reverse = false)
         {
             var sorterArray = sorter.ToArray();
             var toSortArray = toSort.ToArray();
@@ -170,7 +170,7 @@ public static class Common
             return toSortArray.ToList();
 
         }
-        public static int[] DeepCopyArray(int[] arr)
+        public static int[] DeepCopyArray(this int[] arr)
         {
             var newArr = new int[arr.Length];
             for (int i = 0; i < arr.Length; i++) {
@@ -179,11 +179,11 @@ public static class Common
 
             return newArr;
         }
-        public static string[] DeepCopyArray(string[] arr)
+        public static string[] DeepCopyArray(this string[] arr)
         {
             return arr.Select(a => (string)a.Clone()).ToArray();
         }
-        public static T[] DeepCopyArray<T>(T[] arr) where T : unmanaged
+        public static T[] DeepCopyArray<T>(this T[] arr) where T : unmanaged
         {
             var newArr = new T[arr.Length];
             for(int i = 0; i < arr.Length; i++)
@@ -218,7 +218,7 @@ public static class Common
 
             return true;
         }
-        public static bool EqualDoubles(double a, double b)
+        public static bool EqualDoubles(this double a, double b)
         {
             return b > (a - 0.000001) && b < (a + 0.000001);
         }
@@ -230,7 +230,7 @@ public static class Common
         {
             return EqualDoubles(d, 0, epsilon);
         }
-        public static bool EqualDoubles(double a, double b, double tolerance)
+        public static bool EqualDoubles(this double a, double b, double tolerance)
         {
             return b > (a - tolerance) && b < (a + tolerance);
         }
@@ -240,7 +240,7 @@ public static class Common
             source[index1] = source[index2];
             source[index2] = temp;
         }
-        public static T CapValue<T>(T value, T minDomain, T maxDomain) where T : IComparable
+        public static T CapValue<T>(this T value, T minDomain, T maxDomain) where T : IComparable
         {
             if (value.CompareTo(minDomain) < 0)
                 return minDomain;
@@ -287,7 +287,7 @@ public static class Common
             return (int)(date - new DateTime(2020, 1, 1)).TotalDays;
         }
 
-        public static int NextIndexWrap(int currentIndex, int count)
+        public static int NextIndexWrap(this int currentIndex, int count)
         {
             var next = currentIndex + 1;
             return next != count ? next : 0;
@@ -418,7 +418,7 @@ public static class Common
         {
             return instance.GetType().GetProperty(propertyName);
         }
-        public static T[] ConcatenateArrays<T>(IEnumerable<T[]> arrays)
+        public static T[] ConcatenateArrays<T>(this IEnumerable<T[]> arrays)
         {
             return arrays.SelectMany(a => a).ToArray();
         }

@@ -15,7 +15,7 @@ public class Matrix
     /// Used by Newtonsoft.Json. Both arrays are stored as given, without copying.
     /// </summary>
     [JsonConstructor]
-    public Matrix(double[] values, int[] dimensions)
+    public Matrix(double[] values, params int[] dimensions)
     {
         Values = values;
         Dimensions = dimensions;
@@ -25,7 +25,7 @@ public class Matrix
     /// Zero-filled, with length equal to the product of the dims. An empty dims array makes
     /// Aggregate throw.
     /// </summary>
-    public Matrix(int[] dimensions)
+    public Matrix(params int[] dimensions)
     {
         Values = new double[dimensions.Aggregate((a,b) => a*b)];
         Dimensions = dimensions;

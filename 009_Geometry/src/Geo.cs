@@ -15,7 +15,7 @@ namespace Geometry
         public static IntPoint origin = new IntPoint(0, 0);
         public static IntPoint unitY = new IntPoint(0, 1);
 
-        public static bool PointInCollection(IEnumerable<IntPoint> pts, IntPoint point)
+        public static bool PointInCollection(this IEnumerable<IntPoint> pts, IntPoint point)
         {
 
             foreach (var pt in pts)
@@ -51,7 +51,7 @@ namespace Geometry
             return false;
         }
 
-        public static IEnumerable<int> MatchingPointIndexes(IntPoint intPoint, IReadOnlyList<IntPoint> points)
+        public static IEnumerable<int> MatchingPointIndexes(this IntPoint intPoint, IReadOnlyList<IntPoint> points)
         {
             for (var index = 0; index < points.Count; index++)
             {
@@ -73,7 +73,7 @@ namespace Geometry
             return splitLines;
         }
 
-        public static IEnumerable<PFLine> RemoveDuplicates(IReadOnlyList<PFLine> lines)
+        public static IEnumerable<PFLine> RemoveDuplicates(this IReadOnlyList<PFLine> lines)
         {
             for (var i = 0; i < lines.Count; i++)
             {
@@ -103,7 +103,7 @@ namespace Geometry
             return lines.Select(l => l.CPPoint(point)).OrderBy(p => p.Distance(point)).FirstOrDefault();
         }
 
-        public static List<PFLine> SplitLinesWithEachOther(IReadOnlyList<PFLine> lines)
+        public static List<PFLine> SplitLinesWithEachOther(this IReadOnlyList<PFLine> lines)
         {
             var splitLines = new List<PFLine>();
             for (var i = 0; i < lines.Count; i++)
@@ -117,7 +117,7 @@ namespace Geometry
             return splitLines;
         }
 
-        public static IntPoint ClosestPoint(IntPoint point, IList<IntPoint> points)
+        public static IntPoint ClosestPoint(this IntPoint point, IList<IntPoint> points)
         {
             return points[ClosestPointIndex(point, points)];
         }
@@ -126,7 +126,7 @@ namespace Geometry
         /// Strict &lt; keeps the first of equally close points. An empty list returns 0, which puts
         /// ClosestPoint out of range.
         /// </summary>
-        public static int ClosestPointIndex(IntPoint point, IList<IntPoint> points)
+        public static int ClosestPointIndex(this IntPoint point, IList<IntPoint> points)
         {
             var minIndex = 0;
             var minDist = Double.MaxValue;
@@ -149,7 +149,7 @@ namespace Geometry
             return lines.OrderBy(l => l.Distance(point)).FirstOrDefault();
         }
 
-        public static List<PFPolyline> RandomlyJoinLines(List<PFLine> lines)
+        public static List<PFPolyline> RandomlyJoinLines(this List<PFLine> lines)
         {
             var polylines = new List<PFPolyline>();
             // With integer coordinates, two distinct endpoints are at least 1 apart, so this drops
@@ -211,18 +211,18 @@ namespace Geometry
             return rect;
         }
 
-        public static IntPoint TranslatePoint(IntPoint point, IntPoint vector)
+        public static IntPoint TranslatePoint(this IntPoint point, IntPoint vector)
         {
             return new IntPoint(point.X + vector.X, point.Y + vector.Y);
         }
 
-        public static IntPoint TranslatePoint(IntPoint point, IntPoint vector, double length)
+        public static IntPoint TranslatePoint(this IntPoint point, IntPoint vector, double length)
         {
             var vectorScaled = ScaleVectorToAbsoluteLength(vector, length);
             return TranslatePoint(point, vectorScaled);
         }
 
-        public static IntPoint VectorTwoPoint(IntPoint pointA, IntPoint pointB)
+        public static IntPoint VectorTwoPoint(this IntPoint pointA, IntPoint pointB)
         {
             return new IntPoint(pointB.X - pointA.X, pointB.Y - pointA.Y);
         }
@@ -255,7 +255,7 @@ namespace Geometry
             return res;
         }
 
-        public static IntPoint ScaleVectorToAbsoluteLength(IntPoint vector, double absLength)
+        public static IntPoint ScaleVectorToAbsoluteLength(this IntPoint vector, double absLength)
         {
 
 
@@ -276,7 +276,7 @@ namespace Geometry
             return Geo.Distance(Geo.origin, vector);
         }
 
-        public static IEnumerable<PFLine> KeepLongLines(IEnumerable<PFLine> lines, int minLength)
+        public static IEnumerable<PFLine> KeepLongLines(this IEnumerable<PFLine> lines, int minLength)
         {
             foreach (var line in lines)
             {
@@ -285,19 +285,19 @@ namespace Geometry
             }
         }
 
-        public static List<List<IntPoint>> PolygonsToIntPoints(IEnumerable<PFPolygon> polygons)
+        public static List<List<IntPoint>> PolygonsToIntPoints(this IEnumerable<PFPolygon> polygons)
         {
             // Each polygon's points are copied into a fresh list for Clipper.
             return polygons.Select(polygon => polygon.Points.ToList()).ToList();
         }
 
-        public static IEnumerable<PFPolygon> IntPointListsToPolygons(IList<List<IntPoint>> points)
+        public static IEnumerable<PFPolygon> IntPointListsToPolygons(this IList<List<IntPoint>> points)
         {
             return points.Select(pointList => new PFPolygon(pointList));
         }
 
         // Takes a collection of polygons and returns a new collection of polygons which are the union of all
-        public static IEnumerable<PFPolygon> Union(IEnumerable<PFPolygon> polygons)
+        public static IEnumerable<PFPolygon> Union(this IEnumerable<PFPolygon> polygons)
         {
             // A single polygon is returned unchanged, without reorientation or clipping. Count()
             // and ToList() each enumerate the input.
@@ -340,7 +340,7 @@ namespace Geometry
             return (new IntPoint(newX, newY));
         }
 
-        public static IntPoint SnapToGrid(IntPoint point, long snappingDistance)
+        public static IntPoint SnapToGrid(this IntPoint point, long snappingDistance)
         {
             var newX = Common.NearestValue(point.X, snappingDistance);
             var newY = Common.NearestValue(point.Y, snappingDistance);
@@ -379,7 +379,7 @@ namespace Geometry
         }
 
         // Turn polylines into lines, like Grasshopper explode operator
-        public static List<PFLine> PolylinesToLines(IEnumerable<PFPolyline> polylines)
+        public static List<PFLine> PolylinesToLines(this IEnumerable<PFPolyline> polylines)
         {
             var lines = new List<PFLine>();
             foreach (var pl in polylines)
@@ -422,7 +422,7 @@ namespace Geometry
             return p1.X == p2.X && p1.Y == p2.Y;
         }
 
-        public static double Angle(IntPoint p1, IntPoint p2, IntPoint p3)
+        public static double Angle(this IntPoint p1, IntPoint p2, IntPoint p3)
         {
             return GenericUtils.Angle(p1.X, p1.Y, p2.X, p2.Y, p3.X, p3.Y);
         }
@@ -462,7 +462,7 @@ namespace Geometry
             return points.Select(pt => Distance(point, pt)).Concat(new[] { Double.MaxValue }).Min();
         }
 
-        public static IEnumerable<PFPolygon> ThickenMultiPoints(IEnumerable<PFMultiPoint> multis, int width)
+        public static IEnumerable<PFPolygon> ThickenMultiPoints(this IEnumerable<PFMultiPoint> multis, int width)
         {
             foreach (var multi in multis)
             {
@@ -494,7 +494,7 @@ namespace Geometry
             return minIndex;
         }
 
-        public static IntPoint NegateVector(IntPoint vector)
+        public static IntPoint NegateVector(this IntPoint vector)
         {
             return new IntPoint(-vector.X, -vector.Y);
         }
@@ -507,7 +507,7 @@ namespace Geometry
             }
         }
 
-        public static Tuple<IEnumerable<PFLine>, IEnumerable<PFLine>> SplitByCellBounding(IList<PFLine> lines)
+        public static Tuple<IEnumerable<PFLine>, IEnumerable<PFLine>> SplitByCellBounding(this IList<PFLine> lines)
         {
             var toExclude = new HashSet<int>();
             var foundDanglingLines = true;
@@ -558,7 +558,7 @@ namespace Geometry
             // They are then converted to domains (it basically is just telling if the line is vertical or horizontal and translating it to a number)
             // The operation is then performed (should support union, difference (line a - line b) and intersection) and return a collection of domains of equal equations
             // These domains are then converted back to to lines
-            var lineGroups = (lines ?? Enumerable.Empty<PFLine>()).Where(line => line != null && line.Length() > Geo.tolerance).ToList().GroupBy(l => l.Equation(), new Comparers.ToleranceEqualityComparer());
+            var lineGroups = (lines ?? Enumerable.Empty<PFLine>()).Where(line => line != null && line.Length() > Geo.tolerance).ToList().GroupBy(l => l.Equation(), new Utils.Comparers.ToleranceEqualityComparer());
 
             foreach (var group in lineGroups)
             {
@@ -574,7 +574,7 @@ namespace Geometry
             }
         }
 
-        public static IEnumerable<PFLine> AxisAlignedLineUnion(IEnumerable<PFLine> lines)
+        public static IEnumerable<PFLine> AxisAlignedLineUnion(this IEnumerable<PFLine> lines)
         {
             return AxisAlignedOperation(lines, MultiDomain.UnionDomains);
         }
@@ -613,7 +613,7 @@ namespace Geometry
             return he.ConstructInternalPolygons().Last();
         }
 
-        public static IEnumerable<PFPolygon> LinesToInternalPolygons(IEnumerable<PFLine> lines)
+        public static IEnumerable<PFPolygon> LinesToInternalPolygons(this IEnumerable<PFLine> lines)
         {
             var he = new HalfEdge(lines);
             return he.ConstructInternalPolygons();

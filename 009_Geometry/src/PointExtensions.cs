@@ -1,4 +1,3 @@
-using MinimumEnclosingBox;
 
 namespace Geometry
 {

@@ -50,7 +50,7 @@ public static class Activations
     {
         switch (activationType)
         {
-            case ActivationType.None:
+            case ActivationType.Linear:
                 break;
             case ActivationType.ReLU:
                 result.Values.MapForLoop(ReLU);

@@ -236,7 +236,7 @@ public static class PlaceFurnitureBath
             { "image", roomRaster }
         }).Values.First().Values;
         var sets = IO.DeserializedObjectFromFilePath<List<HashSet<FurnitureType>>>(
-            HP.modelDirectory + "bath_furnishing_sets.json");
+            HP.modelDirectory + "bath_furnishing_sets.json", false);
         var predictions = output.Select((car, index) => Tuple.Create(car, index));
         // When the plan has no room with function "WC", only sets containing a toilet are offered.
         // The three highest scoring sets are kept.

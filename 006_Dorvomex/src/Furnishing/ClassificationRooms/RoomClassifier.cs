@@ -18,7 +18,7 @@ namespace Dorvomex.Furnishing.ClassificationRooms
         /// <summary>
         /// Loaded once per process from the model directory, and shared by every classifier.
         /// </summary>
-        static readonly NeuralNetwork model = global::Utils.IO.DeserializedObjectFromFilePath<NeuralNetwork>(HP.modelDirectory + "room_classifier.json", compress: true);
+        static readonly NeuralNetwork model = global::Utils.IO.DeserializedObjectFromFilePath<NeuralNetwork>(HP.modelDirectory + "room_classifier.json", true);
 
         public RoomClassifier(Plan plan, PlanRaster raster)
         {
@@ -56,7 +56,7 @@ namespace Dorvomex.Furnishing.ClassificationRooms
             }
             // turn meta into 0-255
             double[] meta = raster.CreateMetaRoom(plan.Rooms.Length, index).Select(r => Math.Round(r * 255) / 255).ToArray(); // some doubles require double precision otherwise 0.9999999 -> 255
-            Matrix mata = new Matrix(Values: meta, new[] { meta.Length });
+            Matrix mata = new Matrix(values: meta, new[] { meta.Length });
             data.Add("meta", mata);
             var result = model.PassForward(data).First().Value;
             return result.Values;
