@@ -94,7 +94,7 @@ namespace PluginUtils
                 result = QueryResult.ErrorCode921;
             
             int licenseType = LicenseTypeByQueryResult(result);
-            bool ok = result == QueryResult.Admin || result == QueryResult.Trial || result == QueryResult.TrialJustActivated ||
+            bool ok = result == QueryResult.Admin || result == QueryResult.TrialValid || result == QueryResult.TrialSuccessfullyActivated ||
                       result == QueryResult.NorNecessary;
 
             string feedBack = FeedbackString(result, input.AppName);
@@ -113,7 +113,7 @@ namespace PluginUtils
             switch (queryResult)
             {
                 case QueryResult.Admin: return 1;
-                case QueryResult.Trial: return 2;
+                case QueryResult.TrialValid: return 2;
                 default: return 0;
             }
         }
@@ -142,9 +142,9 @@ namespace PluginUtils
                         return "The Chonk license is not valid anymore. Please upgrade to Pro on www.roomsuite.example/chonk";
                     else
                         return "The " + appName + " license is not valid anymore. Please upgrade to Pro on www.roomsuite.example";
-                case QueryResult.TrialJustActivated:
+                case QueryResult.TrialSuccessfullyActivated:
                     return appName + " Trial successfully activated.";
-                case QueryResult.TrialNotActivated:
+                case QueryResult.TrialNotSuccessfullyActivated:
                     return appName + " Trial not activated yet. Please try again.";
                 case QueryResult.ErrorCode921:
                     return appName + " Error code 921. Please make sure you are connected to the internet.";
@@ -175,10 +175,22 @@ namespace PluginUtils
                 return input;
             }
 
+            return ReadLicense(licensePath, out successful);
+        }
+
+        /// <summary>
+        /// The licence saved at licensePath, or null when the file is missing or does not parse.
+        /// </summary>
+        public static Input ReadLicense(string licensePath)
+        {
+            return File.Exists(licensePath) ? ReadLicense(licensePath, out _) : null;
+        }
+
+        private static Input ReadLicense(string licensePath, out bool successful)
+        {
             string licenseText = IO.ReadFile(licensePath);
             var json = Encryption.Decrypt(licenseText);
-            input = IO.SafeDeserialize<Input>(json, false, out successful);
-            return input;
+            return IO.SafeDeserialize<Input>(json, false, out successful);
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ public class Input {
     public bool LastTimeOk { get; set; }
     public string? AppName { get; set; }
     public int LicenseType { get; set; }
-    public Input(string email, string computerId, DateTime signUpDate, DateTime lastCheckTime, string name, bool pro, bool lastTimeOk, string appName, int licenseType)
+    public Input(string email, string computerId, DateTime signUpDate, DateTime lastCheckTime, string name, bool pro, bool lastTimeOk, string appName, int licenseType = 0)
     {
         Email = email;
         ComputerId = computerId;
@@ -58,4 +58,4 @@ public class Input {
         return String.Join("__sep__", items);
     }
 }
-public enum  QueryResult { NotInDB, NoConnection, TrialValid,ProValid,LicenseInvalid, NotChecked, TrialSuccessfullyActivated, TrialNotSuccessfullyActivated, SignUpFormOK, SignUpFormNotOK,NotAssigned, LambdaException, OtherException, CouldNotSignUp, UnAssigned, EnterpriseValid}
+public enum  QueryResult { NotInDB, NoConnection, TrialValid,ProValid,LicenseInvalid, NotChecked, TrialSuccessfullyActivated, TrialNotSuccessfullyActivated, SignUpFormOK, SignUpFormNotOK,NotAssigned, LambdaException, OtherException, CouldNotSignUp, UnAssigned, EnterpriseValid, Admin, NorNecessary, Pro, Free, TrialSignUpFailed, ErrorWebError, ErrorCode921, ErrorCode932, ErrorCode942}

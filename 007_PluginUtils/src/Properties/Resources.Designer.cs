@@ -72,6 +72,16 @@ namespace PluginUtils.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
+        public static System.Drawing.Bitmap deconstruct_block_instance_ultimate_final {
+            get {
+                object obj = ResourceManager.GetObject("deconstruct_block_instance_ultimate_final", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
         public static System.Drawing.Bitmap deconstruct_room_ultimate_final {
             get {
                 object obj = ResourceManager.GetObject("deconstruct_room_ultimate_final", resourceCulture);
