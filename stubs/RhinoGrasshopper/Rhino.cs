@@ -1,0 +1,60 @@
+// Stand-in for Rhino (RhinoCommon): the document, tolerance and unit members 003_TorbeFenGH calls.
+// Written from 003's callers; not RhinoCommon's code.
+using System;
+
+namespace Rhino
+{
+    public enum UnitSystem
+    {
+        None = 0,
+        Millimeters = 2,
+        Centimeters = 3,
+        Meters = 4,
+    }
+
+    public static class RhinoMath
+    {
+        /// <summary>2^-32, the smallest length treated as non-zero.</summary>
+        public const double ZeroTolerance = 2.3283064365386963e-10;
+
+        /// <summary>Factor that turns a length in <paramref name="from"/> units into <paramref name="to"/> units.</summary>
+        public static double UnitScale(UnitSystem from, UnitSystem to)
+        {
+            return MetersPerUnit(from) / MetersPerUnit(to);
+        }
+
+        static double MetersPerUnit(UnitSystem units)
+        {
+            switch (units)
+            {
+                case UnitSystem.Millimeters: return 0.001;
+                case UnitSystem.Centimeters: return 0.01;
+                case UnitSystem.Meters: return 1.0;
+                default: return 1.0;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A model document. This host has no open document unless it sets <see cref="ActiveDoc"/>.
+    /// </summary>
+    public class RhinoDoc
+    {
+        /// <summary>The open document, or null; set by the host.</summary>
+        public static RhinoDoc ActiveDoc { get; set; }
+
+        public double ModelAbsoluteTolerance { get; set; } = 0.001;
+
+        public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Meters;
+    }
+}
+
+namespace Rhino.DocObjects
+{
+    public enum ObjectType
+    {
+        None = 0,
+        Point = 1,
+        Curve = 4,
+    }
+}
