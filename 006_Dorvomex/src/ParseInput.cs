@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ClipperLib;
 using Geometry;
-using Geometry.Utils;
 using Dorvomex.DoorPlacing;
 using Dorvomex.DoorPlacing.PlacePoint;
 using Dorvomex.Entities;
@@ -12,7 +11,6 @@ using Dorvomex.FurniturePlacing;
 using Dorvomex.Library;
 using Dorvomex.Settings;
 using static Geometry.Geo;
-using static Geometry.Helpers;
 using static Geometry.PointExtensions;
 
 namespace Dorvomex
@@ -126,7 +124,7 @@ namespace Dorvomex
                                 semanticStructure.RoomWalls,
                                 libraryPlan.VirtualEntrances.SelectMany(w => w.ExplodeToLines()).ToList(),
                                 rooms,
-                                librarySourced: true);
+                                fromLibrary: true);
             return plan;
         }
 
@@ -300,7 +298,7 @@ namespace Dorvomex
                             // Inward facing is decided by whether a point shifted from the door in
                             // its rotation direction falls inside the room.
                             var vectorFromRotation = RotationToVector(libraryPlan.Doors[index].Rotation);
-                            var translatedPoint = TranslatePoint(libraryPlan.Doors[index].Point.ToIntPoint(), vectorFromRotation);
+                            var translatedPoint = Geo.TranslatePoint(libraryPlan.Doors[index].Point.ToIntPoint(), vectorFromRotation);
 
                             room.Entrance = new DoorPoint(libraryPlan.Doors[index].Point,
                                                           room.Boundary,

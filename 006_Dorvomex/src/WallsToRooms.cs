@@ -13,7 +13,7 @@ namespace Dorvomex
         {
             // Rooms are sorted by area, then by a small centroid term so that equal areas keep a
             // stable order.
-            var rooms = LinesToInternalPolygons(walls).OrderBy(p => p.Area()).ThenBy(p => p.Centroid().X * 0.0001 + p.Centroid().Y * 0.00001).ToList();
+            var rooms = Geo.LinesToInternalPolygons(walls).OrderBy(p => p.Area()).ThenBy(p => p.Centroid().X * 0.0001 + p.Centroid().Y * 0.00001).ToList();
             // The first item is false when any room polygon contains a hole.
             return Tuple.Create(!ContainsDonuts(rooms), rooms);
         }

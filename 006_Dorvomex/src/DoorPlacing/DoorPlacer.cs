@@ -11,6 +11,7 @@ using Dorvomex.Entities;
 using Dorvomex.Furnishing;
 using Dorvomex.Furnishing.DoorPlacing;
 using Dorvomex.Settings;
+using Dorvomex.Utils;
 using Room = Dorvomex.Entities.Room;
 
 
@@ -148,7 +149,7 @@ namespace Dorvomex.DoorPlacing
             // The room's own cells are marked with value 5 in channel 1 while candidates are
             // scored. The same call with 0 at the end clears them again, so other rooms see an
             // unmarked raster.
-            Raster.Fill2D(doorOptions, raster.gridSizes[gridSizeIndex], raster.planPadding, room.Boundary, 5, 1);
+            Raster.Fill2D(doorOptions, raster.gridSizes[gridSizeIndex], PlanRaster.padding, room.Boundary, 5, 1);
 
             var doorLinesExtended = raster.EnsureDoorLineLength(doorOptionLines, gridSizeIndex);
 
@@ -157,7 +158,7 @@ namespace Dorvomex.DoorPlacing
             var tolerances = doorLinesExtended.Select(l => l.Thicken(raster.gridSizes[gridSizeIndex]));
 
             var candidates = Raster.GetCoordinatesInPolygon(raster.gridSizes[gridSizeIndex],
-                raster.planPadding, tolerances).ToList();
+                PlanRaster.padding, tolerances).ToList();
 
             for (int i = 0; i < candidates.Count; i++)
             {
@@ -171,7 +172,7 @@ namespace Dorvomex.DoorPlacing
 
             SetBestDoor(plan, room);
 
-            Raster.Fill2D(doorOptions, raster.gridSizes[gridSizeIndex], raster.planPadding, room.Boundary, 5, 0);
+            Raster.Fill2D(doorOptions, raster.gridSizes[gridSizeIndex], PlanRaster.padding, room.Boundary, 5, 0);
         }
 
         static void SetBestDoor(Plan plan, Room room)
@@ -182,7 +183,7 @@ namespace Dorvomex.DoorPlacing
 
             // Check if room is living AND if there is a door option that connects to entrance room.
             // If both are true, then the door option should be the MAX Probability of the candidates of the doorOptions connecting to the entrance room
-            bool roomIsLiving = room.RoomFunction == Constants.RoomFunction.Living;
+            bool roomIsLiving = room.RoomFunction == RoomFunctions.Living;
             // A living room prefers a door into the entrance room whenever one exists, even if
             // another option scores higher.
             bool doorOptionExistsConnectingEntranceRoom =
@@ -215,7 +216,7 @@ namespace Dorvomex.DoorPlacing
 
         static FurnitureType DoorType(Room room)
         {
-            return room.RoomFunction == Constants.RoomFunction.FuseBox
+            return room.RoomFunction == RoomFunctions.FuseBox
                 ? FurnitureType.MiniDoor
                 : FurnitureType.Door;
         }
@@ -224,7 +225,7 @@ namespace Dorvomex.DoorPlacing
             List<Tuple<int, int>> candidates, int i, List<PFLine> doorLinesExtended, Room room, List<PFLine> doorLines)
         {
             var candidate = candidates[i];
-            var candidatePoint = Raster.FromGridCoordinates(candidate.Item1, candidate.Item2, raster.planPadding, raster.gridSizes[gridSizeIndex]);
+            var candidatePoint = Raster.FromGridCoordinates(candidate.Item1, candidate.Item2, PlanRaster.padding, raster.gridSizes[gridSizeIndex]);
             // Each candidate cell is assigned to the nearest extended door line. The index maps
             // one-to-one onto doorLines and DoorOptions, so all three lists must stay in the same
             // order.
@@ -300,11 +301,11 @@ namespace Dorvomex.DoorPlacing
         {
             // This only applies when there are more bedrooms than baths. For example, 3 bedrooms
             // and 2 baths goes ahead, while 2 bedrooms and 2 baths returns.
-            if (plan.Rooms.Count(r => r.RoomFunction == Constants.RoomFunction.Bed) <= plan.Rooms.Count(r => r.RoomFunction == Constants.RoomFunction.Bath))
+            if (plan.Rooms.Count(r => r.RoomFunction == RoomFunctions.Bed) <= plan.Rooms.Count(r => r.RoomFunction == RoomFunctions.Bath))
                 return;
 
             // Nothing changes if some bath already opens into a public room.
-            if (plan.Rooms.Where((r, index) => index != plan.EntranceRoomIndex && r.RoomFunction == Constants.RoomFunction.Bath && r.DoorDesigner.DoorOptions.Any()).Any(r => Furnish.publicRoomFunctions.Contains(r.DoorDesigner.PreferredDoorOption().ConnectingRoomFunction))) 
+            if (plan.Rooms.Where((r, index) => index != plan.EntranceRoomIndex && r.RoomFunction == RoomFunctions.Bath && r.DoorDesigner.DoorOptions.Any()).Any(r => Furnish.publicRoomFunctions.Contains(r.DoorDesigner.PreferredDoorOption().ConnectingRoomFunction))) 
                 return;
 
             double doorProbability = double.MinValue;
@@ -313,7 +314,7 @@ namespace Dorvomex.DoorPlacing
             for (int planRoomIndex = 0; planRoomIndex < plan.Rooms.Length; planRoomIndex++)
             {
                 var room = plan.Rooms[planRoomIndex];
-                if (room.RoomFunction != Constants.RoomFunction.Bath) continue;
+                if (room.RoomFunction != RoomFunctions.Bath) continue;
                 for (int i = 0; i < room.DoorDesigner.DoorOptions.Count; i++)
                 {
                     if (!room.DoorDesigner.DoorOptions[i].Candidates.Any() ||
@@ -354,9 +355,9 @@ namespace Dorvomex.DoorPlacing
             {
                 Room room = plan.Rooms[planRoomIndex];
 
-                if (room.RoomFunction != Constants.RoomFunction.Bath) continue;
+                if (room.RoomFunction != RoomFunctions.Bath) continue;
                 if (room.DoorDesigner.DoorOptions.Count == 0) continue;
-                if (room.DoorDesigner.PreferredDoorOption().ConnectingRoomFunction != Constants.RoomFunction.Bed) continue;
+                if (room.DoorDesigner.PreferredDoorOption().ConnectingRoomFunction != RoomFunctions.Bed) continue;
                 int bedIndex = room.DoorDesigner.PreferredDoorOption().IndexConnectingRoom;
                 bedConnectingBaths[bedIndex].Add(planRoomIndex);
             }

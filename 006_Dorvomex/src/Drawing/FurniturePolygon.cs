@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Entity;
 using Geometry;
 using ClipperLib;
 using Dorvomex.DrawingPlan;

@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using ClipperLib;
-using Entity;
 using Geometry;
 using Utils;
 using Dorvomex.DrawingPlan;

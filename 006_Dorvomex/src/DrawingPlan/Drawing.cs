@@ -10,7 +10,6 @@ using Dorvomex.Entities;
 using Dorvomex.Furnishing;
 using Dorvomex.Furnishing.Entities;
 using Dorvomex.Settings;
-using Dorvomex.Settings.PlanLibrary;
 
 namespace Dorvomex.DrawingPlan
 {

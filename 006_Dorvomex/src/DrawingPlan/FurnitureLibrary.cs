@@ -20,7 +20,7 @@ public static class FurnitureLibrary
     /// which is why width and depth can be read off the bounding box. Closed outlines repeat their
     /// first point as the last one. Lists that do not close are drawn as open strokes.
     /// </summary>
-    public static FurnitureObject GetFurniture(FurnitureType type, BlockIdentifier? identifier)
+    public static FurnitureObject GetFurniture(FurnitureType type, BlockIdentifier? identifier = null)
     {
         switch (type)
         {

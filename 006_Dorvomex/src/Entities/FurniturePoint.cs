@@ -14,7 +14,7 @@ namespace Dorvomex.Entities
         public double RotationAddition { get; set; }
         public bool SnapToWall { get; set; } = true; 
 
-        public Block.BlockIdentifier Identifier { get; set; }
+        public Furnishing.Entities.Block.BlockIdentifier Identifier { get; set; }
 
         public FurniturePoint(PFPoint point, FurnitureType furnitureType, bool mirrored, double rotation, bool snapToWall)
         {
@@ -26,7 +26,7 @@ namespace Dorvomex.Entities
         }
 
         [Newtonsoft.Json.JsonConstructor]
-        public FurniturePoint(PFPoint point, FurnitureType furnitureType, bool mirrored, double rotation)
+        public FurniturePoint(PFPoint point, FurnitureType furnitureType, bool mirrored = false, double rotation = 0)
         {
             Point = point;
             FurnitureType = furnitureType;

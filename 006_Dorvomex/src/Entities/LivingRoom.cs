@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ClipperLib;
-using Entity;
 using Geometry;
 using Dorvomex.FurniturePlacing.FurnitureLivingPlacing;
 using Dorvomex.PlanLibrary;

@@ -28,7 +28,7 @@ namespace Dorvomex.Entities
         public List<PFLine> NonRoomWall { get; set; }
         public List<PFLine> InteriorWall { get; set; }
         public List<PFLine> VirtualDividers { get; set; }
-        public Drawing Drawing { get; set; }
+        public DrawingPlan.Drawing Drawing { get; set; }
         public PlanMeta Meta { get; }
         internal bool DoorsAndFurnitureComputed { get; set; }
 
@@ -417,7 +417,7 @@ namespace Dorvomex.Entities
         }
         public void MakeDrawing()
         {
-            Drawing = new Drawing(this);
+            Drawing = new DrawingPlan.Drawing(this);
         }
         /// <summary>
         /// Returns the first room whose boundary lies within 0.1 of the plan entrance. If no room

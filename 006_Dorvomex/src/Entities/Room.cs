@@ -5,7 +5,6 @@ using Dorvomex.Furnishing.Entities.Block;
 using Dorvomex.Settings;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Entity;
 using Dorvomex.Furnishing;
 using Dorvomex.PlanLibrary;
 using Dorvomex.Utils;

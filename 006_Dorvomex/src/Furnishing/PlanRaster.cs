@@ -122,17 +122,17 @@ namespace Dorvomex.Furnishing
             int gridSize = gridSizes[gridSizeIndex];
             // Each layer is filled separately, so a cell can be set in more than one channel.
             IEnumerable<PFPolygon> internalWalls = plan.InteriorWall.Select(w => w.ThickenAndExtend(gridSize));
-            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, polygons: internalWalls, channelIndex: PlanRaster.channelIndexInternalWall);
+            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, internalWalls, PlanRaster.channelIndexInternalWall, 1);
             IEnumerable<PFPolygon> nonRoomed = plan.NonRoomWall.Select(w => w.ThickenAndExtend(gridSize));
-            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, polygons: nonRoomed, channelIndex: PlanRaster.channelIndexNonRoomWall);
+            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, nonRoomed, PlanRaster.channelIndexNonRoomWall, 1);
             IEnumerable<PFPolygon> backWall = plan.BackWall.SelectMany(b => b.ExplodeToLines()).Select(l => l.ThickenAndExtend(gridSize));
-            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, polygons: backWall, channelIndex: PlanRaster.channelIndexBackWall);
+            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, backWall, PlanRaster.channelIndexBackWall, 1);
             IEnumerable<PFPolygon> facades = plan.Facades.SelectMany(b => b.ExplodeToLines()).Select(l => l.ThickenAndExtend(gridSize));
-            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, polygons: facades, channelIndex: PlanRaster.channelIndexFacade);
+            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, facades, PlanRaster.channelIndexFacade, 1);
             // The entrance is stamped as a single square, half a grid size from the centre, so it
             // covers about one cell.
             PFPolygon entrance = Geo.RectangleFromCenter(plan.Entrance.Point.ToIntPoint(), gridSize / 2);
-            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, polygons: entrance, channelIndex: PlanRaster.channelIndexPlanEntrance);
+            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, entrance, PlanRaster.channelIndexPlanEntrance, 1);
         }
 
         /// <summary>
@@ -191,14 +191,14 @@ namespace Dorvomex.Furnishing
             Matrix planRaster = GetPlanRaster(gridSizeIndex);
             // Marks the room only for the time needed to cut the slice, then clears it, so the
             // cached raster holds one room at a time.
-            Raster.Fill2D(planRaster, gridSize, padding, polygons: roomPolygon, channelIndex: PlanRaster.channelIndexRoom);
+            Raster.Fill2D(planRaster, gridSize, padding, roomPolygon, PlanRaster.channelIndexRoom, 1);
 
             PFPolygon square = Geo.RectangleFromCenter(roomPolygon.MakeBoundingBox().Centroid(), gridSize / 2);
             // The first cell covered by the square around the box centre becomes the patch centre.
             Tuple<int, int> roomPatchCenter = Raster.GetCoordinatesInPolygon(gridSize, padding, polygon: square).ToList()[0];
             (int, int) roomPatchCenterCoordinate = (roomPatchCenter.Item1, roomPatchCenter.Item2);
             Matrix matrix = planRaster.Get2DSliceFromCenter(roomPatchCenterCoordinate.Item1, roomPatchCenterCoordinate.Item2, PlanRaster.radius, channelIndexInternalWall, channelsRoomClassification);
-            Raster.Fill2D(planRaster, gridSize, padding, polygons: roomPolygon, channelIndex: PlanRaster.channelIndexRoom, fillValue: 0.0);
+            Raster.Fill2D(planRaster, gridSize, padding, roomPolygon, PlanRaster.channelIndexRoom, 0.0);
             return matrix;
         }
 
@@ -245,7 +245,7 @@ namespace Dorvomex.Furnishing
                 if (roomIndex == plan.EntranceRoomIndex) continue;
                 if (plan.Rooms[roomIndex].Entrance == null) continue;
                 Room room = plan.Rooms[roomIndex];
-                Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, room.Boundary, channelIndexRoom);
+                Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, room.Boundary, channelIndexRoom, 1);
                 List<PFLine> doorLines = room.DoorDesigner.DoorOptions.Select(o => o.Line).ToList();
                 if (!doorLines.Any()) continue;
                 List<PFLine> doorLinesExtended = EnsureDoorLineLength(doorLines, gridSizeIndex);
@@ -346,11 +346,11 @@ namespace Dorvomex.Furnishing
             Matrix planRaster = GetPlanRaster(gridSizeIndex);
             // Door options, circulation and living are written into the cached raster and stay set
             // across calls.
-            Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, polygons: plan.Rooms.Where(rm => rm.RoomFunction == "Circulation").Select(c => c.Boundary), channelIndex: PlanRaster.channelIndexCirculation);
-            Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, polygons: plan.Rooms.Where(rm => rm.RoomFunction == "Living").Select(c => c.Boundary), channelIndex: PlanRaster.channelIndexLiving);
+            Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, plan.Rooms.Where(rm => rm.RoomFunction == "Circulation").Select(c => c.Boundary), PlanRaster.channelIndexCirculation, 1);
+            Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, plan.Rooms.Where(rm => rm.RoomFunction == "Living").Select(c => c.Boundary), PlanRaster.channelIndexLiving, 1);
             List<PFLine> doorLines = AllDoorLinesExtended(plan, gridSizeIndex, onlyRoomsWithDoors);
             IEnumerable<PFPolygon> thicc = doorLines.Select(l => l.Thicken(gridSizes[gridSizeIndex]));
-            Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, polygons: thicc, channelIndex: PlanRaster.channelIndexEmpty);
+            Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, thicc, PlanRaster.channelIndexEmpty, 1);
         }
     }
 

@@ -23,9 +23,9 @@ public class Estimator
         KitchenLengthCorner = KitchenRegressor.Compute(plan, 1, 1);//estimated length of corner kitchen
         KitchenLengthWithIsland = KitchenRegressor.Compute(plan, 1, 2);//estimated length of corner kitchen with island
         DiningType = DiningClassifier.Compute(plan);
-        // Plans with a boundary area above 110 allow a hallway up to 2410 wide; all others are
+        // Plans with a boundary area above 110 m² allow a hallway up to 2410 wide; all others are
         // capped at 2000.
-        MaxHallwayWidth = plan.Boundary.Area() > 110 ? 2410 : 2000;
+        MaxHallwayWidth = plan.Boundary.Area() > 110 * 1000000 ? 2410 : 2000;
     }
 
     public FurnitureType DiningType { get; set; }

@@ -274,7 +274,7 @@ public static class PlaceFurnitureBath
 
         foreach (var corner in option.Corners)
         {
-            var furniturePoint = Drawing.FurnitureCornerToFurniturePoint(room, corner);
+            var furniturePoint = DrawingPlan.Drawing.FurnitureCornerToFurniturePoint(room, corner);
             var bb = FurnitureByPointToBoundingBox(planBoundary, room, furniturePoint.FurnitureType,
                 furniturePoint.Point.ToIntPoint());
             boundingBoxes.Add(bb);

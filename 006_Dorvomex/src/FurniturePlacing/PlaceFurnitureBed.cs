@@ -7,8 +7,7 @@ using System.Linq;
 using Utils;
 using Dorvomex.DoorPlacing.PlacePoint;
 using Dorvomex.Entities;
-using Dorvomex.Extensions;
-using static Dorvomex.Settings;
+using Dorvomex.Settings;
 using static Dorvomex.Furnishing.FurnitureType;
 
 namespace Dorvomex.FurniturePlacing;

@@ -3,9 +3,7 @@ using Newtonsoft.Json;
 using ClipperLib;
 using Dorvomex.Drawing;
 using Dorvomex.Furnishing.Entities.Block;
-using Dorvomex.Furnishing.Entities.Item;
 using Dorvomex.Library;
-using Dorvomex.Utilities;
 
 namespace Dorvomex.PlanLibrary;
 

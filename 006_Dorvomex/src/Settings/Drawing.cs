@@ -1161,7 +1161,7 @@ namespace Dorvomex.Settings
         {
             // Replaces the instance outright. Handlers subscribed to the previous object stay
             // attached to it and hear nothing from the loaded one.
-            _customSettings = Utils.IO.DeserializedObjectFromFilePath<CustomSettings>(filePath, false);
+            _customSettings = global::Utils.IO.DeserializedObjectFromFilePath<CustomSettings>(filePath, false);
         }
 
         public static void Save(
@@ -1173,7 +1173,7 @@ namespace Dorvomex.Settings
             // callers cannot tell a failed save from a successful one.
             try
             {
-                Utils.IO.SaveSerialized(_customSettings, filePath, false);
+                global::Utils.IO.SaveSerialized(_customSettings, filePath, false);
             }
             catch (Exception) { }
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using Dorvomex.Architecture;
+using Dorvomex.Utils;
 using Dorvomex.Furnishing;
-using Dorvomex.Programming;
 
 namespace Dorvomex.Settings;
 public static class Furnish
@@ -13,18 +12,18 @@ public static class Furnish
     /// </summary>
     public static Dictionary<string, HashSet<string>> allowedDoorConnections = new Dictionary<string, HashSet<string>>
     {
-        {RoomStandards.CirculationName, new HashSet<string> {RoomStandards.CirculationName, RoomStandards.LivingName}},
-        {RoomStandards.LivingName, new HashSet<string> { RoomStandards.CirculationName} },
-        {RoomStandards.BedName, new HashSet<string> { RoomStandards.CirculationName, RoomStandards.LivingName} },
-        {RoomStandards.BathName, new HashSet<string> { RoomStandards.CirculationName, RoomStandards.LivingName, RoomStandards.BedName } },
-        {RoomStandards.WCName, new HashSet<string> { RoomStandards.CirculationName, RoomStandards.LivingName } },
-        {RoomStandards.StorageName, new HashSet<string> { RoomStandards.CirculationName, RoomStandards.LivingName } },
-        {RoomStandards.KitchenName, new HashSet<string> { RoomStandards.CirculationName , RoomStandards.LivingName } },
-        {RoomStandards.WalkInClosetName, new HashSet<string> { RoomStandards.CirculationName , RoomStandards.BedName } },
-        {RoomStandards.FuseBox, new HashSet<string> { RoomStandards.CirculationName , RoomStandards.LivingName } },
-        {RoomStandards.ShaftName, new HashSet<string>() },
-        {RoomStandards.VerticalCirculationName, new HashSet<string> { RoomStandards.CirculationName, RoomStandards.LivingName } },
-        {RoomStandards.SolidName, new HashSet<string>() }
+        {RoomFunctions.Circulation, new HashSet<string> {RoomFunctions.Circulation, RoomFunctions.Living}},
+        {RoomFunctions.Living, new HashSet<string> { RoomFunctions.Circulation} },
+        {RoomFunctions.Bed, new HashSet<string> { RoomFunctions.Circulation, RoomFunctions.Living} },
+        {RoomFunctions.Bath, new HashSet<string> { RoomFunctions.Circulation, RoomFunctions.Living, RoomFunctions.Bed } },
+        {RoomFunctions.WC, new HashSet<string> { RoomFunctions.Circulation, RoomFunctions.Living } },
+        {RoomFunctions.Storage, new HashSet<string> { RoomFunctions.Circulation, RoomFunctions.Living } },
+        {RoomFunctions.Kitchen, new HashSet<string> { RoomFunctions.Circulation , RoomFunctions.Living } },
+        {RoomFunctions.WalkInCloset, new HashSet<string> { RoomFunctions.Circulation , RoomFunctions.Bed } },
+        {RoomFunctions.FuseBox, new HashSet<string> { RoomFunctions.Circulation , RoomFunctions.Living } },
+        {RoomFunctions.Shaft, new HashSet<string>() },
+        {RoomFunctions.VerticalCirculation, new HashSet<string> { RoomFunctions.Circulation, RoomFunctions.Living } },
+        {RoomFunctions.Solid, new HashSet<string>() }
     };
 
     /// <summary>
@@ -33,13 +32,13 @@ public static class Furnish
     /// </summary>
     public static HashSet<string> implementedFurnishing = new HashSet<string>
         {
-            RoomStandards.CirculationName,
-            RoomStandards.LivingName,
-            RoomStandards.BedName,
-            RoomStandards.BathName,
-            RoomStandards.WCName,
-            RoomStandards.KitchenName,
-            RoomStandards.StorageName
+            RoomFunctions.Circulation,
+            RoomFunctions.Living,
+            RoomFunctions.Bed,
+            RoomFunctions.Bath,
+            RoomFunctions.WC,
+            RoomFunctions.Kitchen,
+            RoomFunctions.Storage
         };
 
     /// <summary>
@@ -47,18 +46,18 @@ public static class Furnish
     /// </summary>
     public static HashSet<string> publicRoomFunctions = new HashSet<string>
     {
-        RoomStandards.CirculationName,
-        RoomStandards.LivingName
+        RoomFunctions.Circulation,
+        RoomFunctions.Living
     };
 
     public static HashSet<string> baseFunctions = new HashSet<string>
     {
-        RoomStandards.CirculationName,
-        RoomStandards.LivingName,
-        RoomStandards.BedName,
-        RoomStandards.BathName,
-        RoomStandards.WCName,
-        RoomStandards.StorageName
+        RoomFunctions.Circulation,
+        RoomFunctions.Living,
+        RoomFunctions.Bed,
+        RoomFunctions.Bath,
+        RoomFunctions.WC,
+        RoomFunctions.Storage
     };
 
     /// <summary>

@@ -1,5 +1,3 @@
-using Dorvomex.Bundle4_Results;
-
 namespace Dorvomex.Settings;
 
 public static class HP

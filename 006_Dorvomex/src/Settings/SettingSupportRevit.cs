@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Dorvomex.Bundle;
 using Dorvomex.Furnishing;
-using Dorvomex.Programming;
 
 namespace Dorvomex.Settings;
 

@@ -264,7 +264,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                 // This is the smallest distance from any kitchen segment centroid to the facade.
                 // With no lines it returns 0, so options without a kitchen get no facade penalty.
                 return lines.SelectMany(l => l.Polyline.ExplodeToLines()).Min(kl =>
-                    CPDistanceLines(PolylinesToLines(room.Facade), kl.Centroid()));
+                    CPDistanceLines(Geo.PolylinesToLines(room.Facade), kl.Centroid()));
             }
             else
             {

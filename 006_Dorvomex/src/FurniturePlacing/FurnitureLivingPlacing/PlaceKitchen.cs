@@ -31,7 +31,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                                                                                  virtualEntrances);
             
             List<PFLine> allOptionsCutted = CutBySeating(plan, livingIndex, boundaryUncutted, seatingPoint);
-            List<PFLine> allLongOptionsCutted = allOptionsCutted.KeepLongLines(1400);
+            List<PFLine> allLongOptionsCutted = allOptionsCutted.KeepLongLines(1400).ToList();
             IEnumerable<PFLine> goodLongOptions = RemoveUndeepOptions(allLongOptionsCutted, living);
 
             List<PFLine> livingNeighbourOptions = SortOptions(goodLongOptions, living, seatingPoint.Point.ToIntPoint());
@@ -476,7 +476,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
 
         private static long GetSeatingWidth(FurniturePoint furniturePoint)
         {
-            FurnitureDesign furniture = FurnitureLibrary.GetFurniture(furniturePoint.FurnitureType);
+            FurnitureObject furniture = FurnitureLibrary.GetFurniture(furniturePoint.FurnitureType);
             PFBoundingBox boxForCut = new PFBoundingBox(furniture.Polylines);
             return boxForCut.DiffX();
         }
@@ -485,7 +485,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
         {
             Room living = plan.Rooms[livingIndex];
 
-            FurnitureDesign furniture = FurnitureLibrary.GetFurniture(seatingPoint.FurnitureType);
+            FurnitureObject furniture = FurnitureLibrary.GetFurniture(seatingPoint.FurnitureType);
             PFBoundingBox boxForCut = new PFBoundingBox(furniture.Polylines);
             if (seatingPoint.Mirrored)
             {

@@ -8,7 +8,6 @@ using Dorvomex.DrawingPlan;
 using Dorvomex.Entities;
 using Dorvomex.Furnishing;
 using Dorvomex.Settings;
-using Graph = Geometry.Graph;
 
 namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing;
 

@@ -3,7 +3,7 @@ namespace Dorvomex.RevitAsset.Asset
     using System.Collections.Generic;
     using System.Linq;
     using Geometry.Float;
-    using Utils;
+    using global::Utils;
     using ClipperLib;
 
     /// <summary>

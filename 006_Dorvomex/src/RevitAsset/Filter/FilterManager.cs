@@ -18,7 +18,7 @@ public class FilterManager
 
     public FilterManager() { }
 
-    public void GenerateRoomFilters(Library library)
+    public void GenerateRoomFilters(Asset.Library library)
     {
         // The cache is keyed by room instance, so it must be cleared when the library changes.
         roomWidths.Clear();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using ML;
 using ML.NeuralNetwork;
 using ML.NeuralNetwork.Layers;
-using ML.NeuralNetwork.Losses;
 using Utils;
 
 namespace Dorvomex.Utils.NeuralNetwork
