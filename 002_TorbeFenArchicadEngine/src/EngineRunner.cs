@@ -234,17 +234,17 @@ public sealed class EngineRunner
     {
         return NormalizeCountry(country).ToLowerInvariant() switch
         {
-            "netherlands" => Country.Netherlands,
-            "germany" => Country.Germany,
-            "united kingdom" => Country.United_Kingdom,
-            "belgium" => Country.Belgium,
-            "austria" => Country.Austria,
-            "switzerland" => Country.Switzerland,
-            "denmark" => Country.Denmark,
-            "sweden" => Country.Sweden,
-            "norway" => Country.Norway,
-            "france" => Country.France,
-            "spain" => Country.Spain,
+            "netherlands" => Country.NL,
+            "germany" => Country.DE,
+            "united kingdom" => Country.UK,
+            "belgium" => Country.BE,
+            "austria" => Country.AT,
+            "switzerland" => Country.CH,
+            "denmark" => Country.DK,
+            "sweden" => Country.SE,
+            "norway" => Country.NO,
+            "france" => Country.FR,
+            "spain" => Country.ES,
             _ => Country.Other
         };
     }

@@ -112,7 +112,7 @@ public static class PlanMapper
             // Throws if the plan has no rooms, since First is used on the ordered list.
             Dorvomex.Entities.Room entranceRoom = plan.Rooms.OrderBy(room => room.Boundary.Distance(requestedEntrance)).First();
             Dorvomex.DoorPlacing.PlacePoint.DoorPoint entrance = new Dorvomex.DoorPlacing.PlacePoint.DoorPoint(
-                                requestedEntrance.ToPFPoint(), true, plan.Entrance.Mirrored, Dorvomex.Furnishing.FurnitureType.EntranceDoor);
+                                requestedEntrance.ToPFPoint(), true, plan.Entrance.Mirrored, Dorvomex.Furnishing.FurnitureType.DoorEntrance);
             PFLine entranceWall = plan.Boundary.ClosestSegment(requestedEntrance);
             result.Doors.Add(MapDoor(entrance, entranceRoom, entranceWall, entranceWallGuid, worldOrigin));
         }
@@ -181,7 +181,7 @@ public static class PlanMapper
         PFPolygon polygon = boundary.DeepCopy();
         polygon.MakeCCW();
         return polygon.AxisAligned()
-            ? LargestRectangleInPolygon.Compute(polygon).Centroid()
+            ? LargestRectangleInPolygon.Compute(polygon, true, Array.Empty<PFMultiPoint>()).Centroid()
             : polygon.WeightedCentroid();
     }
 
@@ -201,7 +201,7 @@ public static class PlanMapper
     /// </summary>
     private static double GetRunFurnitureHeight(Dorvomex.Furnishing.FurnitureType type)
     {
-        return (type == Dorvomex.Furnishing.FurnitureType.ClosetRunHighlight
+        return (type == Dorvomex.Furnishing.FurnitureType.Closet
             ? Dorvomex.Settings.Drawing.closetHeight
             : Dorvomex.Settings.Drawing.kitchenHeight) * MetresPerMillimetre;
     }

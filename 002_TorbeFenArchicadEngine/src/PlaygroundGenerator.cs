@@ -33,8 +33,11 @@ public static class PlaygroundGenerator
 
     private const string UsageLimitPrefix = "Monthly attempt limit reached.";
 
-    public const string LockedGenerationEndpoint =
+    public static string LockedGenerationEndpoint =
         "https://locked-generator.example/";
+
+    public static string GenerationEndpoint =
+        "https://generator.example/deploystage/myresource/";
 
     public static async Task<EngineResponse> GenerateAsync(
         PlaygroundRequestDto request,
@@ -81,7 +84,7 @@ public static class PlaygroundGenerator
 
         // Each room count is clamped to its range. A missing entry takes the minimum, so at least
         // one bath is always requested.
-        Program program = new(
+        Planning.Generate.Input.Program program = new(
             Count(request, "beds", 0, 4),
             Count(request, "baths", 1, 4),
             Count(request, "wc", 0, 1),
@@ -102,7 +105,7 @@ public static class PlaygroundGenerator
 
         // The number of attempts is capped at 16 on the free licence and at 24 otherwise. Zero or
         // negative values become one attempt. Each attempt index is also its seed.
-        var attempts = Math.Clamp(request.Options.Candidates, 1, license.Type == LicenseType.Free ? 16 : 24);
+        var attempts = Math.Clamp(request.Options.Candidates, 1, license.Type == 0 ? 16 : 24);
         var results = await Task.WhenAll(Enumerable.Range(0, attempts).Select(seed => AttemptAsync(
             new Planning.Generate.Input.Input(
                 workerGeometry,
@@ -178,7 +181,7 @@ public static class PlaygroundGenerator
                 Encoding.UTF8,
                 "application/json");
             using var response = await Client.PostAsync(
-                "https://generator.example/deploystage/myresource/",
+                GenerationEndpoint,
                 content).ConfigureAwait(false);
             var payload = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             var output = IO.SafeDeserialize<Planning.Generate.Output.Output>(payload, true, out var parsed);
@@ -396,7 +399,7 @@ public static class PlaygroundGenerator
         var requested = input["attempts"] is JsonValue value && value.TryGetValue<int>(out var number)
             ? number
             : 16;
-        input["attempts"] = Math.Clamp(requested, 1, license.Type == LicenseType.Free ? 16 : 24);
+        input["attempts"] = Math.Clamp(requested, 1, license.Type == 0 ? 16 : 24);
         root["email"] = license.Email ?? string.Empty;
 
         try

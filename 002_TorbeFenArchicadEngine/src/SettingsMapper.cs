@@ -82,11 +82,11 @@ public static class SettingsMapper
     }
 
     /// <summary>
-    /// Unknown text and numeric strings outside the enum, such as "99", fall back to None instead
+    /// Unknown text and numeric strings outside the enum, such as "99", fall back to Any instead
     /// of failing.
     /// </summary>
     private static FacadeRequirement ParseFacadeRequirement(string value)
         => Enum.TryParse<FacadeRequirement>(value, ignoreCase: true, out var result) && Enum.IsDefined(result)
             ? result
-            : FacadeRequirement.None;
+            : FacadeRequirement.Any;
 }
