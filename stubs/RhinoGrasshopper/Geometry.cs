@@ -19,7 +19,7 @@ namespace Rhino.Geometry
             Z = z;
         }
 
-        internal static Point3d Origin => new Point3d(0, 0, 0);
+        public static Point3d Origin => new Point3d(0, 0, 0);
 
         internal double DistanceTo(Point3d other)
         {
@@ -28,7 +28,7 @@ namespace Rhino.Geometry
 
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0:0.######},{1:0.######},{2:0.######}", X, Y, Z);
     }
 
     public struct Vector3d
@@ -42,7 +42,7 @@ namespace Rhino.Geometry
             Z = z;
         }
 
-        internal static Vector3d XAxis => new Vector3d(1, 0, 0);
+        public static Vector3d XAxis => new Vector3d(1, 0, 0);
         internal static Vector3d YAxis => new Vector3d(0, 1, 0);
 
         internal double Dot(Vector3d other) => X * other.X + Y * other.Y + Z * other.Z;
@@ -51,7 +51,7 @@ namespace Rhino.Geometry
 
         internal double Length => Math.Sqrt(Dot(this));
 
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0:0.######},{1:0.######},{2:0.######}", X, Y, Z);
     }
 
     public struct Plane
@@ -94,13 +94,6 @@ namespace Rhino.Geometry
             r.M00 = c; r.M01 = -s;
             r.M10 = s; r.M11 = c;
             return Translation(new Vector3d(center.X, center.Y, center.Z)) * r * Translation(new Vector3d(-center.X, -center.Y, -center.Z));
-        }
-
-        public static Transform Scale(Point3d anchor, double scaleFactor)
-        {
-            var s = Identity;
-            s.M00 = s.M11 = s.M22 = scaleFactor;
-            return Translation(new Vector3d(anchor.X, anchor.Y, anchor.Z)) * s * Translation(new Vector3d(-anchor.X, -anchor.Y, -anchor.Z));
         }
 
         /// <summary>Reflection in the plane through <paramref name="pointOnMirrorPlane"/> with the given normal.</summary>
@@ -158,7 +151,7 @@ namespace Rhino.Geometry
         {
             var t = this;
             return string.Join(", ", Enumerable.Range(0, 4).Select(r => "R" + r + "=(" +
-                string.Join(",", Enumerable.Range(0, 4).Select(c => (t[r, c] + 0.0).ToString("0.######", CultureInfo.InvariantCulture))) + ")"));
+                string.Join(",", Enumerable.Range(0, 4).Select(c => (Math.Round(t[r, c], 6) + 0.0).ToString("0.######", CultureInfo.InvariantCulture))) + ")"));
         }
     }
 
@@ -196,7 +189,9 @@ namespace Rhino.Geometry
         /// <summary>The corner points the curve runs through, in order.</summary>
         internal abstract IReadOnlyList<Point3d> Vertices { get; }
 
-        public bool IsClosed => Vertices.Count > 2 && Vertices[0].DistanceTo(Vertices[Vertices.Count - 1]) <= RhinoMath.ZeroTolerance;
+        public Point3d PointAtStart => Vertices[0];
+
+        internal bool IsClosed => Vertices.Count > 2 && Vertices[0].DistanceTo(Vertices[Vertices.Count - 1]) <= RhinoMath.ZeroTolerance;
 
         /// <summary>
         /// Where <paramref name="testPoint"/> lies against this closed curve, both seen in
@@ -236,10 +231,6 @@ namespace Rhino.Geometry
         }
 
         internal override IReadOnlyList<Point3d> Vertices => points;
-
-        public int PointCount => points.Count;
-
-        public Point3d Point(int index) => points[index];
 
         public override string ToString() => "Polyline Curve (" + string.Join(" ", points.Select(p => "(" + p + ")")) + ")";
     }

@@ -1,6 +1,9 @@
 // Stand-in for Rhino (RhinoCommon): the document, tolerance and unit members 003_TorbeFenGH calls.
 // Written from 003's callers; not RhinoCommon's code.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Geometry;
 
 namespace Rhino
 {
@@ -46,11 +49,53 @@ namespace Rhino
         public double ModelAbsoluteTolerance { get; set; } = 0.001;
 
         public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Meters;
+
+        public Rhino.DocObjects.Tables.InstanceDefinitionTable InstanceDefinitions { get; } = new Rhino.DocObjects.Tables.InstanceDefinitionTable();
+    }
+}
+
+namespace Rhino.DocObjects.Tables
+{
+    /// <summary>The block definitions of a document, by name (names compare without case).</summary>
+    public class InstanceDefinitionTable
+    {
+        readonly List<InstanceDefinition> definitions = new List<InstanceDefinition>();
+
+        public InstanceDefinition Find(string instanceDefinitionName)
+        {
+            return definitions.FirstOrDefault(d => string.Equals(d.Name, instanceDefinitionName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>Adds a definition and returns its index, or -1 when the name is taken or blank.</summary>
+        public int Add(string name, string description, Point3d basePoint, IEnumerable<GeometryBase> geometry)
+        {
+            if (string.IsNullOrWhiteSpace(name) || Find(name) != null)
+                return -1;
+            definitions.Add(new InstanceDefinition(name, basePoint, geometry.ToList()));
+            return definitions.Count - 1;
+        }
     }
 }
 
 namespace Rhino.DocObjects
 {
+    public class InstanceDefinition
+    {
+        internal InstanceDefinition(string name, Point3d basePoint, List<GeometryBase> geometry)
+        {
+            Name = name;
+            BasePoint = basePoint;
+            Geometry = geometry;
+        }
+
+        public string Name { get; }
+
+        /// <summary>The point of the definition that an instance's transform moves.</summary>
+        public Point3d BasePoint { get; }
+
+        public IReadOnlyList<GeometryBase> Geometry { get; }
+    }
+
     public enum ObjectType
     {
         None = 0,
