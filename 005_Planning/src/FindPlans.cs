@@ -12,7 +12,7 @@ using Dorvomex.Furnishing.Entities;
 using Dorvomex.Library;
 using Dorvomex.PlanLibrary;
 using Dorvomex.Settings;
-using Dorvomex.Shared;
+using Meta = Dorvomex.PlanLibrary.Meta;
 using Planning.Validation;
 
 namespace Planning
@@ -194,8 +194,8 @@ namespace Planning
 
             return libParseInput.MakePlanFromLibraryPlan(
                 libraryPlan,
-                flipFloor: false,
-                flipPlan: false);
+                false,
+                false);
         }
 
         void TransformPlans(IEnumerable<LibraryPlanTransformer> bestPlans)
@@ -412,6 +412,10 @@ namespace Planning
             if (CustomSettingsPresenter.CustomSettings.FilterOnPrivateLibrary)
                 return indexes;
 
+            // The index filters below add only the variations they allow, so they start from an
+            // empty dictionary and keep to the plans that passed the checks above.
+            var checkedPlans = new HashSet<ushort>(indexes.Keys);
+            indexes = new();
             HashSet<ushort> currentResults = new();
 
             // area                    
@@ -468,30 +472,31 @@ namespace Planning
                 var indexOnCountry = new HashSet<ushort>();
                 if (CustomSettingsPresenter.CustomSettings.SelectedCountryNL)
                 {
-                    indexOnCountry.UnionWith(planLibrary.Indexer.Countries[(byte)Meta.Country.Netherlands]);
+                    indexOnCountry.UnionWith(planLibrary.Indexer.Countries[(byte)Meta.Country.NL]);
                 }
                 if (CustomSettingsPresenter.CustomSettings.SelectedCountryDE)
                 {
-                    indexOnCountry.UnionWith(planLibrary.Indexer.Countries[(byte)Meta.Country.Germany]);
+                    indexOnCountry.UnionWith(planLibrary.Indexer.Countries[(byte)Meta.Country.DE]);
                 }
                 if (CustomSettingsPresenter.CustomSettings.SelectedCountryUK)
                 {
-                    indexOnCountry.UnionWith(planLibrary.Indexer.Countries[(byte)Meta.Country.UnitedKingdom]);
+                    indexOnCountry.UnionWith(planLibrary.Indexer.Countries[(byte)Meta.Country.UK]);
                 }
                 if (CustomSettingsPresenter.CustomSettings.SelectedCountryOther)
                 {
                     // "Other" means every library plan not indexed under any of the three named
                     // countries.
                     var other = new HashSet<ushort>(Enumerable.Range(0, planLibrary.Floorplans.Length).Select(i => (ushort)i));
-                    other.ExceptWith(planLibrary.Indexer.Countries[(byte)Meta.Country.Netherlands]); // and not nl
-                    other.ExceptWith(planLibrary.Indexer.Countries[(byte)Meta.Country.Germany]); // and not de
-                    other.ExceptWith(planLibrary.Indexer.Countries[(byte)Meta.Country.UnitedKingdom]); // and not uk
+                    other.ExceptWith(planLibrary.Indexer.Countries[(byte)Meta.Country.NL]); // and not nl
+                    other.ExceptWith(planLibrary.Indexer.Countries[(byte)Meta.Country.DE]); // and not de
+                    other.ExceptWith(planLibrary.Indexer.Countries[(byte)Meta.Country.UK]); // and not uk
                     indexOnCountry.UnionWith(other);
                 }
 
 
                 currentResults.IntersectWith(indexOnCountry);
             }
+            currentResults.IntersectWith(checkedPlans);
 
             // Dimensions
             var xDimensionOptions = AllowedDimensions(Input.Filter.SpatialFilter.XSizeDomain, Input.Filter.SpatialFilter.YSizeDomain);
@@ -569,15 +574,15 @@ namespace Planning
         static bool CountryAllowed(Meta.Country country)
         {
             CustomSettings settings = CustomSettingsPresenter.CustomSettings;
-            if (country == Meta.Country.Netherlands)
+            if (country == Meta.Country.NL)
             {
                 return settings.SelectedCountryNL;
             }
-            else if (country == Meta.Country.Germany)
+            else if (country == Meta.Country.DE)
             {
                 return settings.SelectedCountryDE;
             }
-            else if (country == Meta.Country.UnitedKingdom)
+            else if (country == Meta.Country.UK)
             {
                 return settings.SelectedCountryUK;
             }
@@ -749,8 +754,8 @@ namespace Planning
             long xOrY = index % 2 == 0 ? Input.Stats.BbInput.DiffX() : Input.Stats.BbInput.DiffY();
 
 
-            var fitOpen = MultiDomain.IntersectDomains(Input.Stats.FacadeOrientation.OpenDomains[index], domainsCandidate.OpenDomains[index]);
-            var fitClosed = MultiDomain.IntersectDomains(Input.Stats.FacadeOrientation.ClosedDomains[index], domainsCandidate.ClosedDomains[index]);
+            var fitOpen = Utils.MultiDomain.IntersectDomains(Input.Stats.FacadeOrientation.OpenDomains[index], domainsCandidate.OpenDomains[index]);
+            var fitClosed = Utils.MultiDomain.IntersectDomains(Input.Stats.FacadeOrientation.ClosedDomains[index], domainsCandidate.ClosedDomains[index]);
 
 
             // The open and closed overlap lengths both count, as a fraction of that side's length.

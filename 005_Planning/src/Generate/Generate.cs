@@ -36,7 +36,8 @@ namespace Planning.Generate
         private int failureFeedbackPriority = -1;
         private const string UsageLimitFeedbackPrefix = "Monthly attempt limit reached.";
 
-        public const string GenerateEndpoint = "https://generation-gateway.example/deploystage/myresource/";
+        // Settable, so a test or run can point the requests at a stand-in service.
+        public static string GenerateEndpoint = "https://generation-gateway.example/deploystage/myresource/";
 
         public Generate(Input.Input input, ObservableCollection<Plan> plans, ObservableCollection<bool> results)
         {
@@ -166,7 +167,7 @@ namespace Planning.Generate
 
             var geometryInput = new ParseInput(originalInput.Geometry.Boundary, internalWalls, originalInput.Geometry.Facades, output.Entrance.ToIntPoint());
             var (roomFunctions, roomPolygons) = output.GetFlatRooms();
-            var plan = geometryInput.MakePlanGeometry(skipGrid: false, predefinedRoomFunctions: roomFunctions, predefinedRoomPolygons: roomPolygons);
+            var plan = geometryInput.MakePlanGeometry(false, roomFunctions, roomPolygons);
             if (plan == null || !plan.Meta.ParsedInputToRoomsCorrectly)
             {
                 RecordFailure("Generated layouts could not be converted into valid rooms.");
@@ -189,7 +190,7 @@ namespace Planning.Generate
                     reservationCompletion.SetResult(true);
                     return () => { GeneratedUniquePlans.Add(plan); Results.Add(false); };
                 }
-                ParseInput.CompletePlan(plan, skipGrid: false);
+                ParseInput.CompletePlan(plan, false);
                 reservationCompletion.SetResult(true);
             }
             catch
@@ -359,7 +360,7 @@ namespace Planning.Generate
             var distinctValueA = a.Rooms.Select(r => r.Boundary.Area() + Dorvomex.Utils.RoomFunctions.KnownIndexes[r.RoomFunction]).ToList().OrderBy(v => v).ToList();
             var distinctValueB = b.Rooms.Select(r => r.Boundary.Area() + Dorvomex.Utils.RoomFunctions.KnownIndexes[r.RoomFunction]).ToList().OrderBy(v => v).ToList();
 
-            return distinctValueA.Same(distinctValueB, Common.EqualDoubles);
+            return Similarity.Same(distinctValueA, distinctValueB, Common.EqualDoubles);
         }
 
         private static bool HasValidOutputGeometry(Output.Output output)

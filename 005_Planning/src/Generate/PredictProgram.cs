@@ -65,10 +65,10 @@ namespace Planning.Generate
             // One-hot country vector; its order must match the order the model was trained with.
             var metaData = new Matrix(new[]
             {
-                country == Country.Netherlands ? 1.0 : 0.0, country == Country.Belgium ? 1 : 0, country == Country.Canada ? 1 : 0, country == Country.France ? 1 : 0,
-                country == Country.Germany ? 1 : 0, country == Country.Switzerland ? 1 : 0, country == Country.Italy ? 1 : 0, country == Country.UnitedStates ? 1 : 0,
-                country == Country.Luxemburg ? 1 : 0, country == Country.Spain ? 1 : 0, country == Country.Malta ? 1 : 0, country == Country.UnitedKingdom ? 1 : 0,
-                country == Country.Romania ? 1 : 0
+                country == Country.NL ? 1.0 : 0.0, country == Country.BE ? 1 : 0, country == Country.CA ? 1 : 0, country == Country.FR ? 1 : 0,
+                country == Country.DE ? 1 : 0, country == Country.CH ? 1 : 0, country == Country.IT ? 1 : 0, country == Country.US ? 1 : 0,
+                country == Country.LU ? 1 : 0, country == Country.ES ? 1 : 0, country == Country.MT ? 1 : 0, country == Country.UK ? 1 : 0,
+                country == Country.RO ? 1 : 0
             });
 
             var inputs = new Dictionary<string, Matrix>

@@ -126,5 +126,17 @@ namespace Dorvomex.PlanLibrary.Meta
         /// Puerto Rico (not part of official corpus)
         /// </summary>
         PR,
+        /// <summary>
+        /// Malta (program prediction only; added last so stored values keep their numbers)
+        /// </summary>
+        MT,
+        /// <summary>
+        /// Romania (program prediction only; added last so stored values keep their numbers)
+        /// </summary>
+        RO,
+        /// <summary>
+        /// Portugal (country choice of the plan window; added last so stored values keep their numbers)
+        /// </summary>
+        PT,
     }
 }
