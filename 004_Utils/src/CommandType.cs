@@ -11,5 +11,6 @@ namespace Utils
         Generate,
         PreviewPlan,
         CreateLibrary,
-        FitRevitAsset
+        FitRevitAsset,
+        F_BuildingMassing
 }}

@@ -33,7 +33,7 @@ using Dorvomex.RevitAsset;
 using Dorvomex.RevitAsset.Asset;
 using Dorvomex.RevitAsset.Filter;
 using Dorvomex.Settings;
-using Dorvomex.TopologyOptimize;
+using NormalSettings = Dorvomex.Settings.CustomSettings;
 using Dorvomex.Utils;
 using Polygon = System.Windows.Shapes.Polygon;
 using System.IO;
@@ -253,14 +253,14 @@ namespace WPF
         {
             switch (commandType)
             {
-                case CommandType.F_2DPlanResults:
-                case CommandType.FS:
+                case CommandType.Fit:
+                case CommandType.FitRevitAsset:
                     Menu.SelectedIndex = 2;
                     break;
                 case CommandType.F_BuildingMassing:
                     Menu.SelectedIndex = 3;
                     break;
-                case CommandType.G_2DPlanResults:
+                case CommandType.Generate:
                     Menu.SelectedIndex = 1;
                     break;
             }
@@ -272,13 +272,13 @@ namespace WPF
         /// </summary>
         private protected void SetCommandTypeBindingProperties(CommandType commandType)
         {
-            Fit = commandType == CommandType.F_2DPlanResults;
-            Generate = commandType == CommandType.G_2DPlanResults;
-            FitOrGenerate = commandType == CommandType.F_2DPlanResults || commandType == CommandType.G_2DPlanResults || commandType == CommandType.FS;
+            Fit = commandType == CommandType.Fit;
+            Generate = commandType == CommandType.Generate;
+            FitOrGenerate = commandType == CommandType.Fit || commandType == CommandType.Generate || commandType == CommandType.FitRevitAsset;
             ShowNavigationButtons = FitOrGenerate;
-            TorbeFenBased = commandType != CommandType.FS;
-            AnyFit = commandType == CommandType.F_2DPlanResults || commandType == CommandType.FS;
-            FitOrGenerateTorbeFen = commandType == CommandType.F_2DPlanResults || commandType == CommandType.G_2DPlanResults;
+            TorbeFenBased = commandType != CommandType.FitRevitAsset;
+            AnyFit = commandType == CommandType.Fit || commandType == CommandType.FitRevitAsset;
+            FitOrGenerateTorbeFen = commandType == CommandType.Fit || commandType == CommandType.Generate;
         }
 
         private void StartListeningToChanges()
@@ -854,7 +854,7 @@ namespace WPF
 
         private void Button_Click_6(object sender, RoutedEventArgs e)
         {
-            SetInputFeedback(InputGeometryType.Multi, InputEntityType.Entrance);
+            SetInputFeedback(InputGeometryType.Wall, InputEntityType.Entrance);
         }
 
         private void Button_Click_7(object sender, RoutedEventArgs e)
@@ -1005,7 +1005,7 @@ namespace WPF
             SetSelectedIndexMenu(commandType);
             // Generate shows 4 menu columns, building massing shows 2, and every other command
             // shows 3.
-            MenuColumnCount = commandType == CommandType.G_2DPlanResults ? 4 :
+            MenuColumnCount = commandType == CommandType.Generate ? 4 :
                 commandType == CommandType.F_BuildingMassing ? 2 : 3;
 
             Title = Enum.GetName(typeof(CommandType), commandType);
@@ -1017,8 +1017,8 @@ namespace WPF
             StartListeningToChanges();
             // In generate mode, OK stays disabled until Plans_CollectionChanged sees at least one
             // plan.
-            EnableOKButton = !(commandType == CommandType.G_2DPlanResults);    // So StartPlan button won't be enabled after generation without plans
-            if (commandType == CommandType.G_2DPlanResults)
+            EnableOKButton = !(commandType == CommandType.Generate);    // So StartPlan button won't be enabled after generation without plans
+            if (commandType == CommandType.Generate)
             {
                 // Only generate mode adds plans incrementally, so only it has to follow the
                 // collection.
@@ -1032,7 +1032,7 @@ namespace WPF
             if (FitOrGenerate)
                 FillPlanGrid();
 
-            if (this.commandType == CommandType.FS)
+            if (this.commandType == CommandType.FitRevitAsset)
                 CreateFilters();
         }     
 
@@ -1046,7 +1046,7 @@ namespace WPF
                 && this.Model.PlanModel.Plans.Count > 0)
             {
                 List<PFPolygon> boundaries;
-                if (commandType == CommandType.FS)
+                if (commandType == CommandType.FitRevitAsset)
                 { 
                     boundaries = model.PlanModel.Plans
                                 .Select(p => p.AssetPlan.Asset.Drawing.GetBoundingBox().ToPolygon().ToPFPolygon())
@@ -1163,7 +1163,7 @@ namespace WPF
                 drawer.SetScaleFactor(model.PlanModel.Plans.Select(p => p.Boundary).ToList());
             }
 
-            if (commandType == CommandType.FS)
+            if (commandType == CommandType.FitRevitAsset)
                 drawer.DrawSchematicAsset(canvasInGrid, plan);
             else
                 drawer.DrawSchematicPlan(canvasInGrid, plan);
@@ -1178,7 +1178,7 @@ namespace WPF
 
             // The statistics block is only added for F_2DPlanResults. Other modes show the drawing
             // alone.
-            if (commandType != CommandType.F_2DPlanResults)
+            if (commandType != CommandType.Fit)
                 return;
 
             // add the statistics
@@ -1404,7 +1404,7 @@ namespace WPF
 
             if (this.Model.PlanModel.plan != null)
             {
-                if (commandType == CommandType.FS)
+                if (commandType == CommandType.FitRevitAsset)
                 {
                     drawerMain.DrawAsset(MainCanvas, this.Model.PlanModel.plan.AssetPlan.Asset, false);
                 }

@@ -8,10 +8,8 @@ using WPF.History;
 using WPF.History.Changes;
 using Dorvomex;
 using Dorvomex.Entities;
-using Dorvomex.Entities.Furniture;
 using Dorvomex.FurniturePlacing;
 using Dorvomex.PlanLibrary;
-using Dorvomex.TransferFunction;
 using static Utils.Common;
 
 namespace WPF.Model
@@ -82,7 +80,7 @@ namespace WPF.Model
         internal void JumpToNextFurnitureOption(int roomIndex)
         {
             int oldPref = PlanModel.plan.Rooms[roomIndex].FurnitureDesigner.PreferredFurnitureOption;
-            int newPref = NextIndexWrap(oldPref,
+            int newPref = oldPref.NextIndexWrap(
                 PlanModel.plan.Rooms[roomIndex].FurnitureDesigner.FurnitureOptions.Count);
 
             PlanModel.plan.Rooms[roomIndex].FurnitureDesigner.PreferredFurnitureOption = newPref;

@@ -13,9 +13,7 @@ using WPF.History;
 using WPF.History.Changes;
 using Dorvomex;
 using Dorvomex.Entities;
-using Dorvomex.FurnishThirdParty;
 using Dorvomex.FurniturePlacing;
-using Dorvomex.FurniturePlacing.EntitiesFurniture;
 
 namespace WPF.Model {
     /// <summary>

@@ -40,7 +40,7 @@ namespace WPF.Model
             Country.SE,
             Country.PL,
             Country.BE,
-            Country.XX
+            Country.Other
         };
 
         /// <summary>
@@ -334,7 +334,7 @@ namespace WPF.Model
             roomToReplaceDoorsIn.Entrance =
                     new DoorPoint(closestPoint, p,
                         CustomSettingsPresenter.CustomSettings.InwardFacingDoor(roomToReplaceDoorsIn.RoomFunction),
-                        FurnitureType.U);
+                        FurnitureType.Door);
             
             roomToReplaceDoorsIn.UpdateBestDoorOptionIndex();
             

@@ -5,8 +5,6 @@ namespace WPF.Model {
 
     using global::Utils;
 
-    using ImageProcessing;
-
     using InputFeedback;
 
     using Planning.Generate;
@@ -167,28 +165,28 @@ namespace WPF.Model {
 
         private static string CountryEnumToString(Dorvomex.PlanLibrary.Meta.Country country) {
             switch (country) {
-                case Dorvomex.PlanLibrary.Meta.Country.Netherlands:
+                case Dorvomex.PlanLibrary.Meta.Country.NL:
                     return "Netherlands";
-                case Dorvomex.PlanLibrary.Meta.Country.Germany:
+                case Dorvomex.PlanLibrary.Meta.Country.DE:
                     return "Germany";
-                case Dorvomex.PlanLibrary.Meta.Country.UnitedKingdom:
+                case Dorvomex.PlanLibrary.Meta.Country.GB:
                     // The generator expects this name with a space, not the enum name.
                     return "United Kingdom";
-                case Dorvomex.PlanLibrary.Meta.Country.Sweden:
+                case Dorvomex.PlanLibrary.Meta.Country.SE:
                     return "Sweden";
-                case Dorvomex.PlanLibrary.Meta.Country.Austria:
+                case Dorvomex.PlanLibrary.Meta.Country.AT:
                     return "Austria";
-                case Dorvomex.PlanLibrary.Meta.Country.Belgium:
+                case Dorvomex.PlanLibrary.Meta.Country.BE:
                     return "Belgium";
-                case Dorvomex.PlanLibrary.Meta.Country.Switzerland:
+                case Dorvomex.PlanLibrary.Meta.Country.CH:
                     return "Switzerland";
-                case Dorvomex.PlanLibrary.Meta.Country.Denmark:
+                case Dorvomex.PlanLibrary.Meta.Country.DK:
                     return "Denmark";
-                case Dorvomex.PlanLibrary.Meta.Country.Norway:
+                case Dorvomex.PlanLibrary.Meta.Country.NO:
                     return "Norway";
-                case Dorvomex.PlanLibrary.Meta.Country.Spain:
+                case Dorvomex.PlanLibrary.Meta.Country.ES:
                     return "Spain";
-                case Dorvomex.PlanLibrary.Meta.Country.France:
+                case Dorvomex.PlanLibrary.Meta.Country.FR:
                     return "France";
                 default:
                     // Any country not listed here is sent as "Other".
