@@ -36,7 +36,7 @@ namespace TorbeFenGH {
         private const string Dimensions = "2D";
 
         internal static IEnumerable<BlockInstance> DoorBlockInstances(RhinoPlan2DGH plan) {
-            return BlockInstances(plan, furnitureType => Settings.Furniture.doors.Contains(furnitureType));
+            return BlockInstances(plan, furnitureType => Dorvomex.Settings.Furniture.doors.Contains(furnitureType));
         }
 
         internal static IEnumerable<BlockInstance> FurnitureBlockInstances(RhinoPlan2DGH plan) {
@@ -47,7 +47,7 @@ namespace TorbeFenGH {
         internal static IEnumerable<Tuple<Point3d, BlockInstance>> FurnitureBlockInstancePlacements(RhinoPlan2DGH plan) {
             // Furniture is the complement of doors, so every included placement falls in exactly
             // one of the two lists.
-            return BlockInstancePlacements(plan, furnitureType => !Settings.Furniture.doors.Contains(furnitureType));
+            return BlockInstancePlacements(plan, furnitureType => !Dorvomex.Settings.Furniture.doors.Contains(furnitureType));
         }
 
         private static IEnumerable<BlockInstance> BlockInstances(RhinoPlan2DGH plan, Func<FurnitureType, bool> include) {

@@ -1,34 +1,22 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms.VisualStyles;
-using Grasshopper.GUI;
-using Grasshopper.GUI.Gradient;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
-using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using Rhino.Runtime;
 using Utils;
 using Dorvomex;
 using Dorvomex.Drawing;
 using Dorvomex.Entities;
 using Dorvomex.Furnishing.Entities.Block;
-using Dorvomex.Furnishing.Modules;
 using Dorvomex.PlanFiltering;
 using RhinoUtils;
 using Dorvomex.Furnishing;
 using Planning;
-using Dorvomex.Drawing2D;
-using GROUND = Rhino.Geometry.Mesh;
-using LIFT = Rhino.Geometry.LineCurve;
-using ROOF =  Rhino.Geometry.Brep;
 using Plan = Dorvomex.Entities.Plan;
 using Result = Planning.Result;
-using static Dorvomex.Settings;
 
 namespace TorbeFenGH {
     /// <summary>

@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dorvomex;
-using static Dorvomex.DrawingPlan;
+using Dorvomex.DrawingPlan;
 
 namespace TorbeFenGH
 {

@@ -3,8 +3,6 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using PluginUtils;
 using SharedLicensing;
-using Grasshopper.GUI;
-using Grasshopper.GUI.Canvas;
 using PluginUtils.ErrorLogging;
 using Dorvomex.Settings;
 

@@ -1,4 +1,3 @@
-using Grasshopper.GUI;
 using Grasshopper.Kernel;
 using Rhino;
 using Rhino.Geometry;
@@ -6,7 +5,6 @@ using RhinoUtils;
 using System;
 using System.Drawing;
 using Dorvomex;
-using Dorvomex.BlockManagers;
 using Point3d = Rhino.Geometry.Point3d;
 
 namespace TorbeFenGH.Components
