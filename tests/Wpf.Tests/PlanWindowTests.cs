@@ -1,7 +1,11 @@
 using System.Reflection;
 using ClipperLib;
 using Dorvomex.Entities;
+using Dorvomex.RevitAsset;
+using Dorvomex.RevitAsset.Asset;
+using Dorvomex.RevitAsset.Filter;
 using Geometry;
+using Geometry.Float;
 using Xunit;
 
 namespace Wpf.Tests;
@@ -148,5 +152,48 @@ public class PlanWindowTests
         Call(model, "Undo");
         Assert.Single(designer.FurnitureOptions);
         Assert.Equal(0, designer.PreferredFurnitureOption);
+    }
+
+    /// <summary>
+    /// The Fit Revit Asset window's search: a 6 m x 4 m asset with one bedroom and one with two, in
+    /// their file's coordinates (mm), fitted into a 4 m x 6 m input with the one-bedroom filter on.
+    /// </summary>
+    [Fact]
+    public void AssetFitTurnsTheFilteredAssetOntoTheInputAndItsTransformMapsTheFileOntoIt()
+    {
+        static Polygon2D Rect(double x, double y, double w, double h) =>
+            new(new[] { new Point2D(x, y), new Point2D(x + w, y), new Point2D(x + w, y + h), new Point2D(x, y + h) });
+        static Asset MakeAsset(int beds) => new("a.rvt", new List<long> { 1 }, 0, 0, 0, 2024,
+            new FitGeometry(Rect(100000, 50000, 6000, 4000), new List<Polyline2D>(), new List<Polyline2D> { new(new[] { new Point2D(103000, 49950), new Point2D(104000, 49950) }) }),
+            new AssetDrawing(), "a.rvt", DateTime.Now,
+            Enumerable.Range(0, beds).Select(i => new RevitRoom(new Polygon2DWithHoles(Rect(100000 + 3000 * i, 50000, 3000, 4000), new List<Polygon2D>()), "Bed")).ToList());
+        var library = new Library(new([MakeAsset(1), MakeAsset(2)]));
+        var filters = new FilterManager();
+        filters.GenerateRoomFilters(library);
+        filters.RoomFilters.Single().AmountFilters.Single(f => f.Amount == 1).On = true;
+
+        var boundary = new PFPolygon(new[] { new IntPoint(0, 0), new IntPoint(4000, 0), new IntPoint(4000, 6000), new IntPoint(0, 6000) });
+        dynamic planModel = Activator.CreateInstance(Wpf.GetType("WPF.Model.PlanModelFit")!,
+            boundary, new List<PFPolyline>(), new List<PFPoint>(), new List<PFLine>(), true, library)!;
+        planModel.AssetFilterManager = filters;
+        Assert.True(((Tuple<bool, string>)Call(planModel, "FindPlans")).Item1);
+
+        // One plan per mirror state of the one-bedroom asset, both landing on the input.
+        Assert.Equal(2, (int)planModel.Plans.Count);
+        foreach (Plan plan in planModel.Plans)
+        {
+            var reference = plan.AssetPlan.AssetReference;
+            Assert.Equal(0, reference.AssetIndex);
+            Assert.Equal(1, reference.Score, 6);
+            var box = plan.AssetPlan.Asset.FitGeometry.Boundary.MakeBoundingBox();
+            Assert.Equal(new[] { 0.0, 4000, 0, 6000 }, new[] { box.X.Min, box.X.Max, box.Y.Min, box.Y.Max }.Select(v => Math.Round(v, 6)));
+
+            // What the bake does to the file's elements: mirror x, turn about the origin, then move.
+            var t = reference.Transform;
+            var p = new Point2D(t.MirrorYZ ? -100000 : 100000, 50000);
+            p.Rotate(t.Rotation);
+            Assert.True((p + t.Translation).AlmostEquals(plan.AssetPlan.Asset.FitGeometry.Boundary.Points[0], 1e-6));
+        }
+        Assert.Equal(100000, library.Assets[0].FitGeometry.Boundary.Points[0].X);
     }
 }
