@@ -16,6 +16,8 @@ public class FurniturePolygon
 {
     [DataMember] public PFPolygon Polygon { get; set; }
     [DataMember] public FurnitureType Name { get; set; }
+    /// <summary>Index in plan.Rooms of the room the outline was drawn for.</summary>
+    [DataMember] public int RoomIndex { get; set; }
 
     public FurniturePolygon(PFPolygon polygon, FurnitureType name)
     {

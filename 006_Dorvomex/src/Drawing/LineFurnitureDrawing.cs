@@ -18,6 +18,8 @@ public class LineFurnitureDrawing
     [DataMember] public FurnitureType FurnitureType { get; set; }
     [DataMember] public PFLine Line { get; set; }
     [DataMember] public Domain Offset { get; set; }
+    /// <summary>Index in plan.Rooms of the room the line furniture belongs to.</summary>
+    [DataMember] public int RoomIndex { get; set; }
 
     public LineFurnitureDrawing(FurnitureType furnitureType, PFLine line, Domain offset)
     {

@@ -87,6 +87,8 @@ namespace Dorvomex.DrawingPlan
         public List<FurnitureObject> FurniturePoints {get;set;} = new List<FurnitureObject>();
         public List<FurniturePolygon> FurniturePolygons {get;set;} = new List<FurniturePolygon>();
         public List<PFLine> ClosetsContents {get;set;} = new List<PFLine>();
+        /// <summary>Index in plan.Rooms of the room of each line in ClosetsContents, in the same order.</summary>
+        public List<int> ClosetContentRoomIndices {get;set;} = new List<int>();
         public List<PFLine> ClosetLines {get;set;} = new List<PFLine>();
         public List<Tuple<PFLine, int>> KitchenLines {get;set;} = new List<Tuple<PFLine, int>>();
         public List<LineFurnitureDrawing> FurnitureLines {get;set;} = new List<LineFurnitureDrawing>();
@@ -336,6 +338,7 @@ namespace Dorvomex.DrawingPlan
 				if (!doorPoint.Inwards)
 					doorRotation += Math.PI;
 				furnitureObjectDoor.Transform(doorPoint.Mirrored, doorRotation, doorPoint.Point.ToIntPoint());
+				furnitureObjectDoor.RoomIndex = i;
 				foreach (var doorPolyline in furnitureObjectDoor.Polylines)
 					Doors.Add(doorPolyline.DeepCopy());
 				FurniturePoints.Add(furnitureObjectDoor);
@@ -435,20 +438,20 @@ namespace Dorvomex.DrawingPlan
         private void DrawFurnitureLineDerivates()
         {
             var unionizedPolygons = new List<PFPolygon>();
-            var sortedUnionizedPolygons = new DefaultDictionary<FurnitureType, List<PFPolygon>>(); 
+            var sortedUnionizedPolygons = new DefaultDictionary<(int RoomIndex, FurnitureType Type), List<PFPolygon>>(); 
             foreach (var line in FurnitureLines)
             {
                 // Each furniture base polygon is clipped by the walls, then the pieces are unioned
-                // per furniture type. This merges touching runs of the same type without mixing
-                // types.
+                // per room and furniture type. This merges touching runs of the same type without
+                // mixing types or rooms.
                 var cutPolygons = line.GetBasePolygon().ClipDifference(Walls);
                 unionizedPolygons.AddRange(cutPolygons);
-                sortedUnionizedPolygons[line.FurnitureType].SafeAdd(cutPolygons);
+                sortedUnionizedPolygons[(line.RoomIndex, line.FurnitureType)].SafeAdd(cutPolygons);
             }
             foreach (var sortedPolygon in sortedUnionizedPolygons)
             {
                 var mergedPolys = sortedPolygon.Value.Union();
-                FurniturePolygons.AddRange(mergedPolys.Select(p => new FurniturePolygon(p,sortedPolygon.Key)));
+                FurniturePolygons.AddRange(mergedPolys.Select(p => new FurniturePolygon(p,sortedPolygon.Key.Type) { RoomIndex = sortedPolygon.Key.RoomIndex }));
             }
         }
         
@@ -478,6 +481,8 @@ namespace Dorvomex.DrawingPlan
                     var centerLineCloset = closetLineSection.Offset(300);
                     ClosetsContents.Add(centerLineCloset);
                     ClosetsContents.AddRange(MakeHangers(centerLineCloset));
+                    // The rail and its hangers belong to the room holding the rail's midpoint.
+                    ClosetContentRoomIndices.AddRange(Enumerable.Repeat(Array.FindIndex(plan.Rooms, room => room.Boundary.Contains(centerLineCloset.Centroid())), ClosetsContents.Count - ClosetContentRoomIndices.Count));
                 }
             }
         }
@@ -619,7 +624,7 @@ namespace Dorvomex.DrawingPlan
                     // The drawn base uses the lower bound, and the Domain records the range of
                     // offsets between the two bounds.
                     FurnitureLines.Add(new LineFurnitureDrawing(furnitureLine.FurnitureType, resultLineLowerBound,
-                        new Domain(verticalTranslations.Min(), verticalTranslations.Max())));
+                        new Domain(verticalTranslations.Min(), verticalTranslations.Max())) { RoomIndex = Array.IndexOf(plan.Rooms, room) });
                 }
 
             }
@@ -697,6 +702,7 @@ namespace Dorvomex.DrawingPlan
                     furnitureObject.SnapToWall(room, room.Boundary, totalRotation);
                 }
             }
+            furnitureObject.RoomIndex = Array.IndexOf(plan.Rooms, room);
             FurniturePoints.Add(furnitureObject);
         }
 

@@ -53,6 +53,11 @@ namespace Dorvomex.DrawingPlan
         public BlockIdentifier Identifier { get; set; }
 
         /// <summary>
+        /// Index in plan.Rooms of the room the item was drawn for (the room a door belongs to).
+        /// </summary>
+        public int RoomIndex { get; set; }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="FurnitureObject"/> class.
         /// </summary>
         /// <param name="name">The name of the furniture type.</param>

@@ -6,11 +6,16 @@ namespace Dorvomex.FurniturePlacing;
 
 public static class FurniturePlacer
 {
-    public static void Compute(Plan plan)
+    public static void Compute(Plan plan) => Compute(plan, Enumerable.Range(0, plan.Rooms.Length));
+
+    /// <summary>
+    /// Replaces the options of the listed rooms only; the others keep theirs.
+    /// </summary>
+    public static void Compute(Plan plan, IEnumerable<int> roomIndices)
     {
         // Rooms with no entrance or an unimplemented function are skipped and keep their current
         // options.
-        for (int i = 0; i < plan.Rooms.Length; i++)
+        foreach (int i in roomIndices)
             if (plan.Rooms[i].Entrance != null && Furnish.implementedFurnishing.Contains(plan.Rooms[i].RoomFunction))
                 plan.Rooms[i].FurnitureDesigner.FurnitureOptions = PlaceFurniture(plan, i);
     }

@@ -3,7 +3,6 @@ using ClipperLib;
 using Geometry;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Dorvomex.DrawingMachines;
 using Dorvomex.Entities;
 using Dorvomex.Furnishing;
 using Dorvomex.Settings;
@@ -193,16 +192,16 @@ public sealed class ApiPlanCompletion
         try
         {
             int interior = Width(widths, "interior", .9), entrance = Width(widths, "entrance", 1), service = Width(widths, "service", .7);
-            Dorvomex.Settings.Furniture.doorWidths[FurnitureType.Door] = Dorvomex.Settings.Furniture.doorWidths[FurnitureType.DoorIn] = interior;
-            Dorvomex.Settings.Furniture.doorWidths[FurnitureType.DoorInLaundry] = Dorvomex.Settings.Furniture.doorWidths[FurnitureType.DoorLaundry] = service;
+            Dorvomex.Settings.Furniture.doorWidths[FurnitureType.Door] = Dorvomex.Settings.Furniture.doorWidths[FurnitureType.SlidingDoor] = interior;
+            Dorvomex.Settings.Furniture.doorWidths[FurnitureType.SmallDoor] = Dorvomex.Settings.Furniture.doorWidths[FurnitureType.MiniDoor] = service;
             // Outside doors are never made narrower than the stored width, only widened to the
             // interior width.
-            Dorvomex.Settings.Furniture.doorWidths[FurnitureType.DoorOut] = Math.Max(interior, previous[FurnitureType.DoorOut]);
-            Dorvomex.Settings.Furniture.doorWidths[FurnitureType.Entrance] = entrance;
+            Dorvomex.Settings.Furniture.doorWidths[FurnitureType.DoubleDoor] = Math.Max(interior, previous[FurnitureType.DoubleDoor]);
+            Dorvomex.Settings.Furniture.doorWidths[FurnitureType.DoorEntrance] = entrance;
             Dorvomex.Settings.Furniture.entranceDoorWidth = entrance;
             Dorvomex.Settings.Furniture.doorWidth = interior;
-            // Kitchen cutter width is the interior door width plus 1200000 units plus 210 mm.
-            Dorvomex.Settings.Furnish.widthDoorCutterKitchen = interior + 1200 * 1000 + GeometryUnits.Millimetres(210);
+            // Kitchen cutter width is the interior door width plus 1200 mm plus 210 mm.
+            Dorvomex.Settings.Furnish.widthDoorCutterKitchen = interior + GeometryUnits.Millimetres(1200) + GeometryUnits.Millimetres(210);
             JArray completed = new JArray();
             foreach (JToken candidate in candidates)
             {
@@ -221,8 +220,9 @@ public sealed class ApiPlanCompletion
                         ["apiEntrance"] = new JObject { ["maxShift"] = maximumMovement },
                     }));
                     // Furnishing output is stripped from every completed drawing before it is
-                    // returned.
-                    foreach (string property in new[] { "furnishingState", "furniture", "furniturePolygons", "closetLines", "closetLineRooms" })
+                    // returned, under the short names DrawingMapper writes: the furnishing state,
+                    // furniture, furniture polygons, closet lines, closet contents and their rooms.
+                    foreach (string property in new[] { "r", "furniture", "p", "c", "cc", "cr" })
                     {
                         value.Remove(property);
                     }

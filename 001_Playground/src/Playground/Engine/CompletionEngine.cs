@@ -208,9 +208,9 @@ public sealed class CompletionEngine
         var cp = option.Line.CPPoint(point);
         var area = plan.GetBoundaryForDoorGuiding(index, option.IndexConnectingRoom);
 
-        room.Entrance = new PlacePoint.DoorPoint(
+        room.Entrance = new Dorvomex.DoorPlacing.PlacePoint.DoorPoint(
             cp, area, CustomSettingsPresenter.CustomSettings.InwardFacingDoor(
-                room.RoomFunction), room.Entrance?.DoorType ?? FurnitureType.Doubledoor);
+                room.RoomFunction), room.Entrance?.DoorType ?? FurnitureType.DoubleDoor);
 
         room.UpdateBestDoorOptionIndex();
     }

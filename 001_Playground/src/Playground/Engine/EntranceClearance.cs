@@ -60,7 +60,7 @@ public static class EntranceClearance
         // Plain boolean clipping can leave arbitrarily small slivers.  This
         // fixed threshold ignores those artefacts whilst still detecting a real
         // intrusion.
-        const double areaTolerance=1000000;
+        const double areaTolerance=GeometryUnits.PerMillimetre*GeometryUnits.PerMillimetre;
         return!clearance.ClipDifference(room).Any(part=>Math.Abs(part.Area())>areaTolerance)&&!walls.Any(wall=>wall.ClipIntersection(clearance).Any(part=>Math.Abs(part.Area())>areaTolerance));
     }
 }

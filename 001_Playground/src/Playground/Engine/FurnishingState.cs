@@ -70,7 +70,7 @@ public static class FurnishingState
         };
         if (room is LivingRoom living)
         {
-            FurnitureLivingPlacing.LivingRepresentation representation = living.LivingRepresentation;
+            Dorvomex.FurniturePlacing.FurnitureLivingPlacing.LivingRepresentation representation = living.LivingRepresentation;
             saved["living"] = new JArray
             {
                 Points(representation.BoundaryWithNonRoomWalls.Points),

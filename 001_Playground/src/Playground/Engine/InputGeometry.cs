@@ -20,7 +20,7 @@ public sealed record InputGeometry(
         var box = new PFBoundingBox(boundary);
         double area = boundary.Area();
         // The area and span limits are compared in internal units, as given by GeometryUnits.
-        if (area > 2.5e+14 || area < 1e+13
+        if (area > 250 * GeometryUnits.PerSquareMetre || area < 10 * GeometryUnits.PerSquareMetre
             || box.DiffX() > GeometryUnits.Metres(19) || box.DiffY() > GeometryUnits.Metres(19))
             throw new ArgumentException("Unsupported plan dimensions.");
 

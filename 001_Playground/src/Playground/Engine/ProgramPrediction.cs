@@ -16,11 +16,11 @@ public static class ProgramPrediction
         var country = Enum.TryParse((string?)input["country"] ?? "OTHER",
             true, out Dorvomex.PlanLibrary.Meta.Country parsed)
             && Enum.IsDefined(typeof(Dorvomex.PlanLibrary.Meta.Country), parsed)
-            ? parsed : Dorvomex.PlanLibrary.Meta.Country.OTHER;
+            ? parsed : Dorvomex.PlanLibrary.Meta.Country.Other;
 
-        // Plans for UGANDA are predicted with KENYA's model.
-        if (country == Dorvomex.PlanLibrary.Meta.Country.UGANDA)
-            country = Dorvomex.PlanLibrary.Meta.Country.KENYA;
+        // Plans for Uganda are predicted with Kenya's model.
+        if (country == Dorvomex.PlanLibrary.Meta.Country.UG)
+            country = Dorvomex.PlanLibrary.Meta.Country.KE;
 
         var prediction = Planning.Generate.PredictProgram.Run(
             geometry.Boundary, geometry.Facades, geometry.Entrance, country);

@@ -35,7 +35,7 @@ public sealed class RetainedDoorPlacement
         // Falls back from the given door to the room's current entrance and then to the first
         // boundary point, so candidates are always ranked against some point.
         var preferred = original?.Point.ToIntPoint() ?? room.Entrance?.Point.ToIntPoint() ?? room.Boundary.Points[0];
-        var doorType = original?.DoorType ?? room.Entrance?.DoorType ?? FurnitureType.interiorDoorSingle;
+        var doorType = original?.DoorType ?? room.Entrance?.DoorType ?? FurnitureType.Door;
         var inwards = CustomSettingsPresenter.CustomSettings.InwardFacingDoor(room.RoomFunction);
         // Candidates on the option that reaches the previous connecting room come first, then
         // those nearest the preferred point.
@@ -161,7 +161,7 @@ public sealed class RetainedDoorPlacement
             for (int option = 0; option < designer.FurnitureOptions.Count; option++)
             {
                 designer.PreferredFurnitureOption = option;
-                var drawing = new Drawing(plan);
+                var drawing = new Dorvomex.DrawingPlan.Drawing(plan);
                 var polygons = drawing.FurniturePolygons.Where(item => item.RoomIndex == roomIndex).Select(item => item.Polygon).ToList();
                 foreach (var item in drawing.FurniturePoints.Where(item => item.RoomIndex == roomIndex && !Dorvomex.Settings.Furniture.doors.Contains(item.Name)))
                 {
@@ -183,7 +183,7 @@ public sealed class RetainedDoorPlacement
     }
 
     private static bool Intersects(IEnumerable<PFPolygon> furniture, IEnumerable<PFPolygon> clearances)
-        => furniture.Any(item => clearances.Any(clearance => item.ClipIntersection(clearance).Any(overlap => System.Math.Abs(overlap.Area()) > 1e6)));
+        => furniture.Any(item => clearances.Any(clearance => item.ClipIntersection(clearance).Any(overlap => System.Math.Abs(overlap.Area()) > GeometryUnits.PerMillimetre * GeometryUnits.PerMillimetre)));
 
     /// <summary>
     /// Monotone chain hull; collinear points are dropped because a zero cross product also removes

@@ -138,5 +138,13 @@ namespace Dorvomex.PlanLibrary.Meta
         /// Portugal (country choice of the plan window; added last so stored values keep their numbers)
         /// </summary>
         PT,
+        /// <summary>
+        /// Kenya (program prediction only; added last so stored values keep their numbers)
+        /// </summary>
+        KE,
+        /// <summary>
+        /// Uganda (program prediction only; added last so stored values keep their numbers)
+        /// </summary>
+        UG,
     }
 }
