@@ -12,5 +12,6 @@ namespace Utils
         PreviewPlan,
         CreateLibrary,
         FitRevitAsset,
-        F_BuildingMassing
+        F_BuildingMassing,
+        Variation
 }}

@@ -35,7 +35,7 @@ namespace JalneTix
                 TaskDialog.Show("Error", "Please save the file before fitting assets");
                 return Result.Cancelled;
             }
-            return FitCommands.RunFitCommand(commandData, commandShared, Utils.CommandType.RevitFit);
+            return FitCommands.RunFitCommand(commandData, commandShared, Utils.CommandType.FitRevitAsset);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace JalneTix
         /// </summary>
         public override Result CommandLogic(ExternalCommandData commandData, CommandShared commandShared)
         {
-            return FitCommands.RunFitCommand(commandData, commandShared, Utils.CommandType.PlanFit);
+            return FitCommands.RunFitCommand(commandData, commandShared, Utils.CommandType.Fit);
         }
     }
 }

@@ -13,7 +13,6 @@ using Dorvomex.DoorPlacing.PlacePoint;
 using Dorvomex.Entities;
 using Dorvomex.Settings;
 using Line = Autodesk.Revit.DB.Line;
-using Mesh = Dorvomex.DrawingPlan.Mesh;
 using Transform = Autodesk.Revit.DB.Transform;
 using XYZ = Autodesk.Revit.DB.XYZ;
 using Utils;
@@ -248,7 +247,7 @@ namespace JalneTix.Shared
                         // revitWallsBaked.
                         var entranceWall = docUtils.FindHostingWall(plan.Entrance.Point.ToIntPoint());
                         PlaceDoorInPlan(plan.Entrance.Point, plan.Rooms[plan.EntranceRoomIndex],
-                            new DoorPoint(plan.Entrance.Point, true, plan.Entrance.Mirrored, Dorvomex.Furnishing.FurnitureType.PF_ENTRANCE),
+                            new DoorPoint(plan.Entrance.Point, true, plan.Entrance.Mirrored, Dorvomex.Furnishing.FurnitureType.DoorEntrance),
                             exteriorDoorSymbol, entranceWall);
 
                     }
@@ -258,10 +257,10 @@ namespace JalneTix.Shared
                     var knownRoom = plan.Rooms[i];
                     if (knownRoom.Entrance != null)
                     {
-                        // Doors of type PF_Entrance use the selected interior symbol. Every other
+                        // Doors of type Door use the selected interior symbol. Every other
                         // type needs a loaded family named "PF_" plus the type, otherwise First
                         // throws.
-                        if (knownRoom.Entrance.DoorType == Dorvomex.Furnishing.FurnitureType.PF_Entrance)
+                        if (knownRoom.Entrance.DoorType == Dorvomex.Furnishing.FurnitureType.Door)
                         {
                             var doorId = PlaceDoorInPlan(knownRoom.Entrance.Point, knownRoom, knownRoom.Entrance,
                                 interiorDoorSymbol, revitWallsBaked);

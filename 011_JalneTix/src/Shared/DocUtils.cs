@@ -8,7 +8,6 @@ using ClipperLib;
 using PluginUtils;
 using PluginUtils.ErrorLogging;
 using Geometry;
-using Dorvomex.Diagnostics;
 
 namespace JalneTix.Shared
 {
@@ -323,10 +322,12 @@ namespace JalneTix.Shared
             return Tuple.Create(levelAbove != null, levelAbove);
         }
 
-        internal Dictionary<string, FamilySymbol> LoadFurnitureFamilies(bool showLoadingBar,
+        internal Dictionary<string, FamilySymbol> LoadFurnitureFamilies(bool showLoadingBar = true,
             IEnumerable<string> subset = null)
         {
-            var loadingBar = new LoadingBarForm();
+            // The bar (WinForms) is made only when it is shown, in a method of its own, so a load
+            // without it touches no WinForms type.
+            Action closeLoadingBar = () => { };
 
             var assetsPath = Utilities.GetAssetsPath() + "/Families/";
             var furnitureLibrary = new Dictionary<string, FamilySymbol>();
@@ -336,17 +337,21 @@ namespace JalneTix.Shared
             // The loading bar is shown only when more than two of the requested families are not
             // yet in the document.
             if (familiesToLoad.Count(file => filteredElementCollector.FirstOrDefault(e => e.Name.Equals(FurnitureFamilyPathToName(file))) as Family == null) > 2 && showLoadingBar)
-            {
-                loadingBar.Show();
-                loadingBar.Refresh();
-            }
+                closeLoadingBar = ShowLoadingBar();
 
             foreach (var filePath in familiesToLoad)
                 LoadFamilyFromFile(furnitureLibrary, filteredElementCollector, filePath);
 
-            // Close is reached even if the bar was never shown.
-            loadingBar.Close();
+            closeLoadingBar();
             return furnitureLibrary;
+        }
+
+        private static Action ShowLoadingBar()
+        {
+            var loadingBar = new LoadingBarForm();
+            loadingBar.Show();
+            loadingBar.Refresh();
+            return loadingBar.Close;
         }
 
         private void LoadFamilyFromFile(IDictionary<string, FamilySymbol> furnitureLibrary,

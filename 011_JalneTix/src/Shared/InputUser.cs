@@ -4,11 +4,9 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using Geometry;
-using Geometry.Fast;
+using ClipperLib;
 using Geometry.Float;
 using JalneTix.Shared.Filters;
-using JalneTix.Shared.Preferences;
-using JalneTix.Shared.Utils;
 using RevitRhino;
 using Utils;
 using WPF.InputFeedback;
@@ -155,7 +153,7 @@ public abstract class InputUser
     {
         if (GetPreferences.GetPolygonMode == GetPolygonMode.Room)
             return AskForPolygonByRoom("Please select a room representing the boundary of the plan", true, byCenterLines, out ok);
-        else if (GetPreferences.GetPolygonMode == GetPolygonMode.ModelLines)
+        else if (GetPreferences.GetPolygonMode == GetPolygonMode.ModelLine)
             return AskForPolygonByModelLines("Please select model lines representing the boundary of the plan", out ok);
         else
             return AskForPolygonByPoint("Please select a point surrounded by walls", out ok);
@@ -196,7 +194,7 @@ public abstract class InputUser
         var boundary = boundaries[0];
         // Only the first joined chain is used; if it does not close back on its start the lines do
         // not form a boundary and the result is rejected.
-        if (!boundary.Points.First().SamePoint(boundary.Points.Last()))
+        if (!Geo.SamePoint(boundary.Points.First(), boundary.Points.Last()))
         {
             ok = false;
             return null;
@@ -321,7 +319,7 @@ public abstract class InputUser
             DocUtils.CastToType<ModelArc>(reference, out var entrance);
             SetEntrance(entrance);
         }
-        else if (GetPreferences.GetEntranceMode == Shared.Preferences.GetEntranceMode.Point)
+        else if (GetPreferences.GetEntranceMode == GetEntranceMode.Point)
             AskForEntranceByPoint(inferToLine);
     }
 

@@ -3,7 +3,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using Dorvomex.Settings;
 using Utils;
-using Utils.POCO;
 using ClipperLib;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +32,7 @@ namespace JalneTix.Shared
                 return new List<ElementId>();
             }
             var loadedRevitLinks = DocUtils.GetLoadedRevitLinks(uiApp);
-            char directorySeparator = IO.directorySeparator;
+            string directorySeparator = IO.directorySeparator;
             string pathToRevitFileAsset = CustomSettingsPresenter.CustomSettings.FolderPathRevitLibrary + directorySeparator + asset.relativeFilePath;
             // An asset file that is already linked cannot be opened for copying at the same time,
             // so baking stops here and the user has to remove the link first.
@@ -177,7 +176,7 @@ namespace JalneTix.Shared
         /// </summary>
         private static ICollection<ElementId> LinkFileOperation(UIApplication uiApp, Asset asset, Transform transform, double verticalMovement, Document doc)
         {
-            char directorySeparator = IO.directorySeparator;
+            string directorySeparator = IO.directorySeparator;
             string pathToRevitFileAsset = CustomSettingsPresenter.CustomSettings.FolderPathRevitLibrary + directorySeparator + asset.relativeFilePath;
             var loadedLinks = GetRevitLinkTypesOfPath(uiApp, pathToRevitFileAsset);
             ElementId revitLinkTypeId;

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using Utils.POCO;
 using ClipperLib;
 using Geometry;
 using Utils;
 using Autodesk.Revit.DB;
-using Utils.Density2;
 using Dorvomex.Furnishing;
 using Dorvomex.Settings;
 using System.IO;
@@ -173,10 +171,10 @@ namespace JalneTix.Shared
 
         static void SetInteriorDoorWithPFDoor(DocUtils docUtils)
         {
-            // Looks for the door named "PF_" followed by the PFDoor value; this gives -1 if the
+            // Looks for the door named "PF_" followed by the Door value; this gives -1 if the
             // model has no such door.
             CustomSettingsPresenter.CustomSettings.SelectedInteriorDoorIndex = Common.FindIndex(docUtils.DoorNamesWithTorbeFenFamilies()
-                .Select(d => d.Item1), (name) => name.Equals("PF_" + FurnitureType.PFDoor.ToString()));
+                .Select(d => d.Item1), (name) => name.Equals("PF_" + FurnitureType.Door.ToString()));
         }
 
         public static void PrepareSettings(InputUser inputUser, DocUtils docUtils)

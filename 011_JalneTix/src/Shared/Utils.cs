@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
-using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using ClipperLib;
@@ -76,9 +75,9 @@ namespace JalneTix.Shared
 
 		static internal IntPtr GetHandle()
 		{
-			// FirstOrDefault returns null when no process named "Revit" is running, so reading
-			// MainWindowHandle would then throw.
-			return Process.GetProcessesByName("Revit").FirstOrDefault().MainWindowHandle;
+			// FirstOrDefault returns null when no process named "Revit" is running; the handle is
+			// then zero, which LicenseUtils takes as no owner window.
+			return Process.GetProcessesByName("Revit").FirstOrDefault()?.MainWindowHandle ?? IntPtr.Zero;
 		}
 
 		public static string FullName(this FamilySymbol familySymbol)
@@ -102,7 +101,7 @@ namespace JalneTix.Shared
 			return (element.Location as LocationPoint).Point;
 		}
 
-		public static IntPoint XYZToIntPoint(XYZ p)
+		public static IntPoint XYZToIntPoint(this XYZ p)
 		{
 			// Feet are rounded to whole millimetres; Z is dropped, so the result is a plan
 			// position.
@@ -156,7 +155,18 @@ namespace JalneTix.Shared
 			// the category id.
 			return element.Category.Id.Value == (long)category;
 		}
-		internal static IEnumerable<T> CastToType<T>(IEnumerable<Element> elements)
+		internal static bool To<T>(this Element element, out T cast)
+		{
+			if (element is T t)
+			{
+				cast = t;
+				return true;
+			}
+			cast = default;
+			return false;
+		}
+
+		internal static IEnumerable<T> CastToType<T>(this IEnumerable<Element> elements)
 		{
 			foreach (var element in elements)
 			{
@@ -207,7 +217,7 @@ namespace JalneTix.Shared
 			return ret;
 		}
 
-		internal static IEnumerable<PFLine> ModelLinesToLines(IEnumerable<ModelLine> mls)
+		internal static IEnumerable<PFLine> ModelLinesToLines(this IEnumerable<ModelLine> mls)
 		{
 			foreach (var ml in mls)
 			{
@@ -262,7 +272,7 @@ namespace JalneTix.Shared
 			return (wall.Location as LocationCurve).Curve;
 		}
 
-		internal static List<Tuple<string, int>> ToReadableList(List<IFullName> families)
+		internal static List<Tuple<string, int>> ToReadableList(this List<IFullName> families)
 		{
 			return families.Select(f => f.ToTuple()).ToList();
 		}
@@ -430,6 +440,15 @@ namespace JalneTix.Shared
 				}
 				settings.FolderPathRevitLibrary = plugin_library_path;
             }
+		}
+
+		/// <summary>
+		/// The asset library in the library folder of the settings (an empty library when the file
+		/// is missing or unreadable).
+		/// </summary>
+		internal static Dorvomex.RevitAsset.Asset.Library LoadRevitAssetLibrary(CustomSettings settings)
+		{
+			return uNS.IO.DeserializedObjectFromFilePath<Dorvomex.RevitAsset.Asset.Library>(settings.FolderPathRevitLibrary + uNS.IO.directorySeparator + defaultRevitAssetLibraryName, true);
 		}
 
 		/// <summary>

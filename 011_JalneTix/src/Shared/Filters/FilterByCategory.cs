@@ -20,6 +20,14 @@ namespace JalneTix.Shared.Filters
         }
 
         /// <summary>
+        /// Accepts an element of any of the stored categories.
+        /// </summary>
+        public bool AllowElement(Element elem)
+        {
+            return categories.Any(c => elem.IsOf(c));
+        }
+
+        /// <summary>
         /// Accepts every reference, so the stored categories do not limit selection here.
         /// </summary>
         public bool AllowReference(Reference reference, XYZ position)

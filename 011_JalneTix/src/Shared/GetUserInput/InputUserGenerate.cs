@@ -1,11 +1,8 @@
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.UI;
-using JalneTix.Shared.Geometry;
-using JalneTix.Views;
-using JalneTix.Shared.Utils;
+using Geometry;
 
 namespace JalneTix.Shared.GetUserInput
 {
