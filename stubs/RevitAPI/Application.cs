@@ -25,7 +25,6 @@ namespace Autodesk.Revit.ApplicationServices
     {
         English_USA,
         English_GB,
-        German,
     }
 
     /// <summary>The running Revit: its UI language, version ("2025") and open documents (set by the host).</summary>

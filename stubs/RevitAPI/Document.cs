@@ -190,7 +190,7 @@ namespace Autodesk.Revit.DB
             return status = TransactionStatus.Committed;
         }
 
-        public TransactionStatus RollBack()
+        private TransactionStatus RollBack()
         {
             EnsureStarted();
             document.Restore(snapshot);

@@ -189,20 +189,11 @@ namespace Autodesk.Revit.DB
         internal ElementId HostId;
 
         public FamilySymbol Symbol => Document?.GetElement(TypeId) as FamilySymbol;
-        public bool FacingFlipped { get; private set; }
-        public bool HandFlipped { get; private set; }
+        /// <summary>Turns the door's facing; the stand-in keeps no record of it.</summary>
+        public bool flipFacing() => true;
 
-        public bool flipFacing()
-        {
-            FacingFlipped = !FacingFlipped;
-            return true;
-        }
-
-        public bool flipHand()
-        {
-            HandFlipped = !HandFlipped;
-            return true;
-        }
+        /// <summary>Turns the door's hand; the stand-in keeps no record of it.</summary>
+        public bool flipHand() => true;
     }
 
     public class HostObject : Element

@@ -262,7 +262,6 @@ namespace Autodesk.Revit.UI.Selection
     {
         private readonly Document document;
         private readonly Queue<object> picks = new Queue<object>();
-        private ICollection<ElementId> selected = new List<ElementId>();
 
         internal Selection(Document document)
         {
@@ -302,12 +301,10 @@ namespace Autodesk.Revit.UI.Selection
         public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
             => Next<List<Reference>>().Where(r => Allowed(selectionFilter, r)).ToList();
 
+        /// <summary>Selects the elements (nothing shows a selection here); null throws, as in Revit.</summary>
         public void SetElementIds(ICollection<ElementId> elementIds)
         {
             ArgumentNullException.ThrowIfNull(elementIds);
-            selected = elementIds.ToList();
         }
-
-        public ICollection<ElementId> GetElementIds() => selected.ToList();
     }
 }

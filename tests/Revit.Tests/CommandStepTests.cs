@@ -120,6 +120,27 @@ public class CommandStepTests
     }
 
     [Fact]
+    public void RepickTheFitWindowAsksForReplacesFacadeOrEntrance()
+    {
+        var uiApp = Project();
+        var input = PickedInput(uiApp);
+        var selection = uiApp.ActiveUIDocument.Selection;
+        var topWall = Elements<Wall>(uiApp.ActiveUIDocument.Document).Single(w => w.ToCurve().GetEndPoint(0).Y * MmInFeet > 8000 && w.ToCurve().GetEndPoint(1).Y * MmInFeet > 8000);
+
+        // Facade from picked walls (through the wall filter): the top wall's boundary edge.
+        selection.AddPicks(topWall);
+        input.RepickInput(new WPF.InputFeedback.InputFeedback(InputGeometryType.Multis, InputEntityType.Facade));
+        Assert.All(Assert.Single(input.Facade).Points, p => Assert.Equal(8000, p.Y));
+
+        // Entrance by a point: its closest point on the boundary, in the input's frame; no entrance line.
+        selection.AddPick(Mm(2500, 4000));
+        input.RepickInput(new WPF.InputFeedback.InputFeedback(InputGeometryType.Point, InputEntityType.Entrance));
+        var entrance = Assert.Single(input.EntrancePoints);
+        Assert.Equal((0L, 3000L), (entrance.X, entrance.Y));
+        Assert.Empty(input.EntranceLines);
+    }
+
+    [Fact]
     public void DocumentWithoutDoorFamiliesOrAPickOutsideAnyRoomStopsTheFit()
     {
         var bare = Project(withDoors: false);
