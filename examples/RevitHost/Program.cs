@@ -57,4 +57,5 @@ foreach (var button in buttons)
         Console.WriteLine($"  logged error raised {File.ReadLines(log).First(l => l.TrimStart().StartsWith("at ")).Trim()}");
     File.Delete(log);
 }
-Console.WriteLine($"\nFiles in the add-in's app data: {string.Join(", ", Directory.GetFiles(Path.Combine(appData, "TorbeFen")).Select(Path.GetFileName))}");
+var files = Directory.GetFiles(Path.Combine(appData, "TorbeFen")).Select(Path.GetFileName).ToList();
+Console.WriteLine($"\nFiles left in the add-in's app data (no licence): {(files.Count == 0 ? "none" : string.Join(", ", files))}");
