@@ -56,9 +56,9 @@ namespace Rhino.Geometry
 
     public struct Plane
     {
-        public Point3d Origin { get; internal set; }
-        public Vector3d XAxis { get; internal set; }
-        public Vector3d YAxis { get; internal set; }
+        internal Point3d Origin { get; set; }
+        internal Vector3d XAxis { get; set; }
+        internal Vector3d YAxis { get; set; }
 
         public static Plane WorldXY => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.XAxis, YAxis = Vector3d.YAxis };
 
@@ -138,15 +138,6 @@ namespace Rhino.Geometry
             };
         }
 
-        public static Point3d operator *(Transform t, Point3d p)
-        {
-            double w = t.M30 * p.X + t.M31 * p.Y + t.M32 * p.Z + t.M33;
-            return new Point3d(
-                (t.M00 * p.X + t.M01 * p.Y + t.M02 * p.Z + t.M03) / w,
-                (t.M10 * p.X + t.M11 * p.Y + t.M12 * p.Z + t.M13) / w,
-                (t.M20 * p.X + t.M21 * p.Y + t.M22 * p.Z + t.M23) / w);
-        }
-
         public override string ToString()
         {
             var t = this;
@@ -167,7 +158,7 @@ namespace Rhino.Geometry
             Location = location;
         }
 
-        public Point3d Location { get; set; }
+        public Point3d Location { get; }
 
         public override ObjectType ObjectType => ObjectType.Point;
 

@@ -38,12 +38,6 @@ namespace Grasshopper.Host
             return this;
         }
 
-        public HostSolve SetInputList(int index, IEnumerable values)
-        {
-            inputs[index] = values.Cast<object>().ToList();
-            return this;
-        }
-
         /// <summary>
         /// Clears messages and outputs, then runs SolveInstance once. As in Grasshopper, a required
         /// input with no data stops the run with a warning; returns whether SolveInstance ran.

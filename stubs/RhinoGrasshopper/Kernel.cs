@@ -17,36 +17,25 @@ namespace Grasshopper.Kernel
 
     public enum GH_RuntimeMessageLevel
     {
-        Remark,
         Warning,
         Error,
     }
 
     public enum GH_Conversion
     {
-        Primary,
-        Secondary,
         Both,
     }
 
     /// <summary>One registered input or output of a component.</summary>
     public interface IGH_Param
     {
-        string Name { get; }
         string NickName { get; }
-        string Description { get; }
-        string TypeName { get; }
-        GH_ParamAccess Access { get; }
         bool Optional { get; set; }
     }
 
     internal class GH_Param : IGH_Param
     {
-        public string Name { get; set; }
         public string NickName { get; set; }
-        public string Description { get; set; }
-        public string TypeName { get; set; }
-        public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
     }
 
@@ -65,17 +54,17 @@ namespace Grasshopper.Kernel
             this.target = target;
         }
 
-        int Add(string typeName, string name, string nickname, string description, GH_ParamAccess access)
+        int Add(string nickname)
         {
-            target.Add(new GH_Param { TypeName = typeName, Name = name, NickName = nickname, Description = description, Access = access });
+            target.Add(new GH_Param { NickName = nickname });
             return target.Count - 1;
         }
 
-        public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Text", name, nickname, description, access);
-        public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Number", name, nickname, description, access);
-        public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Generic", name, nickname, description, access);
-        public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Geometry", name, nickname, description, access);
-        public int AddTransformParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Transform", name, nickname, description, access);
+        public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname);
+        public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname);
+        public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname);
+        public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname);
+        public int AddTransformParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(nickname);
     }
 
     public class GH_InputParamManager : GH_ParamManager
@@ -106,7 +95,6 @@ namespace Grasshopper.Kernel
         {
             Name = name;
             NickName = nickname;
-            Description = description;
             Category = category;
             SubCategory = subCategory;
             Params = new GH_ComponentParamServer();
@@ -116,7 +104,6 @@ namespace Grasshopper.Kernel
 
         public string Name { get; }
         public string NickName { get; }
-        public string Description { get; }
         public string Category { get; }
         public string SubCategory { get; }
         public GH_ComponentParamServer Params { get; }
@@ -157,8 +144,6 @@ namespace Grasshopper.Kernel
 
     public static class GH_Convert
     {
-        static bool Secondary(GH_Conversion c) => c != GH_Conversion.Primary;
-
         /// <summary>The geometry inside a goo or the object itself; null when it holds none.</summary>
         public static GeometryBase ToGeometryBase(object data)
         {
@@ -189,13 +174,13 @@ namespace Grasshopper.Kernel
             {
                 case double d: target = new GH_Number(d); return true;
                 case GH_Number n: target = new GH_Number(n.Value); return true;
-                case int i when Secondary(conversion_level): target = new GH_Number(i); return true;
-                case GH_Integer i when Secondary(conversion_level): target = new GH_Number(i.Value); return true;
+                case int i: target = new GH_Number(i); return true;
+                case GH_Integer i: target = new GH_Number(i.Value); return true;
                 default: return false;
             }
         }
 
-        /// <summary>Integers convert as they are; with secondary conversion, numbers are rounded.</summary>
+        /// <summary>Integers convert as they are; numbers are rounded.</summary>
         public static bool ToInt32(object data, out int destination, GH_Conversion conversion_level)
         {
             destination = 0;
@@ -203,8 +188,8 @@ namespace Grasshopper.Kernel
             {
                 case int i: destination = i; return true;
                 case GH_Integer i: destination = i.Value; return true;
-                case double d when Secondary(conversion_level): destination = (int)Math.Round(d); return true;
-                case GH_Number n when Secondary(conversion_level): destination = (int)Math.Round(n.Value); return true;
+                case double d: destination = (int)Math.Round(d); return true;
+                case GH_Number n: destination = (int)Math.Round(n.Value); return true;
                 default: return false;
             }
         }

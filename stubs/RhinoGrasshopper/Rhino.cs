@@ -9,9 +9,7 @@ namespace Rhino
 {
     public enum UnitSystem
     {
-        None = 0,
         Millimeters = 2,
-        Centimeters = 3,
         Meters = 4,
     }
 
@@ -31,7 +29,6 @@ namespace Rhino
             switch (units)
             {
                 case UnitSystem.Millimeters: return 0.001;
-                case UnitSystem.Centimeters: return 0.01;
                 case UnitSystem.Meters: return 1.0;
                 default: return 1.0;
             }
@@ -46,9 +43,9 @@ namespace Rhino
         /// <summary>The open document, or null; set by the host.</summary>
         public static RhinoDoc ActiveDoc { get; set; }
 
-        public double ModelAbsoluteTolerance { get; set; } = 0.001;
+        public double ModelAbsoluteTolerance { get; } = 0.001;
 
-        public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Meters;
+        public UnitSystem ModelUnitSystem { get; } = UnitSystem.Meters;
 
         public Rhino.DocObjects.Tables.InstanceDefinitionTable InstanceDefinitions { get; } = new Rhino.DocObjects.Tables.InstanceDefinitionTable();
     }
@@ -71,7 +68,7 @@ namespace Rhino.DocObjects.Tables
         {
             if (string.IsNullOrWhiteSpace(name) || Find(name) != null)
                 return -1;
-            definitions.Add(new InstanceDefinition(name, basePoint, geometry.ToList()));
+            definitions.Add(new InstanceDefinition(name));
             return definitions.Count - 1;
         }
     }
@@ -81,24 +78,16 @@ namespace Rhino.DocObjects
 {
     public class InstanceDefinition
     {
-        internal InstanceDefinition(string name, Point3d basePoint, List<GeometryBase> geometry)
+        internal InstanceDefinition(string name)
         {
             Name = name;
-            BasePoint = basePoint;
-            Geometry = geometry;
         }
 
         public string Name { get; }
-
-        /// <summary>The point of the definition that an instance's transform moves.</summary>
-        public Point3d BasePoint { get; }
-
-        public IReadOnlyList<GeometryBase> Geometry { get; }
     }
 
     public enum ObjectType
     {
-        None = 0,
         Point = 1,
         Curve = 4,
     }

@@ -22,7 +22,7 @@ namespace Grasshopper.Kernel.Types
             Value = value;
         }
 
-        public T Value { get; set; }
+        public T Value { get; }
 
         public override string ToString() => Value?.ToString() ?? "<null>";
     }
@@ -35,8 +35,6 @@ namespace Grasshopper.Kernel.Types
 
     public class GH_Integer : GH_Goo<int>
     {
-        public GH_Integer() { }
-        public GH_Integer(int value) : base(value) { }
     }
 
     public class GH_Point : GH_Goo<Point3d>, IGH_GeometricGoo
@@ -47,7 +45,6 @@ namespace Grasshopper.Kernel.Types
 
     public class GH_Curve : GH_Goo<Curve>, IGH_GeometricGoo
     {
-        public GH_Curve() { }
         public GH_Curve(Curve value) : base(value) { }
     }
 }
