@@ -47,6 +47,18 @@ public class EngineTests
     }
 
     [Fact]
+    public void SavedStateWithContextBeyondTheCoordinateLimitIsRefused()
+    {
+        var dispatcher = new EngineDispatcher();
+        string request = """ "candidate":{"rooms":""" + Rooms + """},"input":""" + Outline + ""","settings":{}""";
+        var state = (JObject)Execute(dispatcher, "{" + request + "}")["r"];
+        // 150 m lies past the 100 m every coordinate is held to.
+        state["context"]["rooms"][0]["polygon"][2] = new JArray(150000, 4000);
+        var error = Assert.Throws<ArgumentException>(() => Execute(dispatcher, "{" + request + ""","furnishingState":""" + state + ""","affectedRooms":[0]}"""));
+        Assert.StartsWith("Invalid saved furnishing state.", error.Message);
+    }
+
+    [Fact]
     public void CompleteApiUsesTheRequestDoorWidthsAndStripsFurnishing()
     {
         var completed = Execute(new EngineDispatcher(), """{"id":3,"action":"completeApi","candidates":[{"seed":5,"rooms":""" + Rooms + """}],"input":""" + Outline

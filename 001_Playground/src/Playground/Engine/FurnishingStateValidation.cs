@@ -179,10 +179,11 @@ public static class FurnishingStateValidation
         var point = Array(value, 2, 2);
         foreach (JToken coordinate in point)
         {
-            // Internal-unit coordinates must be integers within plus or minus 100,000,000; other
-            // coordinates are any finite number and are then checked by InputGeometry.Point.
+            // Internal-unit coordinates must be integers within plus or minus 100 m, the limit
+            // InputGeometry.Point puts on metres; other coordinates are any finite number and are
+            // then checked by InputGeometry.Point.
             if (internalUnits)
-                Integer(coordinate, minimum: -100000000, maximum: 100000000);
+                Integer(coordinate, minimum: -(int)Geometry.GeometryUnits.Metres(100), maximum: (int)Geometry.GeometryUnits.Metres(100));
             else
                 Number(coordinate);
         }
