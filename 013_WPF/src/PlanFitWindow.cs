@@ -21,6 +21,7 @@ namespace WPF
             Model.PlanModel.FindPlans();
             SetCommandTypeBindingProperties(commandType);
             InitAll(commandType);
+            DrawAll();
         }
 
         protected override void DrawAll()
