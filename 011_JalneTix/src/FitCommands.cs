@@ -48,7 +48,8 @@ namespace JalneTix
 
         /// <summary>
         /// Opens the fit window until it closes without asking for a repick; returns the chosen plan
-        /// turned back onto the input, or null when none was accepted.
+        /// turned back onto the input, or null when none was accepted (the asset fit's OK sets Bake
+        /// even when it found no asset).
         /// </summary>
         private static Plan ChoosePlan(InputUser input, Utils.CommandType commandType, Library assetLibrary)
         {
@@ -59,7 +60,7 @@ namespace JalneTix
                 new WindowInteropHelper(window).Owner = Shared.Utils.GetHandle();
                 window.ShowDialog();
                 if (window.InputFeedBack == null)
-                    return window.Bake ? window.Model.PlanModel.GetRotatedPlan() : null;
+                    return window.Bake && window.Model.PlanModel.plan != null ? window.Model.PlanModel.GetRotatedPlan() : null;
                 input.RepickInput(window.InputFeedBack);
                 SettingUtils.PrepareSettings(input, input.DocUtils);
             }

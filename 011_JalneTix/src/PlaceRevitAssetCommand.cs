@@ -59,8 +59,6 @@ namespace JalneTix
          if (CustomSettingsPresenter.CustomSettings.LinkAssetInFutureProject)
          {
             placedAssets = bakery.Link(commandShared.uiApp, asset, translation, verticalMovement);
-            commandData.Application.ActiveUIDocument.Selection.SetElementIds(placedAssets);
-            commandData.Application.ActiveUIDocument.RefreshActiveView();
          }
          else
          {
@@ -70,17 +68,15 @@ namespace JalneTix
             Transform otherTranslation = Transform.CreateTranslation(new XYZ(partial.X, partial.Y, verticalMovement));
             placedAssets = bakery.Bake(commandShared.uiApp, asset, otherTranslation);
             commandData.Application.ActiveUIDocument.ActiveView = activeView;
-            commandData.Application.ActiveUIDocument.Selection.SetElementIds(placedAssets);
-            commandData.Application.ActiveUIDocument.RefreshActiveView();
          }
 
-         // Both branches run before this check, so selecting and refreshing have already been
-         // attempted with the returned collection.
          if (placedAssets == null)
          {
             TaskDialog.Show("Oops", "Couldn't add asset to Revit file");
             return Result.Cancelled;
          }
+         commandData.Application.ActiveUIDocument.Selection.SetElementIds(placedAssets);
+         commandData.Application.ActiveUIDocument.RefreshActiveView();
 
          // Numeric PostableCommand value; the posted command runs after this command returns.
          const int commandId = 33127;
