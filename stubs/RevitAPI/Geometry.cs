@@ -163,14 +163,6 @@ namespace Autodesk.Revit.DB
         public int Top { get; }
         public int Right { get; }
         public int Bottom { get; }
-
-        public Rectangle(int left, int top, int right, int bottom)
-        {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
-        }
     }
 
     public class Mesh

@@ -203,12 +203,6 @@ namespace Autodesk.Revit.DB.Architecture
 {
     public class Room : SpatialElement
     {
-        /// <summary>Stand-in set-up: a room bounded by one closed loop of curves.</summary>
-        public Room(IEnumerable<Curve> boundary)
-        {
-            Loops.Add(boundary.ToList());
-        }
-
         internal Room()
         {
         }

@@ -98,34 +98,24 @@ namespace Autodesk.Revit.UI
             set => Document.ActiveView = value;
         }
 
-        /// <summary>Stand-in set-up: the views open on screen.</summary>
-        public List<UIView> OpenUIViews { get; } = new List<UIView>();
-
-        public IList<UIView> GetOpenUIViews() => OpenUIViews.ToList();
+        /// <summary>No view window is open on screen here.</summary>
+        public IList<UIView> GetOpenUIViews() => new List<UIView>();
 
         public void RefreshActiveView()
         {
         }
     }
 
-    /// <summary>A view window on screen: its rectangle in pixels and the model corners it shows.</summary>
+    /// <summary>A view window on screen (none is open here).</summary>
     public class UIView
     {
-        private readonly Rectangle windowRectangle;
-        private readonly XYZ lowerLeft, upperRight;
-
-        /// <summary>Stand-in set-up.</summary>
-        public UIView(ElementId viewId, Rectangle windowRectangle, XYZ lowerLeft, XYZ upperRight)
+        private UIView()
         {
-            ViewId = viewId;
-            this.windowRectangle = windowRectangle;
-            this.lowerLeft = lowerLeft;
-            this.upperRight = upperRight;
         }
 
         public ElementId ViewId { get; }
-        public Rectangle GetWindowRectangle() => windowRectangle;
-        public IList<XYZ> GetZoomCorners() => new List<XYZ> { lowerLeft, upperRight };
+        public Rectangle GetWindowRectangle() => null;
+        public IList<XYZ> GetZoomCorners() => new List<XYZ>();
     }
 
     public enum PostableCommand
@@ -270,9 +260,6 @@ namespace Autodesk.Revit.UI.Selection
 
         /// <summary>Stand-in set-up: the next PickPoint gives this point.</summary>
         public void AddPick(XYZ point) => picks.Enqueue(point);
-
-        /// <summary>Stand-in set-up: the next PickObject gives this element.</summary>
-        public void AddPick(Element element) => picks.Enqueue(new Reference(element));
 
         /// <summary>Stand-in set-up: the next PickObjects gives these elements.</summary>
         public void AddPicks(params Element[] elements) => picks.Enqueue(elements.Select(e => new Reference(e)).ToList());
