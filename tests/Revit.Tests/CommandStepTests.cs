@@ -165,7 +165,8 @@ public class CommandStepTests
         var input = PickedInput(uiApp);
         // What the fit window does before its OK: PlanModelFit's fit of the plan library in Assets,
         // with the models PlanModel points at, the first plan turned back onto the input
-        // (GetRotatedPlan) and drawn.
+        // (GetRotatedPlan) and drawn; furnished here by FurniturePlacer, since the library plan's own
+        // furniture set is empty (in the window a room click adds furniture options).
         HP.modelDirectory = Utilities.GetModelsPath();
         var findPlans = new Planning.FindPlans(input.Boundary, input.EntrancePoints, input.EntranceLines, input.Facade,
             Utilities.GetAssetsPath(), input.Boundary.ToPolygon2D());
