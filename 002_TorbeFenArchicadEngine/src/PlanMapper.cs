@@ -196,7 +196,7 @@ public static class PlanMapper
     }
 
     /// <summary>
-    /// Closet highlights get the closet height; every other run type gets the kitchen height. Both
+    /// Closet runs get the closet height; every other run type gets the kitchen height. Both
     /// settings are in millimetres.
     /// </summary>
     private static double GetRunFurnitureHeight(Dorvomex.Furnishing.FurnitureType type)
