@@ -26,13 +26,13 @@ Console.WriteLine("App data (licence, settings): " + appData);
 
 // A plan made by the project's own code, as the plug-in's (missing) fit and furnish components
 // would: the library in Assets/ fitted into a 10 m x 8 m zone (facade along the bottom, entrance in
-// the top wall), furnished by the models in Assets/Models, drawn, then taken by the plug-in's Fit
+// the top wall) with the library plans' own furniture (doors placed by the models in Assets/Models), drawn, then taken by the plug-in's Fit
 // into its plan type in the units of the Rhino document (meters).
 HP.modelDirectory = AssetPaths.GetModelsPath();
 var zone = new PFPolygon(new[] { new IntPoint(0, 0), new IntPoint(10000, 0), new IntPoint(10000, 8000), new IntPoint(0, 8000) });
 var result = new Planning.FindPlans(zone, new[] { new PFPoint(5000, 8000) }, new PFLine[0],
     new[] { new PFPolyline(new[] { new IntPoint(0, 0), new IntPoint(10000, 0) }) }, AssetPaths.GetAssetsPath(), zone.ToPolygon2D()).Compute();
-result.Plans.ForEach(p => { Dorvomex.FurniturePlacing.FurniturePlacer.Compute(p); p.MakeDrawing(); });
+result.Plans.ForEach(p => p.MakeDrawing());
 Console.WriteLine($"Fit: {result.Feedback}, {result.Plans.Count} plan(s); the first has rooms {string.Join(", ", result.Plans[0].Rooms.Select(r => r.RoomFunction))} and {result.Plans[0].Drawing.FurniturePoints.Count} doors and furniture items");
 RhinoDoc.ActiveDoc = new RhinoDoc();
 var boundary = new GH_Structure<GH_Curve>();

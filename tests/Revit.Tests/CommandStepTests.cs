@@ -165,14 +165,12 @@ public class CommandStepTests
         var input = PickedInput(uiApp);
         // What the fit window does before its OK: PlanModelFit's fit of the plan library in Assets,
         // with the models PlanModel points at, the first plan turned back onto the input
-        // (GetRotatedPlan) and drawn; furnished here by FurniturePlacer, since the library plan's own
-        // furniture set is empty (in the window a room click adds furniture options).
+        // (GetRotatedPlan) and drawn with the library plan's own furniture.
         HP.modelDirectory = Utilities.GetModelsPath();
         var findPlans = new Planning.FindPlans(input.Boundary, input.EntrancePoints, input.EntranceLines, input.Facade,
             Utilities.GetAssetsPath(), input.Boundary.ToPolygon2D());
         var plan = findPlans.Compute().Plans.First();
         plan.Rotate(Geo.origin, -findPlans.Input.Rotation);
-        Dorvomex.FurniturePlacing.FurniturePlacer.Compute(plan);
         plan.MakeDrawing();
         // The add-in's furniture families (Assets/Families), already loaded in the project.
         var families = Directory.CreateDirectory(Path.Combine(Utilities.GetAssetsPath(), "Families")).FullName;
