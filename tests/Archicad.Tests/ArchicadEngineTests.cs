@@ -109,6 +109,7 @@ public class ArchicadEngineTests
             Assert.Contains(plan.Rooms, room => room.Function == "Living");
             Assert.Equal("wall-1", plan.Doors[0].HostWallGuid);
             Assert.NotEmpty(plan.PreviewWallPolygons);
+            Assert.NotEmpty(plan.Furniture);
         });
     }
 
