@@ -8,9 +8,9 @@ namespace Planning.Validation
     /// </summary>
     public static class Validate
     {
-        // 1 unit = 1 mm, so these are 10 m² and 250 m², the apartment sizes the library covers.
-        const double minimalArea = 10.0 * 1000 * 1000;
-        const double maximalArea = 250.0 * 1000 * 1000;
+        // The apartment sizes the library covers, in the libraries' unit (GeometryUnits).
+        const double minimalArea = 10 * GeometryUnits.PerSquareMetre;
+        const double maximalArea = 250 * GeometryUnits.PerSquareMetre;
 
         /// <summary>
         /// Item1 tells whether plans can be fitted; Item2 is the message for the user.
