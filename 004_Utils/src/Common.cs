@@ -151,7 +151,7 @@ public static class Common
             var valueDomain = Math.Max(values.Max()-valueLower, 0.000001);
             foreach (var value in values)
             {
-                var valueIndex = (int)Math.Round((value-valueLower)/ valueDomain * counts.Length);
+                var valueIndex = (int)Math.Floor((value-valueLower)/ valueDomain * counts.Length);
                 valueIndex = Math.Min(valueIndex, counts.Length - 1);
                 counts[valueIndex]++;
             }
@@ -195,7 +195,7 @@ public static class Common
         }
         public static long NearestValue(long value, long snappingDistance)
         {
-            var rounded = (int)Math.Round((double)value / snappingDistance);
+            var rounded = (long)Math.Round((double)value / snappingDistance);
             return rounded * snappingDistance;
         }
         public static double Normalize(double value, double minValue, double maxValue)
