@@ -66,7 +66,7 @@ public class Matrix
         for (int i = 0; i < dimensions.Length; i++)
         {
             var slice = dimensions.Take(i);
-            toReturn[i] = slice.Any() ? flatIndex / slice.Aggregate((a, b) => a * b) : flatIndex % dimensions[0];
+            toReturn[i] = slice.Any() ? (flatIndex / slice.Aggregate((a, b) => a * b)) % dimensions[i] : flatIndex % dimensions[0];
         }
         return toReturn;
     }
@@ -294,6 +294,10 @@ public class Matrix
             toReturn14 += (a[i + 13] * b[i + 13]);
             toReturn15 += (a[i + 14] * b[i + 14]);
             toReturn16 += (a[i + 15] * b[i + 15]);
+        }
+        for (int i = a.Length - a.Length % 16; i < a.Length; i++)
+        {
+            toReturn += (a[i] * b[i]);
         }
         return toReturn + toReturn2 + toReturn3 + toReturn4 + toReturn5 + toReturn6 + toReturn7 + toReturn8 +
                toReturn9 + toReturn10 + toReturn11 + toReturn12 + toReturn13 + toReturn14 + toReturn15 + toReturn16;
