@@ -32,6 +32,10 @@ public static class Similarity
     // returns same, startIndex
     static Tuple<bool, int, bool> CircularMatchIndex<T>(IReadOnlyList<T> a, IReadOnlyList<T> b, Func<T,T,double,bool> comparer, double epsilon = defaultEpsilon)
     {
+        if (a.Count != b.Count)
+        {
+            return Tuple.Create(false, 0, false);
+        }
         foreach(var i in IndicesOfSame(a, b, comparer, epsilon))
         {
             if (SameWithOffset(a, b, comparer, i, epsilon))
