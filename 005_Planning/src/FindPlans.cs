@@ -174,7 +174,7 @@ namespace Planning
                 return null;
             }
 
-            plan.Meta.FitScore = ComputeScore(sortedPlan.fitGeometry);
+            plan.Meta.FitScore = ComputeScore(sortedPlan.BestFitGeometry);
 
             // Written as a negated comparison so a NaN score is rejected as well.
             if (!(plan.Meta.FitScore >= minScore))

@@ -71,6 +71,8 @@ public class FindPlansTests
         Assert.Equal("Successful", result.Feedback);
         var best = result.Plans.First();
         Assert.True(best.Boundary.MakeBoundingBox().Same(boundary.MakeBoundingBox()));
+        // The score is the scaled plan's, which fills the outline.
+        Assert.True(best.Meta.FitScore > 0.99);
         Assert.True(best.Entrance.Point.Distance(new PFPoint(0, 1550)) < 50);
         var bed = best.Rooms.Single(r => r.RoomFunction == "Bed").Boundary.MakeBoundingBox();
         Assert.Equal((0L, 4100L), (bed.X.Va, bed.X.Vb));
