@@ -26,7 +26,7 @@ namespace Planning.Generate
         public List<Plan> GeneratedUniquePlans { get; } = new();
         private const int MaxConcurrentPostProcessors = 2;
         private readonly SemaphoreSlim postProcessingSemaphore = new(MaxConcurrentPostProcessors, MaxConcurrentPostProcessors);
-        private readonly CancellationTokenSource cancellation = new();
+        private CancellationTokenSource cancellation = new();
         private readonly object planReservationsLock = new();
         private readonly object publicationLock = new();
         private readonly object failureFeedbackLock = new();
@@ -65,6 +65,7 @@ namespace Planning.Generate
             // republishes a layout that is on screen.
             ResetPlanReservations();
             ResetFailureFeedback();
+            if (cancellation.IsCancellationRequested) cancellation = new CancellationTokenSource();
             // Every variant is posted concurrently; each one publishes exactly one entry to
             // Results, success or failure, unless the run is cancelled first.
             await Task.WhenAll(inputs.Select(input => GenerateAsync(Input, input, cancellation.Token))).ConfigureAwait(false);
