@@ -184,17 +184,16 @@ namespace Dorvomex.DoorPlacing
             // Check if room is living AND if there is a door option that connects to entrance room.
             // If both are true, then the door option should be the MAX Probability of the candidates of the doorOptions connecting to the entrance room
             bool roomIsLiving = room.RoomFunction == RoomFunctions.Living;
-            // A living room prefers a door into the entrance room whenever one exists, even if
-            // another option scores higher.
+            // A living room prefers a door into the entrance room whenever one with candidates
+            // exists, even if another option scores higher.
             bool doorOptionExistsConnectingEntranceRoom =
-                doorOptions.Any(option => option.IndexConnectingRoom == plan.EntranceRoomIndex);
+                doorOptions.Any(option => option.IndexConnectingRoom == plan.EntranceRoomIndex && option.Candidates.Any());
             if (roomIsLiving && doorOptionExistsConnectingEntranceRoom)
             {
                 // For each option the highest candidate probability is taken, and the option with
-                // the largest value wins. Options without candidates are ranked by whatever
-                // MaxIfAny yields for an empty set.
+                // the largest value wins. Options without candidates are not considered.
                 room.DoorDesigner.PreferredDoorOptionIndex = doorOptions.IndexOf(doorOptions
-                    .Where(option => option.IndexConnectingRoom == plan.EntranceRoomIndex)
+                    .Where(option => option.IndexConnectingRoom == plan.EntranceRoomIndex && option.Candidates.Any())
                     .OrderBy(d => d.Candidates.MaxIfAny(c => c.Probability)).Last());
             }
             else
