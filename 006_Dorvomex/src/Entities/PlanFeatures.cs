@@ -54,11 +54,11 @@ namespace Dorvomex.Entities
                 { planSecondLargestAreaRoom, Common.Normalize((double)SecondLargestRoomArea(plan) /1000000, 8, 50) },
                 { planEntranceRoomArea, Common.Normalize((double)plan.Rooms[plan.EntranceRoomIndex].Boundary.Area() /1000000, 2, 120) },
                 { planEntranceRoomLength, Common.Normalize((double)plan.Rooms[plan.EntranceRoomIndex].Boundary.Length() /1000, 5, 80) },
-                { planEntranceRoomConvexity, Common.Normalize((double)plan.Boundary.Convexity(), -1, 1) },
-                { planEntranceRoomBBMin, Common.Normalize((double)new PFBoundingBox(plan.Boundary).MinSize() /1000, 2, 16) },
-                { planEntranceRoomBBMax, Common.Normalize((double)new PFBoundingBox(plan.Boundary).MaxSize() /1000, 3, 30) },
+                { planEntranceRoomConvexity, Common.Normalize((double)plan.Rooms[plan.EntranceRoomIndex].Boundary.Convexity(), -1, 1) },
+                { planEntranceRoomBBMin, Common.Normalize((double)new PFBoundingBox(plan.Rooms[plan.EntranceRoomIndex].Boundary).MinSize() /1000, 2, 16) },
+                { planEntranceRoomBBMax, Common.Normalize((double)new PFBoundingBox(plan.Rooms[plan.EntranceRoomIndex].Boundary).MaxSize() /1000, 3, 30) },
                 { planEntranceFacadeMinDist, Common.Normalize((double)Geo.CPDistancePolylines(plan.Facades, plan.Entrance.Point.ToIntPoint()) / 1000, 0.5, 16) },
-                { maxConnectivityCount, Common.Normalize((double)MaxConnectivityCount(plan) /1000, 1, 10) }
+                { maxConnectivityCount, Common.Normalize((double)MaxConnectivityCount(plan), 1, 10) }
             };
 
             // Adds one entry per area bin, named by bin index, after the fixed features; AreaBins
