@@ -176,7 +176,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                 // An option starts as skippable only when hasKitchen is true. It is kept when any
                 // of its lines has an end off every facade; options whose lines sit on the facade
                 // at both ends are dropped as duplicates. The best option is always kept.
-                var skip = !hasKitchen; //skip if house does not have kitchen
+                var skip = hasKitchen; //skip if house does not have kitchen
                 foreach (var line in polylines)
                 {
                     var start = line.Polyline.Start();
