@@ -347,7 +347,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                         && !living.Boundary.OuterCorner(living.Boundary.IndexClosestPoint(currentOption.Points[connectionInfo.Item2]))
                         && !(Geo.AngleBetween(currentOption.ToVector(), options[j].ToVector()) % Math.PI).EqualDoubles(0))
                     {
-                        PFLine optionTmp = options[j];
+                        PFLine optionTmp = new PFLine(options[j].Start(), options[j].End());
                         double kitchenLength = Math.Min(estimatedKitchenLength, 5500);
 
                         // The second leg is shortened so the two legs total min(estimate, 5500).
@@ -356,8 +356,8 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                         // connectionInfo.Item3.
                         if (sumLengths > kitchenLength)
                         {
-                            // This modifies options[j] itself, not a copy, so that line stays
-                            // shortened for later calls that use the same list.
+                            // This modifies a copy, so options[j] keeps its full length for
+                            // later calls that use the same list.
                             optionTmp.ExtendOneSide(-(long)Math.Round(sumLengths - kitchenLength), connectionInfo.Item3 == 1);
                         }
 
