@@ -47,6 +47,14 @@ public class EngineTests
     }
 
     [Fact]
+    public void WithDoubleBedsOffTheSmallerBedroomGetsASingleBed()
+    {
+        string rooms = Rooms.Replace("""[[4,4],[10,4],[10,8],[4,8]]}""", """[[4,4],[7,4],[7,8],[4,8]]},{"function":"Bed","polygon":[[7,4],[10,4],[10,8],[7,8]]}""");
+        var drawing = Execute(new EngineDispatcher(), """{"id":2,"action":"complete","candidate":{"rooms":""" + rooms + """},"input":""" + Outline + ""","settings":{"doubleBeds":false}}""");
+        Assert.Contains(drawing["furniture"], item => (string)item["n"] == "BedSingle");
+    }
+
+    [Fact]
     public void SavedStateWithContextBeyondTheCoordinateLimitIsRefused()
     {
         var dispatcher = new EngineDispatcher();

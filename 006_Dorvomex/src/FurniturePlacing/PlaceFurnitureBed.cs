@@ -76,7 +76,7 @@ public static class PlaceFurnitureBed
 			    // rotation is derived from the wall it lies on.
 			    var candidate = room.Boundary.CPPoint(sortedCandidates[i].Item1);
 			    sets.AddRange(MakeFurnitureSets(room, entrancePointsOnRoom, candidate,
-				    isBed ? Bed : BedWithoutSides));
+				    isBed ? Bed : BedSingle));
 			    topIndex++;
 		    }
 
