@@ -23,8 +23,8 @@ namespace Geometry.Float
             var rotation = Geometry.Polygon.MainRotation();
             Geometry.Rotate(-rotation);
             var rectanglePoints = LargestRectangleInAlignedGeometry();
-            rectanglePoints.Rotate(rotation);
             Geometry.Rotate(rotation);
+            rectanglePoints?.Rotate(rotation);
             return rectanglePoints;
         }
 
@@ -40,9 +40,9 @@ namespace Geometry.Float
             for (var i = 0; i < orderedUniquePoints.Count - 1; i++)
             {
                 var column = orderedUniquePoints[i];
-                // The top point of a column is never used as p1, because nothing above it in the
-                // same column could give a height.
-                for (var j = 0; j < column.Count - 1; j++)
+                // Every point of a column, the top one included, can be p1, because the height
+                // comes from p4 in a later column.
+                for (var j = 0; j < column.Count; j++)
                 {
                     var p1 = column[j];
                     for (var k = i + 1; k < orderedUniquePoints.Count; k++)
