@@ -411,9 +411,9 @@ namespace Geometry
 
         public static IntPoint RotationToVector(double rotation)
         {
-            // Math.Max(-r, r) takes the absolute value, so -π/2 yields the same vector as π/2.
-            rotation = Math.Max(-rotation, rotation);
+            // Negative angles are wrapped into [0, 2π), so -π/2 yields the same vector as 3π/2.
             rotation %= (2 * Math.PI);
+            if (rotation < 0) rotation += 2 * Math.PI;
             return RotatePoint(Geo.origin, Geo.unitY, rotation);
         }
 

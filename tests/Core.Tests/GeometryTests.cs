@@ -22,6 +22,13 @@ public class GeometryTests
     }
 
     [Fact]
+    public void RotationToVectorTurnsNegativeAnglesClockwise()
+    {
+        var vector = Geo.RotationToVector(-Math.PI / 2);
+        Assert.Equal((1, 0), (vector.X, vector.Y));
+    }
+
+    [Fact]
     public void IntersectionDifferenceAndUnionOfOverlappingSquares()
     {
         var a = Square(0, 0, 1000);
