@@ -435,20 +435,20 @@ public class PFLine : PFMultiPoint
         var Ib = pax * day - pay * dax;
         // Ib is the other segment's parameter scaled by D. Having the opposite sign to D puts the
         // crossing before that segment's start.
-        if ((Ib < 0) == dPositive)
+        if (dPositive ? Ib < 0 : Ib > 0)
         {
             return Tuple.Create(false, default(IntPoint));
         }
 
         var Ia = pbx * day - pby * dax;
-        if ((Ia < 0) == dPositive)
+        if (dPositive ? Ia < 0 : Ia > 0)
         {
             return Tuple.Create(false, default(IntPoint));
         }
 
         // A numerator past D in D's direction puts the parameter above 1, beyond the segment's
         // end. Together with the sign checks this keeps both parameters in [0, 1].
-        if ((Ia > D) == dPositive || (Ib > D) == dPositive)
+        if (dPositive ? (Ia > D || Ib > D) : (Ia < D || Ib < D))
         {
             return Tuple.Create(false, default(IntPoint));
         }
@@ -714,13 +714,14 @@ public class PFLine : PFMultiPoint
         if (GetAxis() == Axis2D.Y) return new double[] { Points[0].X, 0, 1 };
         //  y = ax + c
         var normalizedVector = ToNormalizedAbsVector();
-        var slope = normalizedVector[1] / normalizedVector[0];
+        var vector = ToVector();
+        var slope = (double)vector.Y / vector.X;
         var point = Points[0];
         // Intercept from y = ax + c through the first point. For example, the point (2, 5) with
         // slope 1 gives c = 3.
         var interceptY = point.Y - point.X * slope;
 
-        return new[] { interceptY, normalizedVector[0], normalizedVector[1] };
+        return new[] { interceptY, normalizedVector[0], Math.Sign(slope) * normalizedVector[1] };
     }
 
     public IEnumerable<PFLine> AxisAlignedDifference(IEnumerable<PFLine> others)

@@ -22,6 +22,15 @@ public class GeometryTests
     }
 
     [Fact]
+    public void DiagonalSegmentsTouchingAtAnEndpointIntersectInEitherOrder()
+    {
+        var a = new PFLine(0, 0, 10, 10);
+        var b = new PFLine(10, 10, 20, 0);
+        Assert.Equal(Tuple.Create(true, new IntPoint(10, 10)), a.Intersects(b));
+        Assert.Equal(Tuple.Create(true, new IntPoint(10, 10)), b.Intersects(a));
+    }
+
+    [Fact]
     public void RotationToVectorTurnsNegativeAnglesClockwise()
     {
         var vector = Geo.RotationToVector(-Math.PI / 2);
