@@ -114,9 +114,10 @@ namespace Geometry
                 currentLength += newLength;
             }
 
-            // Past the total length, this passes the full length v to the last segment rather than
-            // the remainder.
-            return linesToProcess.Last().PointOnAbsoluteLength(v);
+            // Past the total length, this passes the length remaining from the last segment's start
+            // to that segment.
+            var lastLine = linesToProcess.Last();
+            return lastLine.PointOnAbsoluteLength(v - currentLength + lastLine.Length());
         }
 
         public List<PFPolyline> IntersectLineLevel(IEnumerable<PFPoly> polys)
