@@ -188,7 +188,7 @@ namespace Geometry
                                         indexA--;
                                 }
                             }
-                            else
+                            else if (indexB < b.Points.Length - 1)
                             {
                                 //here we reached the end of A so we skip one side
                                 var vv3 = Geo.VectorTwoPoint(b.Points[indexB], b.Points[indexB + 1]);
