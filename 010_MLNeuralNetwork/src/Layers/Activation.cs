@@ -23,9 +23,10 @@ public class Activation : ILayer
 
     public void ForwardSparse(IList<Matrix> matrices, HashSet<int> locations, Matrix existingResult)
     {
-        // Assigning to the parameter only changes the local reference, so the caller's matrix is
-        // not updated.
-        existingResult = Forward(matrices);
+        // The incoming values are copied into the caller's matrix, which is then activated in place.
+        var incoming = matrices[0];
+        System.Array.Copy(incoming.Values, existingResult.Values, incoming.Values.Length);
+        Activations.Activate(existingResult, ActivationType);
     }
 
     public int[] ForwardDims(IList<int[]> dims)
