@@ -51,8 +51,8 @@ public class BatchNormalization : ILayer
     }
 
     /// <summary>
-    /// Normalizes in place only the given offsets inside each channel block. Every location must be
-    /// smaller than stride, and each one is normalized once per call.
+    /// Normalizes the input into the existing result at only the given offsets inside each channel
+    /// block. Every location must be smaller than stride.
     /// </summary>
     public void ForwardSparse(IList<Matrix> matrices, HashSet<int> locations, Matrix existingResult)
     {
@@ -70,7 +70,7 @@ public class BatchNormalization : ILayer
                 var location = list[j];
                 var index = i * stride + location;
                 existingResult.Values[index] = leftPart *
-                                               (existingResult.Values[index] -
+                                               (matrices[0].Values[index] -
                                                 meanPart) / sqrtPart + rightPart;
             }
         }
