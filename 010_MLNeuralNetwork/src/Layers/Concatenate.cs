@@ -42,6 +42,6 @@ public class Concatenate : ILayer
 
     public void ForwardSparse(IList<Matrix> matrices, HashSet<int> locations, Matrix existingResult)
     {
-        existingResult = Forward(matrices);
+        Forward(matrices).Values.CopyTo(existingResult.Values, 0);
     }
 }
