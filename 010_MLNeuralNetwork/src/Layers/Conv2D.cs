@@ -111,13 +111,22 @@ public class Conv2D : ILayer
             count++;
         }
 
+        var computed = new Matrix(existingResult.Dimensions.ToArray());
         Parallel.For(0, locations2D.Length, i =>
         {
-            ComputePixel(incomingPadded, existingResult, locations2D[i][0], locations2D[i][1]);
+            ComputePixel(incomingPadded, computed, locations2D[i][0], locations2D[i][1]);
         });
 
-        // Activation is applied to the whole result, so pixels that were not recomputed are
-        // activated again.
-        Activations.Activate(existingResult, ActivationType);
+        // Activation is applied to the recomputed pixels only, which are then copied into the
+        // existing result.
+        Activations.Activate(computed, ActivationType);
+        foreach (var location2D in locations2D)
+        {
+            for (var z = 0; z < weightVectors.Length; z++)
+            {
+                var index = existingResult.ToIndex(location2D[0] - padding, location2D[1] - padding, z);
+                existingResult.Values[index] = computed.Values[index];
+            }
+        }
     }
 }
