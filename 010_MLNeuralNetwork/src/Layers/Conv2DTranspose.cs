@@ -115,12 +115,27 @@ public class Conv2DTranspose : ILayer
             locations2D[count] = new[] { x, y };
             count++;
         }
+        var fresh = new Matrix(existingResult.Dimensions.ToArray());
         Parallel.For(0, locations2D.Length, i =>
         {
-            ComputePixel(incoming, existingResult, locations2D[i][0], locations2D[i][1]);
+            ComputePixel(incoming, fresh, locations2D[i][0], locations2D[i][1]);
         });
 
-        // Reactivates the entire result, not just the blocks that were rewritten.
-        Activations.Activate(existingResult, ActivationType);
+        // Activates the freshly computed blocks, then copies only those blocks into the result.
+        Activations.Activate(fresh, ActivationType);
+        Parallel.For(0, locations2D.Length, i =>
+        {
+            for (var k = 0; k < Weights.Dimensions[3]; k++)
+            {
+                for (var dx = 0; dx < 2; dx++)
+                {
+                    for (var dy = 0; dy < 2; dy++)
+                    {
+                        var index = existingResult.ToIndex(locations2D[i][0] * 2 + dx, locations2D[i][1] * 2 + dy, k);
+                        existingResult.Values[index] = fresh.Values[index];
+                    }
+                }
+            }
+        });
     }
 }
