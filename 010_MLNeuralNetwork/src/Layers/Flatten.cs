@@ -54,6 +54,6 @@ public class Flatten : ILayer
 
     public void ForwardSparse(IList<Matrix> matrices, HashSet<int> locations, Matrix existingResult)
     {
-        existingResult = Forward(matrices);
+        Forward(matrices).Values.CopyTo(existingResult.Values, 0);
     }
 }
