@@ -37,7 +37,7 @@ public class MaxPooling1D : ILayer
 
     private void Forward(Matrix input, int z, Matrix result)
     {
-        for (var i = 0; i < input.Dimensions[0]; i++)
+        for (var i = 0; i < result.Dimensions[0] * 2; i++)
         {
             var resultIndex = result.ToIndex(i / 2, z);
             var inputIndex = input.ToIndex(i, z);
@@ -47,6 +47,6 @@ public class MaxPooling1D : ILayer
 
     public void ForwardSparse(IList<Matrix> matrices, HashSet<int> locations, Matrix existingResult)
     {
-        existingResult = Forward(matrices);
+        Forward(matrices).Values.CopyTo(existingResult.Values, 0);
     }
 }
