@@ -29,7 +29,7 @@ public static class FitGeometryCreator
         var polylines = clustersWithNoCycle.Select(cluster => PolylineFromCluster(connectivityGraph, cluster.EdgeIndexes)).ToList();
         // Orientation is made the same for all polygons before their areas are compared.
         polygons.ForEach(p => p.MakeCCW());
-        var polygonsOrderedByArea = polygons.OrderBy(p => p.Area());
+        var polygonsOrderedByArea = polygons.OrderByDescending(p => p.Area());
         Polygon2D boundary = polygonsOrderedByArea.First();
         var holes = polygonsOrderedByArea.Skip(1).Select(p => p.ToPolyline());
         // Any closed shape other than the boundary that lies within the entrance distance is
