@@ -90,6 +90,7 @@ namespace Autodesk.Revit.DB
         public ElementId LevelId { get; set; } = ElementId.Invalid;
         public bool ViewSpecific { get; set; }
         public Location Location { get; set; } = new Location();
+        public bool IsValidObject => Document?.GetElement(Id) == this;
 
         /// <summary>Stand-in set-up: adds a parameter by name (a bool value makes a yes/no parameter).</summary>
         public Parameter AddParameter(string name, object value) => AddParameter(name, null, value);

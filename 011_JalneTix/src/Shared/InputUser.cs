@@ -75,11 +75,13 @@ public abstract class InputUser
         //Out of one room's walls, there may be multiple rooms,
         //so we need to use PlanCircuits instead.
         foreach (PlanCircuit planCircuit in DocUtils.GetPlanCircuitSet())
+        {
+            Room createdRoom = null;
             try
             {
                 // Rooms are created only to read each circuit's outline and are deleted again
                 // before the commit, so the model keeps no new rooms.
-                var createdRoom = DocUtils.Doc.Create.NewRoom(null, planCircuit);
+                createdRoom = DocUtils.Doc.Create.NewRoom(null, planCircuit);
                 var tempPolygons = createdRoom.ToPolygons(roomsByCenterlines).ToList();
                 if (tempPolygons.Any())
                 {
@@ -91,12 +93,14 @@ public abstract class InputUser
                 }
 
                 // Reached only if creation and reading succeeded; a circuit that throws is skipped
-                // and any room made for it stays in the transaction.
+                // and any room made for it is deleted in the catch below.
                 DocUtils.Doc.Delete(createdRoom.Id);
             }
             catch (Exception)
             {
+                if (createdRoom is not null && createdRoom.IsValidObject) DocUtils.Doc.Delete(createdRoom.Id);
             }
+        }
 
         t.Commit();
         return existingRooms;
