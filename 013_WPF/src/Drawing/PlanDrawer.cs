@@ -305,9 +305,9 @@ public class PlanDrawer
             var centroid = CommonUtils.CentroidLargestRectanglePath(drawPolygon);
 
             var interalSpacePolygon = room.GetInternalSpacePolygonSimple(plan.Boundary);
-            // The first override whose location falls inside the room's internal space sets the
-            // label position instead of the computed centroid.
-            var overridesInRoom = Overrides?.Where(o => interalSpacePolygon.Contains(o.Location));
+            // The first override for this room whose location falls inside the room's internal
+            // space sets the label position instead of the computed centroid.
+            var overridesInRoom = Overrides?.Where(o => o.RoomFunction == room.RoomFunction && interalSpacePolygon.Contains(o.Location));
             if (overridesInRoom != null && overridesInRoom.Any())
             {
                 var overrive = overridesInRoom.First();
