@@ -137,6 +137,22 @@ public class PlanWindowTests
     }
 
     [Fact]
+    public void UndoingARefitReplaysTheEditMadeJustBeforeIt()
+    {
+        var (model, planModel) = FittedModel();
+        int amount = planModel.Settings.AmountPlansFit;
+        Call(model, "ReFitAfterFitPreferenceChange", amount, "AmountPlansFit");
+        Plan plan = planModel.plan;
+        int roomIndex = Enumerable.Range(0, plan.Rooms.Length).First(i => plan.Rooms[i].RoomFunction == "Bed");
+        Assert.True((bool)Call(model, "ReplaceRoomFunction", roomIndex, "Storage"));
+        Call(model, "ReFitAfterFitPreferenceChange", amount, "AmountPlansFit");
+
+        // Undo refits, then replays the function change that came after the earlier refit.
+        Assert.True((bool)Call(model, "Undo"));
+        Assert.Equal("Storage", ((Plan)planModel.plan).Rooms[roomIndex].RoomFunction);
+    }
+
+    [Fact]
     public void ClickingARoomWithOneFurnitureOptionAddsOptionsAndUndoKeepsTheFirst()
     {
         var (model, planModel) = FittedModel();

@@ -36,9 +36,9 @@ namespace WPF.Model
         }
 
         /// <summary>
-        /// Replays the changes that follow the latest non-atomic change, up to but not including
-        /// the one at location - 1. With location 5 and the only non-atomic change at index 2, just
-        /// index 3 is redone. A non-atomic change at index 0 is treated the same as none being
+        /// Replays the changes that follow the latest non-atomic change, up to and including
+        /// the one at location - 1. With location 5 and the only non-atomic change at index 2,
+        /// indexes 3 and 4 are redone. A non-atomic change at index 0 is treated the same as none being
         /// found.
         /// </summary>
         protected void RedoAfterNonAtomic()
@@ -52,7 +52,7 @@ namespace WPF.Model
                 }
             }
 
-            for (int i = firstNonAtomic + 1; i < history.location - 1; i++)
+            for (int i = firstNonAtomic + 1; i <= history.location - 1; i++)
             {
                 history.changes[i].Redo(PlanModel);
             }
