@@ -29,6 +29,6 @@ public class Add : ILayer
 
     public void ForwardSparse(IList<Matrix> matrices, HashSet<int> locations, Matrix existingResult)
     {
-        existingResult = Forward(matrices);
+        Forward(matrices).Values.CopyTo(existingResult.Values, 0);
     }
 }

@@ -34,6 +34,6 @@ public class Dense : ILayer
 
     public void ForwardSparse(IList<Matrix> matrices, HashSet<int> locations, Matrix existingResult)
     {
-        existingResult = Forward(matrices);
+        Forward(matrices).Values.CopyTo(existingResult.Values, 0);
     }
 }

@@ -22,6 +22,6 @@ public class DropOut : ILayer
 
     public void ForwardSparse(IList<Matrix> matrices, HashSet<int> locations, Matrix existingResult)
     {
-        existingResult = Forward(matrices);
+        Forward(matrices).Values.CopyTo(existingResult.Values, 0);
     }
 }

@@ -30,7 +30,7 @@ namespace ML.NeuralNetwork.Layers
 
         public void ForwardSparse(IList<Matrix> matrices, HashSet<int> locations, Matrix existingResult)
         {
-            existingResult = Forward(matrices);
+            Forward(matrices).Values.CopyTo(existingResult.Values, 0);
         }
     }
 }
