@@ -108,9 +108,9 @@ public static class ApiEntrancePlacement
                 {
                     // Openings were built at the requested point, so each copy is moved by the
                     // same shift before testing.
-                    PFPolygon mirrored = openings[i].DeepCopy();
-                    mirrored.Translate(new IntPoint(point.X - requested.X, point.Y - requested.Y));
-                    if (EntranceClearance.IsClear(room.Boundary, walls, mirrored))
+                    PFPolygon shifted = openings[i].DeepCopy();
+                    shifted.Translate(new IntPoint(point.X - requested.X, point.Y - requested.Y));
+                    if (EntranceClearance.IsClear(room.Boundary, walls, shifted))
                     {
                         // Index 1 is the mirrored opening, matching the order false, true used
                         // when building openings.

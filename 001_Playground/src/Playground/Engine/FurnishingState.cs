@@ -175,11 +175,11 @@ public static class FurnishingState
             : requested % room.FurnitureDesigner.FurnitureOptions.Count;
         // Living geometry is restored only when it was captured. Otherwise the room keeps its
         // current representation.
-        if (room is LivingRoom living && saved["living"] is JArray living3D)
+        if (room is LivingRoom living && saved["living"] is JArray savedLiving)
         {
-            living.LivingRepresentation.BoundaryWithNonRoomWalls = InputGeometry.Polygon(living3D[0]);
-            living.LivingRepresentation.BoundaryWithoutHallwayWithNonRoomWalls = InputGeometry.Polygon(living3D[1]);
-            living.LivingRepresentation.VirtualEntrances = ((JArray)living3D[2]).Select(Line).ToList();
+            living.LivingRepresentation.BoundaryWithNonRoomWalls = InputGeometry.Polygon(savedLiving[0]);
+            living.LivingRepresentation.BoundaryWithoutHallwayWithNonRoomWalls = InputGeometry.Polygon(savedLiving[1]);
+            living.LivingRepresentation.VirtualEntrances = ((JArray)savedLiving[2]).Select(Line).ToList();
         }
     }
 

@@ -51,14 +51,14 @@ public static class FurnishingStateValidation
                 ValidateOption(value);
 
             // The living block is optional; when present it must be a triple of two polygons and a
-            // list of two-point seeds.
+            // list of two-point virtual entrances.
             if (room["living"] != null)
             {
                 var living = Array(room["living"], 3, 3);
                 Polygon(living[0]);
                 Polygon(living[1]);
-                foreach (var seed in Array(living[2], 0, 128))
-                    Points(seed, 2, 2);
+                foreach (var virtualEntrance in Array(living[2], 0, 128))
+                    Points(virtualEntrance, 2, 2);
             }
         }
     }
@@ -105,9 +105,9 @@ public static class FurnishingStateValidation
         var option = Array(value, 3, 3);
         var objects = Array(option[0], 0, 128);
         var lineObjects = Array(option[1], 0, 128);
-        var seeds = Array(option[2], 0, 128);
+        var corners = Array(option[2], 0, 128);
         // The three lists share one budget of 128 entries, even though each alone may reach 128.
-        if (objects.Count + lineObjects.Count + seeds.Count > 128)
+        if (objects.Count + lineObjects.Count + corners.Count > 128)
             Fail();
 
         foreach (var entryValue in objects)
@@ -132,12 +132,12 @@ public static class FurnishingStateValidation
             Points(entry[1], 2, 64);
         }
 
-        foreach (var seedValue in seeds)
+        foreach (var cornerValue in corners)
         {
-            var seed = Array(seedValue, 3, 3);
-            ObjectType(seed[0]);
-            Points(seed[1], 2, 2);
-            Boolean(seed[2]);
+            var corner = Array(cornerValue, 3, 3);
+            ObjectType(corner[0]);
+            Points(corner[1], 2, 2);
+            Boolean(corner[2]);
         }
     }
 

@@ -153,7 +153,7 @@ public sealed class RetainedDoorPlacement
         if (furniture.TryGetValue(roomIndex, out var cached)) return cached;
         var designer = plan.Rooms[roomIndex].FurnitureDesigner;
         var original = designer.PreferredFurnitureOption;
-        var originalDoors = plan.Rooms.Select(room => room.Entrance).ToArray();
+        var currentDoors = plan.Rooms.Select(room => room.Entrance).ToArray();
         var options = new List<List<PFPolygon>>();
         try
         {
@@ -177,7 +177,7 @@ public sealed class RetainedDoorPlacement
         finally
         {
             designer.PreferredFurnitureOption = original;
-            for (int i = 0; i < plan.Rooms.Length; i++) plan.Rooms[i].Entrance = originalDoors[i];
+            for (int i = 0; i < plan.Rooms.Length; i++) plan.Rooms[i].Entrance = currentDoors[i];
         }
         return furniture[roomIndex] = options;
     }
