@@ -53,7 +53,7 @@ public static class EntranceClearance
         // Boundary segments passing through the entrance point on both axes are dropped, so the
         // wall holding the door does not count as blocking its own opening.
         return plan.GetAllInteriorWalls().Select(line=>line.ThickenAndExtend(settings.SelectedWallWidthInterior))
-            .Concat(((PFMultiPoint)plan.Boundary).ExplodeToLines().Where(line=>(line.Start().X!=point.X||line.End().X!=point.X)&&(line.Start().Y!=point.Y||line.End().Y!=point.Y)).Select(line=>line.ThickenAndExtend(settings.SelectedWallWidthExterior))).ToArray();
+            .Concat(plan.Boundary.ExplodeToLines().Where(line=>(line.Start().X!=point.X||line.End().X!=point.X)&&(line.Start().Y!=point.Y||line.End().Y!=point.Y)).Select(line=>line.ThickenAndExtend(settings.SelectedWallWidthExterior))).ToArray();
     }
     public static bool IsClear(PFPolygon room,System.Collections.Generic.IEnumerable<PFPolygon> walls,PFPolygon clearance)
     {
