@@ -215,8 +215,7 @@ public static class PlaygroundGenerator
                 var roomPolygons = polygons ?? Array.Empty<Geometry.PFPolygon>();
                 for (var index = 0; index < roomPolygons.Length; index++)
                 {
-                    var rawPolygon = roomPolygons[index];
-                    var points = rawPolygon?.Points ?? Array.Empty<IntPoint>();
+                    var points = roomPolygons[index]?.Points ?? Array.Empty<IntPoint>();
                     var ring = CanonicalRing(points);
                     // A ring that still has fewer than four vertices after cleanup rejects the
                     // whole attempt, not just this one room.

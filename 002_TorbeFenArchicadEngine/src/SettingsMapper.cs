@@ -67,7 +67,7 @@ public static class SettingsMapper
         if (options.InteriorWallWidth > 0)
         {
             settings.SelectedWallWidthInterior = Math.Clamp(
-                (int)Math.Round(options.InteriorWallWidth * 1000.0),
+                (int)Math.Round(options.InteriorWallWidth * Geometry.GeometryUnits.PerMetre),
                 10,
                 500);
         }
