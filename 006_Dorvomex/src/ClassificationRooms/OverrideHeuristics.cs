@@ -76,7 +76,7 @@ public static class OverrideHeuristics
                 var neighborIndexes = new List<int>();
                 for (int j = 0; j < plan.Rooms.Length; j++)
                 {
-                    if (plan.Rooms[i].Boundary.ConnectivityLength(plan.Rooms[j].Boundary) > 900)
+                    if (plan.Rooms[i].Boundary.ConnectivityLength(plan.Rooms[j].Boundary) > Furnish.minLengthToConsiderConnectivity)
                     {
                         neighborIndexes.Add(j);
                         var neighborRoomFunction = finalClassification[j];

@@ -73,7 +73,7 @@ namespace Dorvomex.Entities
         /// <summary>
         /// Throws on a plan with no rooms, since Max over an empty sequence has no value.
         /// </summary>
-        private static double MaxConnectivityCount(Plan plan) => plan.Rooms.Max(r => r.Boundary.ConnectivityCount(plan.GetRoomPolygons(), 900));
+        private static double MaxConnectivityCount(Plan plan) => plan.Rooms.Max(r => r.Boundary.ConnectivityCount(plan.GetRoomPolygons(), Dorvomex.Settings.Furnish.minLengthToConsiderConnectivity));
 
         /// <summary>
         /// Takes the room at position Length - 2 in the array, clamped to 0, so a single-room plan

@@ -25,7 +25,7 @@ public class Estimator
         DiningType = DiningClassifier.Compute(plan);
         // Plans with a boundary area above 110 m² allow a hallway up to 2410 wide; all others are
         // capped at 2000.
-        MaxHallwayWidth = plan.Boundary.Area() > 110 * Geometry.GeometryUnits.PerSquareMetre ? 2410 : 2000;
+        MaxHallwayWidth = plan.Boundary.Area() > 110 * Geometry.GeometryUnits.PerSquareMetre ? Dorvomex.Settings.Furnish.maxHallwayWidthLarge : Dorvomex.Settings.Furnish.maxHallwayWidthSmall;
     }
 
     public FurnitureType DiningType { get; set; }

@@ -301,7 +301,7 @@ public static class PlaceFurnitureBed
     private static void CapClosetLengths(Room room, List<PFLine> bestOptions)
     {
 	    foreach (var bestOption in bestOptions)
-		    if (bestOption.Length() > 4400)
+		    if (bestOption.Length() > Furnish.maxClosetLength)
 		    {
 			    // Shortens overlong closets to 4400 by trimming the end nearer the facade; the
 			    // negative amount shrinks the line.
@@ -309,7 +309,7 @@ public static class PlaceFurnitureBed
 			              Geo.CPDistancePolylines(room.Facade, bestOption.End())
 				    ? 1
 				    : 0;
-			    bestOption.ExtendOneSide(4400 - (long)bestOption.Length(), dir);
+			    bestOption.ExtendOneSide(Furnish.maxClosetLength - (long)bestOption.Length(), dir);
 		    }
     }
 
@@ -317,10 +317,10 @@ public static class PlaceFurnitureBed
     {
 	    // Rooms over 15,000,000 square units need closet runs of at least 1200, smaller rooms 900;
 	    // if none reach 1200 the 900 limit is retried.
-	    var areaCutoff = room.Boundary.Area() > 15000000 ? 1200 : 900;
+	    var areaCutoff = room.Boundary.Area() > Furnish.minAreaRoomLargeCloset ? Furnish.minClosetLengthLargeRoom : Furnish.minClosetLengthSmallRoom;
 	    var longLines = Geo.KeepLongLines(options, areaCutoff);
-	    if (!longLines.Any() && areaCutoff == 1200)
-		    longLines = longLines.Concat(Geo.KeepLongLines(options, 900));
+	    if (!longLines.Any() && areaCutoff == Furnish.minClosetLengthLargeRoom)
+		    longLines = longLines.Concat(Geo.KeepLongLines(options, Furnish.minClosetLengthSmallRoom));
 	    var pickedLines = new List<PFLine>();
 	    foreach (var line in longLines)
 	    {

@@ -43,15 +43,15 @@ public class DoorPoint
         // The corner rule applies only when the segment is longer than 701 on at least one side of
         // the point. Then a door within 701 of a convex corner hinges towards that corner, with
         // the start checked first.
-        if (Math.Max(Geometry.Geo.Distance(line.Start(), Point.ToIntPoint()), Geometry.Geo.Distance(line.End(), Point.ToIntPoint())) > 701)
+        if (Math.Max(Geometry.Geo.Distance(line.Start(), Point.ToIntPoint()), Geometry.Geo.Distance(line.End(), Point.ToIntPoint())) > Furnish.maxDistToDecideHingeRotationOn)
         {
             int idxClosest = boundaryForDoorGuiding.IndexClosestPoint(line.Start());
-            if (Geometry.Geo.Distance(Point.ToIntPoint(), line.Start()) < 701 && boundaryForDoorGuiding.ConvexCorner(idxClosest))
+            if (Geometry.Geo.Distance(Point.ToIntPoint(), line.Start()) < Furnish.maxDistToDecideHingeRotationOn && boundaryForDoorGuiding.ConvexCorner(idxClosest))
             {
                 return true;
             }
             idxClosest = boundaryForDoorGuiding.IndexClosestPoint(line.End());
-            if (Geometry.Geo.Distance(Point.ToIntPoint(), line.End()) < 701 && boundaryForDoorGuiding.ConvexCorner(idxClosest))
+            if (Geometry.Geo.Distance(Point.ToIntPoint(), line.End()) < Furnish.maxDistToDecideHingeRotationOn && boundaryForDoorGuiding.ConvexCorner(idxClosest))
             {
                 return false;
             }

@@ -31,7 +31,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                                                                                  virtualEntrances);
             
             List<PFLine> allOptionsCutted = CutBySeating(plan, livingIndex, boundaryUncutted, seatingPoint);
-            List<PFLine> allLongOptionsCutted = allOptionsCutted.KeepLongLines(1400).ToList();
+            List<PFLine> allLongOptionsCutted = allOptionsCutted.KeepLongLines(Furnish.minKitchenOptionLength).ToList();
             IEnumerable<PFLine> goodLongOptions = RemoveUndeepOptions(allLongOptionsCutted, living);
 
             List<PFLine> livingNeighbourOptions = SortOptions(goodLongOptions, living, seatingPoint.Point.ToIntPoint());
@@ -76,7 +76,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
             // along the whole stretch.
             long minDepth = 1300;
             List<PFLine> goodLongOptions = boundaryCutted
-                .KeepLongLines(1400)
+                .KeepLongLines(Furnish.minKitchenOptionLength)
                 .Where(option => Math.Min(boundaryUncutted.InternalRayDist(option.PointOnRelativeLength(0.25)),
                                             boundaryUncutted.InternalRayDist(option.PointOnRelativeLength(0.75))) > minDepth).ToList();
 
@@ -585,7 +585,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                 // A rectangle as wide as widthDoorCutterKitchen, reaching from 10 to 1210 into the
                 // room in front of each door. It is attached to the index of the original wall
                 // line, not to a split piece.
-                PFPolygon doorCutter = Geo.RectangleTwoPoint(new IntPoint(-Furnish.widthDoorCutterKitchen / 2, 10), new IntPoint(Furnish.widthDoorCutterKitchen / 2, 1210));
+                PFPolygon doorCutter = Geo.RectangleTwoPoint(new IntPoint(-Furnish.widthDoorCutterKitchen / 2, Furnish.offsetDoorCutterKitchen), new IntPoint(Furnish.widthDoorCutterKitchen / 2, Furnish.depthDoorCutterKitchen));
                 doorCutter.Translate(dp.Point.ToIntPoint());
                 doorCutter.Rotate(dp.Point.ToIntPoint(), boundary.FindRotationPerpVector(dp.Point.ToIntPoint()));
                 doorCutter.MakeCCW();
