@@ -424,9 +424,7 @@ namespace Planning
             // Area keys are looked up on a 1000000 grid from the rounded lower bound to the
             // rounded upper bound, both inclusive. Area values between keys are only matched
             // through their rounded key.
-            var NEAREST_KEY = 1000000L;
-            var DELTA_KEY = 1000000L;
-            for (var i = Common.NearestValue(areaDomain.Va, NEAREST_KEY); i <= Common.NearestValue(areaDomain.Vb, NEAREST_KEY); i += DELTA_KEY)
+            for (var i = Common.NearestValue(areaDomain.Va, Indexer.snappingDistanceArea); i <= Common.NearestValue(areaDomain.Vb, Indexer.snappingDistanceArea); i += Indexer.snappingDistanceArea)
             {
                 var value = (uint)i;
                 if (planLibrary.Indexer.Areas.ContainsKey(value))
@@ -634,7 +632,7 @@ namespace Planning
             var setAllowed = new HashSet<ushort>();
 
             // Dimension keys use a 1000-unit grid, with both ends of the domain included.
-            for (var i = Common.NearestValue(domain.Va, 1000L); i <= Common.NearestValue(domain.Vb, 1000L); i += 1000L)
+            for (var i = Common.NearestValue(domain.Va, Indexer.snappingDistanceDim); i <= Common.NearestValue(domain.Vb, Indexer.snappingDistanceDim); i += Indexer.snappingDistanceDim)
             {
                 var value = (uint)i;
                 if (xDomain)
