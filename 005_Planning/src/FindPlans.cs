@@ -68,12 +68,12 @@ namespace Planning
 
         internal Tuple<Result, List<LibraryFloorplan>, double> ComputeRotatedWithLibraryPlans(double minScore)
         {
-            var errorneousPlans = Validate.ValidateInput(Input.RotatedInputGeometry.Boundary);
-            if (!errorneousPlans.Item1)
+            var validation = Validate.ValidateInput(Input.RotatedInputGeometry.Boundary);
+            if (!validation.Item1)
             {
                 // Invalid input yields empty lists, a zero rotation and the validation message
                 // instead of plans.
-                return Tuple.Create(new Result(new List<Plan>(0), errorneousPlans.Item2), new List<LibraryFloorplan>(0), 0.0);
+                return Tuple.Create(new Result(new List<Plan>(0), validation.Item2), new List<LibraryFloorplan>(0), 0.0);
             }
             var sortedPlans = ReferenceLibraryPlans();
             var result = new List<Plan>();
@@ -108,10 +108,10 @@ namespace Planning
 
         Result ReferencePlans()
         {
-            var errorneousPlans = Validate.ValidateInput(Input.RotatedInputGeometry.Boundary);
-            if (!errorneousPlans.Item1)
+            var validation = Validate.ValidateInput(Input.RotatedInputGeometry.Boundary);
+            if (!validation.Item1)
             {
-                return new Result(new List<Plan>(0), errorneousPlans.Item2);
+                return new Result(new List<Plan>(0), validation.Item2);
             }
             var sortedPlans = ReferenceLibraryPlans();
             return new Result(MakePlans(sortedPlans).ToList(), "Successful");

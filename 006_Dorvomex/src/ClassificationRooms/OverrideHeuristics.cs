@@ -265,10 +265,10 @@ public static class OverrideHeuristics
         var maxConfidence = double.MinValue;
 
         // Excludes the current type's index so the room always changes type.
-        var highestProbabilityLarge = RoomFunctions.Known.FindIndex(r => r == roomType);
+        var currentTypeIndex = RoomFunctions.Known.FindIndex(r => r == roomType);
         for (int i = 0; i < probabilitiesNeuralNetwork[leastSureRoomIndex].Length; i++)
         {
-            if (i != highestProbabilityLarge)
+            if (i != currentTypeIndex)
             {
                 var confidence = probabilitiesNeuralNetwork[leastSureRoomIndex][i];
                 if (confidence > maxConfidence)

@@ -145,11 +145,11 @@ namespace Dorvomex.DoorPlacing
             }
 
             var raster = plan.Raster;
-            var doorOptions = raster.GetPlanRaster(gridSizeIndex);
+            var planRaster = raster.GetPlanRaster(gridSizeIndex);
             // The room's own cells are marked with value 5 in channel 1 while candidates are
             // scored. The same call with 0 at the end clears them again, so other rooms see an
             // unmarked raster.
-            Raster.Fill2D(doorOptions, raster.gridSizes[gridSizeIndex], PlanRaster.padding, room.Boundary, 5, 1);
+            Raster.Fill2D(planRaster, raster.gridSizes[gridSizeIndex], PlanRaster.padding, room.Boundary, 5, 1);
 
             var doorLinesExtended = raster.EnsureDoorLineLength(doorOptionLines, gridSizeIndex);
 
@@ -172,7 +172,7 @@ namespace Dorvomex.DoorPlacing
 
             SetBestDoor(plan, room);
 
-            Raster.Fill2D(doorOptions, raster.gridSizes[gridSizeIndex], PlanRaster.padding, room.Boundary, 5, 0);
+            Raster.Fill2D(planRaster, raster.gridSizes[gridSizeIndex], PlanRaster.padding, room.Boundary, 5, 0);
         }
 
         static void SetBestDoor(Plan plan, Room room)
@@ -251,9 +251,7 @@ namespace Dorvomex.DoorPlacing
             var metaMatrix = new Matrix(meta, meta.Length);
             var input = new Dictionary<string, Matrix> { { "image", image }, { "meta", metaMatrix } };
             // The network outputs a single value, which is taken as the door probability.
-            var p = Model().PassForward(input).First().Value.Values[0];
-            
-            return p;
+            return Model().PassForward(input).First().Value.Values[0];
         }
 
         static void SetPlanEntranceToRoomEntrance(Plan plan, Room room)

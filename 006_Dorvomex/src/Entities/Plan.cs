@@ -451,7 +451,7 @@ namespace Dorvomex.Entities
         /// </summary>
         public bool ReplaceRoomFunction(int roomIndex, string newFunction)
         {
-            Room tmpCopy = Rooms[roomIndex];
+            Room originalRoom = Rooms[roomIndex];
 
             if (newFunction == "Living")
             {
@@ -468,7 +468,7 @@ namespace Dorvomex.Entities
 
             if (!DoorPlacer.Compute(this, roomIndex))
             {
-                Rooms[roomIndex] = tmpCopy;
+                Rooms[roomIndex] = originalRoom;
                 return false;
             }
 

@@ -73,11 +73,11 @@ public class FacadeOrientation
         return wallDomains;
     }
 
-    private List<Domain>[] ComputeFacadeDomains(IEnumerable<PFPoly> facades, PFPolygon copyPolygon)
+    private List<Domain>[] ComputeFacadeDomains(IEnumerable<PFPoly> facades, PFPolygon originalPolygon)
     {
         // Works on a copy because making it counter-clockwise would otherwise alter the caller's
         // polygon.
-        var polygon = copyPolygon.DeepCopy();
+        var polygon = originalPolygon.DeepCopy();
         polygon.MakeCCW();
 
         List<Domain>[] detected = Enumerable.Range(0, 4).Select(i => new List<Domain>()).ToArray();

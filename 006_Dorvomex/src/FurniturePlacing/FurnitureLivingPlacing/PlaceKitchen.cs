@@ -602,11 +602,11 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                 ve.AlignWithPolygon(boundary);
                 // The virtual entrance cutter starts 10 inside the room and is 690 wider on each
                 // end. It reaches another 1210 inward.
-                PFLine veHiby = ve.Offset(10);
-                veHiby.Extend(690, 690);
-                PFLine veLower = veHiby.Offset(1210);
+                PFLine veUpper = ve.Offset(10);
+                veUpper.Extend(690, 690);
+                PFLine veLower = veUpper.Offset(1210);
 
-                PFPolygon doorCutter = new PFPolygon(new List<IntPoint>() { veHiby.Start(), veHiby.End(), veLower.End(), veLower.Start() });
+                PFPolygon doorCutter = new PFPolygon(new List<IntPoint>() { veUpper.Start(), veUpper.End(), veLower.End(), veLower.Start() });
                 doorCutter.MakeCCW();
                 int borderSegmenId = boundary.ClosestSegmentIndex(ve.Centroid());
                 cutters.Add(Tuple.Create(doorCutter, borderSegmenId));
