@@ -78,8 +78,7 @@ namespace Planning.Generate
             };
 
             var predictions = model.PassForward(inputs).First().Value.Values;
-            var sortedProgramm = ResultToProgram(predictions);
-            return sortedProgramm;
+            return ResultToProgram(predictions);
         }
 
         private static Dictionary<string, int> ResultToProgram(double[] result)

@@ -82,17 +82,14 @@ public class IndexerInfo
     {
         var boundingBox = boundary.MakeBoundingBox();
         // Snaps to the nearest whole metre, e.g. a 7430 mm width becomes key 7000.
-        var x = (uint)Common.NearestValue(boundingBox.DiffX(), Indexer.snappingDistanceDim);
-        XDim = x;
-        var y = (uint)Common.NearestValue(boundingBox.DiffY(), Indexer.snappingDistanceDim);
-        YDim = y;
+        XDim = (uint)Common.NearestValue(boundingBox.DiffX(), Indexer.snappingDistanceDim);
+        YDim = (uint)Common.NearestValue(boundingBox.DiffY(), Indexer.snappingDistanceDim);
     }
 
     private void SetAreaByPolygon(PFPolygon boundary)
     {
         // Area is rounded then snapped to the nearest square metre, e.g. 52.6 m² becomes 53 000
         // 000.
-        var area = (uint)Common.NearestValue((long)Math.Round(boundary.Area()), Indexer.snappingDistanceArea);
-        Area = area;
+        Area = (uint)Common.NearestValue((long)Math.Round(boundary.Area()), Indexer.snappingDistanceArea);
     }
 }
