@@ -866,7 +866,7 @@ namespace WPF
         /// Picking the room's current function does nothing. A refused change still redraws after
         /// the warning.
         /// </summary>
-        private void SomeFunction_Click(object sender, RoutedEventArgs e)
+        private void FunctionItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem menuItem = (MenuItem)sender;
             string newFunction = menuItem.Header.ToString();
@@ -942,7 +942,7 @@ namespace WPF
                         MenuItem functionItem = new MenuItem();
                         functionItem.Header = roomFunction;
                         functionItem.Name = "roomIndex_" + roomIndex;
-                        functionItem.Click += SomeFunction_Click;
+                        functionItem.Click += FunctionItem_Click;
                         changeFunctionItem.Items.Add(functionItem);
                     }
                 }
@@ -1188,7 +1188,7 @@ namespace WPF
             // %". Wall length is in millimetres and is shown in metres with at most one decimal,
             // so 12345 becomes "12.3 m".
             string efficiencyString = ((int)Math.Round(stats.Efficiency*100)).ToString() + " %";
-            string wallLengthString = (stats.WallLength/1000.0).ToString("0.#")+ " m";
+            string wallLengthString = (stats.WallLength/GeometryUnits.PerMetre).ToString("0.#")+ " m";
             string dayLightPenetrationString = ((int)Math.Round(stats.DayLightPenetrationIndex * 100)).ToString() + " %";
 
             Grid textGrid = new Grid()
@@ -1263,7 +1263,7 @@ namespace WPF
 
         private void Border_MouseEnter(object sender, MouseEventArgs e)
         {
-            if (!((sender as Border) is Border border))
+            if (!(sender is Border border))
                 return;
 
             border.BorderBrush = Brushes.Gray;
@@ -1272,7 +1272,7 @@ namespace WPF
 
         private void Border_MouseLeave(object sender, MouseEventArgs e)
         {
-            if (!((sender as Border) is Border border))
+            if (!(sender is Border border))
                 return;
 
             border.BorderBrush = Brushes.Transparent;
@@ -1482,10 +1482,10 @@ namespace WPF
         /// Settings are saved on every close, including cancel. Bake is true only for an accepted
         /// close, and in fit mode only when at least one plan exists.
         /// </summary>
-        private void CloseViewer(bool happy)
+        private void CloseViewer(bool accepted)
         {
             CustomSettingsPresenter.Save(PluginUtils.Utilities.GetCustomSettingsPath("TorbeFen"));
-            Bake = happy && (!Fit || this.Model.PlanModel.Plans.Any());
+            Bake = accepted && (!Fit || this.Model.PlanModel.Plans.Any());
             Close();
         }
 
@@ -1702,7 +1702,7 @@ namespace WPF
             // name must appear as a room name here, or the dictionary lookup below throws.
             var roomAreas = assetLibrary.Assets
                 .SelectMany(a => a.RevitRooms).GroupBy(r => r.Name)
-                .ToDictionary(g => g.Key, g => new Domain1D(g.Select(r => r.Shape.Area()/1000000)));
+                .ToDictionary(g => g.Key, g => new Domain1D(g.Select(r => r.Shape.Area()/GeometryUnits.PerSquareMetre)));
 
             foreach (var roomFilter in filterManager.RoomFilters)
             {
@@ -1773,11 +1773,11 @@ namespace WPF
                 {
                     if (parsedDimension == "area")
                     {
-                        f.AreaFilter.AreaDomain.Min = filterSlider.Value * 1000000;
+                        f.AreaFilter.AreaDomain.Min = filterSlider.Value * GeometryUnits.PerSquareMetre;
                     }
                     else if (parsedDimension == "width")
                     {
-                        f.WidthFilter.Domain.Min = filterSlider.Value * 1000;
+                        f.WidthFilter.Domain.Min = filterSlider.Value * GeometryUnits.PerMetre;
                     }
                 }
 

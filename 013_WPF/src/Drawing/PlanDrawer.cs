@@ -294,7 +294,7 @@ public class PlanDrawer
             var roomFunction = room.RoomFunction;
             // The area is divided by 1 000 000 and shown with two decimals; for example, 12 500
             // 000 becomes 12.50.
-            var area = room.GetInternalSpaceArea(plan.Boundary) / 1_000_000;
+            var area = room.GetInternalSpaceArea(plan.Boundary) / GeometryUnits.PerSquareMetre;
             var areaString = area.ToString("0.00");
             tb.Text = roomFunction + "\n" + areaString;
             tb.FontSize = 11;
@@ -304,14 +304,14 @@ public class PlanDrawer
             var drawPolygon = PolygonToDrawPolygon(room.Boundary);
             var centroid = CommonUtils.CentroidLargestRectanglePath(drawPolygon);
 
-            var interalSpacePolygon = room.GetInternalSpacePolygonSimple(plan.Boundary);
+            var internalSpacePolygon = room.GetInternalSpacePolygonSimple(plan.Boundary);
             // The first override for this room whose location falls inside the room's internal
             // space sets the label position instead of the computed centroid.
-            var overridesInRoom = Overrides?.Where(o => o.RoomFunction == room.RoomFunction && interalSpacePolygon.Contains(o.Location));
+            var overridesInRoom = Overrides?.Where(o => o.RoomFunction == room.RoomFunction && internalSpacePolygon.Contains(o.Location));
             if (overridesInRoom != null && overridesInRoom.Any())
             {
-                var overrive = overridesInRoom.First();
-                var location = overrive.Location;
+                var labelOverride = overridesInRoom.First();
+                var location = labelOverride.Location;
                 centroid = LibToDrawPoint(location.ToIntPoint());
             }
 
@@ -575,12 +575,10 @@ public class PlanDrawer
 
         // Even-odd filling leaves nested polygons, such as a hole inside an outline, unfilled
         // instead of painting over them.
-        var path = new Path()
+        return new Path()
         {
             Data = new PathGeometry(pathFigures, FillRule.EvenOdd, new MatrixTransform())
         };
-        
-        return path;
     }
 
     /// <summary>
@@ -617,8 +615,7 @@ public class PlanDrawer
         var x = (int) Math.Round((libPoint.X - minX) * ScaleFactor) + xTranslation;
         var y = canvasHeight - (int) Math.Round((libPoint.Y - minY) * ScaleFactor) - yTranslation;
 
-        var drawPoint = new Point(x, y);
-        return drawPoint;
+        return new Point(x, y);
     }
 
     /// <summary>
@@ -680,8 +677,7 @@ public class PlanDrawer
         var drawPoints = new List<Point>();
         foreach (var p in points)
         {
-            var drawPoint = LibToDrawPoint(p);
-            drawPoints.Add(drawPoint);
+            drawPoints.Add(LibToDrawPoint(p));
         }
         return new PointCollection(drawPoints);
     }
@@ -692,9 +688,9 @@ public class PlanDrawer
     /// </summary>
     internal IEnumerable<Polygon> RoomPolygons(Plan plan)
     {
-        foreach (var roomPolygon in plan.Rooms)
+        foreach (var room in plan.Rooms)
         {
-            yield return PolygonToDrawPolygon(roomPolygon.GetInternalSpacePolygon(plan.Boundary));
+            yield return PolygonToDrawPolygon(room.GetInternalSpacePolygon(plan.Boundary));
         }
     }
 
@@ -725,8 +721,7 @@ public class PlanDrawer
             var cappedGridLines = drawingBoundingBox.ClipIntersection(revitGridLine);
             foreach (var cappedGridLine in cappedGridLines)
             {
-                var drawGridLine = PFLineToDrawLine(cappedGridLine);
-                yield return drawGridLine;
+                yield return PFLineToDrawLine(cappedGridLine);
             }
         }
     }
