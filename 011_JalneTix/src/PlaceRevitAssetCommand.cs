@@ -52,8 +52,8 @@ namespace JalneTix
          var center = GetCenterView(commandData.Application.ActiveUIDocument);
          // Offset that moves the asset's stored location onto the view centre, e.g. centre (10,4)
          // minus location (2,1) gives (8,3); Z is dropped.
-         var partial = center - new XYZ(asset.LocationX, asset.LocationY, 0);
-         Transform translation = Transform.CreateTranslation(new XYZ(partial.X, partial.Y, 0));
+         var offset = center - new XYZ(asset.LocationX, asset.LocationY, 0);
+         Transform translation = Transform.CreateTranslation(new XYZ(offset.X, offset.Y, 0));
          // Linking passes the vertical movement separately, while baking folds it into the
          // translation's Z.
          if (CustomSettingsPresenter.CustomSettings.LinkAssetInFutureProject)
@@ -65,8 +65,8 @@ namespace JalneTix
             // The active view is kept here and restored after baking, which may change the active
             // view.
             View activeView = commandShared.doc.ActiveView;
-            Transform otherTranslation = Transform.CreateTranslation(new XYZ(partial.X, partial.Y, verticalMovement));
-            placedAssets = bakery.Bake(commandShared.uiApp, asset, otherTranslation);
+            Transform bakeTranslation = Transform.CreateTranslation(new XYZ(offset.X, offset.Y, verticalMovement));
+            placedAssets = bakery.Bake(commandShared.uiApp, asset, bakeTranslation);
             commandData.Application.ActiveUIDocument.ActiveView = activeView;
          }
 
@@ -100,13 +100,13 @@ namespace JalneTix
          double relX = (position.X - windowRectangle.Left) / (double)(windowRectangle.Right - windowRectangle.Left);
          double relY = (position.Y - windowRectangle.Bottom) / (double)(windowRectangle.Top - windowRectangle.Bottom);
          IList<XYZ> zoomCorners = uiview.GetZoomCorners();
-         XYZ xyz = zoomCorners[0];
-         XYZ xyz2 = zoomCorners[1];
-         XYZ xyz3 = xyz2 - xyz;
+         XYZ firstCorner = zoomCorners[0];
+         XYZ secondCorner = zoomCorners[1];
+         XYZ diagonal = secondCorner - firstCorner;
 #pragma warning disable CS0219 // Variable is assigned but its value is never used
-         XYZ xyz4 = xyz + relX * xyz3.X * XYZ.BasisX + relY * xyz3.Y * XYZ.BasisY;
+         XYZ cursorPoint = firstCorner + relX * diagonal.X * XYZ.BasisX + relY * diagonal.Y * XYZ.BasisY;
 #pragma warning restore CS0219 // Variable is assigned but its value is never used
-         return (xyz + xyz2) / 2;
+         return (firstCorner + secondCorner) / 2;
       }
 
       /// <summary>

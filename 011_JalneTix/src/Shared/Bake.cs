@@ -161,23 +161,19 @@ namespace JalneTix.Shared
                 if (polyline.Points.Length == 2)
                 {
                     PFLine line = new PFLine(polyline.Start(), polyline.End());
-                    var kitchen2P = BakeLineBasedFurnitureFamily(line, furnitureLibrary, Bake.kitchen, depth);
-                    yield return kitchen2P.Id;
+                    yield return BakeLineBasedFurnitureFamily(line, furnitureLibrary, Bake.kitchen, depth).Id;
                 }
                 else if (polyline.Points.Length == 3)
                 {
-                    var kitchenLC = BakeCornerKitchen(polyline, furnitureLibrary, Bake.kitchenCorner, depth);
-                    yield return kitchenLC.Id;
+                    yield return BakeCornerKitchen(polyline, furnitureLibrary, Bake.kitchenCorner, depth).Id;
                 }
                 else if (polyline.Points.Length == 4)
                 {
-                    var kitchenLU = BakeUKitchen(polyline, furnitureLibrary, Bake.kitchenU, depth);
-                    yield return kitchenLU.Id;
+                    yield return BakeUKitchen(polyline, furnitureLibrary, Bake.kitchenU, depth).Id;
                 }
                 else if (polyline.Points.Length == 5)
                 {
-                    var kitchenLG = BakeGKitchen(polyline, furnitureLibrary, Bake.kitchenG, depth);
-                    yield return kitchenLG.Id;
+                    yield return BakeGKitchen(polyline, furnitureLibrary, Bake.kitchenG, depth).Id;
                 }
             }
         }
@@ -290,12 +286,12 @@ namespace JalneTix.Shared
         /// </summary>
         private IEnumerable<ElementId> BakeRooms(Dorvomex.Entities.Plan plan)
         {
-            PlanCircuitSet pCS = docUtils.GetPlanCircuitSet();
+            PlanCircuitSet planCircuits = docUtils.GetPlanCircuitSet();
             var splittedRooms = plan.GetSplittedRooms();
             foreach (var knownRoom in splittedRooms)
             {
                 var boundary = knownRoom.Boundary;
-                foreach (PlanCircuit pc in pCS)
+                foreach (PlanCircuit pc in planCircuits)
                 {
                     ElementId roomId = null;
                     try
@@ -328,13 +324,13 @@ namespace JalneTix.Shared
             Dictionary<string, FamilySymbol> furnitureLibrary, string name, int depth = -1)
         {
             Line l = Utils.ToRevitLine(line);
-            string name2 = $"PF_{name}";
-            FamilySymbol TableSurface = furnitureLibrary[name2];
-            FamilyInstance mf = docUtils.Doc.Create.NewFamilyInstance(l, TableSurface,
+            string familyName = $"PF_{name}";
+            FamilySymbol familySymbol = furnitureLibrary[familyName];
+            FamilyInstance instance = docUtils.Doc.Create.NewFamilyInstance(l, familySymbol,
                 docUtils.CurrentLevel, StructuralType.NonStructural);
             if (depth != -1)
             {
-                var depthParam = mf.LookupParameter(kitchenDepth);
+                var depthParam = instance.LookupParameter(kitchenDepth);
                 if (depthParam != null)
                 {
                     // Millimetres are converted to feet, so a depth of 600 becomes about 1.97 ft.
@@ -342,7 +338,7 @@ namespace JalneTix.Shared
                 }
             }
 
-            return mf;
+            return instance;
         }
 
         /// <summary>
@@ -423,23 +419,23 @@ namespace JalneTix.Shared
 
         /// <summary>
         /// Facing is flipped once without condition and flipped back when the condition holds.
-        /// flagA records whether it stays flipped.
+        /// facingFlipped records whether it stays flipped.
         /// </summary>
         private static void SetDoorMirroring(Dorvomex.Entities.Room room, DoorPoint entrance, Curve wallCurve, FamilyInstance door)
         {
             int perpRotationWall = PerpRotationWall(Utils.ToVector(wallCurve));
             int rotationRoomVector = Geo.VectorToOrthogonalRotationInt(room.Boundary.FindPerpVector(entrance.Point.ToIntPoint()));
-            var flagA = true;
+            var facingFlipped = true;
             door.flipFacing();
             // This reads as (perpRotationWall == rotationRoomVector) == Inwards: it compares the
             // result of the first test with the Inwards flag.
             if (perpRotationWall == rotationRoomVector == entrance.Inwards)
             {
                 door.flipFacing();
-                flagA = false;
+                facingFlipped = false;
             }
             // Hand is flipped whenever the facing state differs from the requested Mirrored flag.
-            if (flagA != entrance.Mirrored)
+            if (facingFlipped != entrance.Mirrored)
             {
                 door.flipHand();
             }
@@ -523,16 +519,16 @@ namespace JalneTix.Shared
         /// the caller enumerates it. The type is changed after creation because Wall.Create uses
         /// the default type.
         /// </summary>
-        private IEnumerable<ElementId> BakeWalls(IEnumerable<PFLine> lines, ElementId wallId, ElementId eI, Tuple<bool, Level> nextLevel, List<Tuple<Curve, Wall>> revitWallsBaked, bool structural, CustomSettings customSettings, PFPolygon planBoundary = null)
+        private IEnumerable<ElementId> BakeWalls(IEnumerable<PFLine> lines, ElementId wallTypeId, ElementId levelId, Tuple<bool, Level> nextLevel, List<Tuple<Curve, Wall>> revitWallsBaked, bool structural, CustomSettings customSettings, PFPolygon planBoundary = null)
         {
             foreach (PFLine line in lines)
             {
                 Curve revitLine = Utils.ToRevitCurve(line);
-                Wall wall = Wall.Create(docUtils.Doc, revitLine, eI, structural);
+                Wall wall = Wall.Create(docUtils.Doc, revitLine, levelId, structural);
                 if(!structural)
                     SetSnappingInteriorWall(line, wall, customSettings.JoinInteriorWallsToExterior, planBoundary);
                 SetWallHeightToNextLevel(wall, nextLevel);
-                wall.ChangeTypeId(wallId);
+                wall.ChangeTypeId(wallTypeId);
                 SetRoomBoundingPropertyWall(wall);
                 revitWallsBaked.Add(Tuple.Create(revitLine, wall));
                 yield return wall.Id;

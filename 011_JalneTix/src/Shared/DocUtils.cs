@@ -97,8 +97,7 @@ namespace JalneTix.Shared
             var doorWidthParameter = BuiltInParameter.DOOR_WIDTH;
 
             var doorFamilies = FetchFamilies(doorCategory, doorWidthParameter);
-            var sortedList = doorFamilies.OrderBy(fam => fam.FamilySymbol.Name).ToList();
-            DoorFamilies = sortedList;
+            DoorFamilies = doorFamilies.OrderBy(fam => fam.FamilySymbol.Name).ToList();
         }
 
         #region Grid
@@ -107,9 +106,8 @@ namespace JalneTix.Shared
         {
             // Every wall on the level must report "Yes"; with no walls, or walls lacking the
             // parameter, All returns true.
-            var result = GetWallsLevel().SelectMany(w => w.GetParameters("Room Bounding"))
+            return GetWallsLevel().SelectMany(w => w.GetParameters("Room Bounding"))
                 .All(param => param.AsValueString() == "Yes");
-            return result;
         }
 
         #endregion
@@ -195,8 +193,7 @@ namespace JalneTix.Shared
         internal void FetchGrid()
         {
             var grids = CollectOfType<Grid>();
-            var result = grids.Select(grid => grid.Curve.ToLine()).ToList();
-            Grids = result;
+            Grids = grids.Select(grid => grid.Curve.ToLine()).ToList();
         }
 
 
@@ -205,8 +202,8 @@ namespace JalneTix.Shared
         internal List<T> CollectOfType<T>()
         {
             var collector = new FilteredElementCollector(Doc);
-            var walls = collector.OfClass(typeof(T)).ToElements().CastToType<T>();
-            return walls.ToList();
+            var elements = collector.OfClass(typeof(T)).ToElements().CastToType<T>();
+            return elements.ToList();
         }
 
         internal IEnumerable<T> CastToType<T>(IList<Reference> references)
@@ -218,8 +215,7 @@ namespace JalneTix.Shared
 
         internal bool CastToType<T>(Reference reference, out T cast)
         {
-            var result = Doc.GetElement(reference).To(out cast);
-            return result;
+            return Doc.GetElement(reference).To(out cast);
         }
 
         #endregion
@@ -247,8 +243,7 @@ namespace JalneTix.Shared
         public IEnumerable<Element> GetDoorsLevel()
         {
             var collector = GetFamilyInstanceOfCategory(BuiltInCategory.OST_Doors);
-            var walls = collector.Where(w => w.LevelId == CurrentLevel.Id).ToList();
-            return walls;
+            return collector.Where(d => d.LevelId == CurrentLevel.Id).ToList();
         }
 
         public FilteredElementCollector GetFamilyInstanceOfCategory(BuiltInCategory category)
@@ -451,9 +446,9 @@ namespace JalneTix.Shared
         internal static IList<Tuple<RevitLinkType, string>> GetLoadedRevitLinks(UIApplication uiApp)
         {
             var document = uiApp.ActiveUIDocument.Document;
-            var linkTypeBIP = BuiltInCategory.OST_RvtLinks;
+            var linkCategory = BuiltInCategory.OST_RvtLinks;
             var linkedTypes = new List<Tuple<RevitLinkType, string>>();
-            using (var colDLTypes = new FilteredElementCollector(document).OfCategory(linkTypeBIP)
+            using (var colDLTypes = new FilteredElementCollector(document).OfCategory(linkCategory)
                 .OfClass(typeof(RevitLinkType)))
             {
                 // Only loaded link types are kept; unloaded ones are skipped.
@@ -465,7 +460,7 @@ namespace JalneTix.Shared
                         {
                             //get the active instance of these types
                             // -- may be restricted to certain views, phase, etc.
-                            var colInsts = new FilteredElementCollector(document).OfCategory(linkTypeBIP)
+                            var colInsts = new FilteredElementCollector(document).OfCategory(linkCategory)
                                 .OfClass(typeof(RevitLinkInstance));
                             var instances = colInsts.Where(x => x.GetTypeId() == rvtLink.Id);
 

@@ -80,8 +80,7 @@ public static class FitGeometryCreator
     {
         var sortedEdgeClusterByConnectivity = SortEdgesByConnectivityCycle(graph, edgeCluster);
         var nodeIndexes = sortedEdgeClusterByConnectivity.Select(edgeIndex => graph.Edges[edgeIndex].From).ToList();
-        var polygon = new Polygon2D(graph.Nodes.SelectByIndexes(nodeIndexes));
-        return polygon;
+        return new Polygon2D(graph.Nodes.SelectByIndexes(nodeIndexes));
     }
 
     private static List<int> SortEdgesByConnectivityCycle(UndirectedGraph<Point2D, Edge> graph, List<int> edgeCluster)

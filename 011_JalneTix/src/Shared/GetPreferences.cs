@@ -10,9 +10,9 @@ public class GetPreferences
     public GetPolygonMode GetPolygonMode { get; set; }
     public GetEntranceMode GetEntranceMode { get; set; }
 
-    public GetPreferences(GetPolygonMode getGetPolygonMode, GetEntranceMode getEntranceMode)
+    public GetPreferences(GetPolygonMode getPolygonMode, GetEntranceMode getEntranceMode)
     {
-        GetPolygonMode = getGetPolygonMode;
+        GetPolygonMode = getPolygonMode;
         GetEntranceMode = getEntranceMode;
     }
 }

@@ -137,20 +137,20 @@ public abstract class InputUser
         }
         return false;
     }
-    private PFPolygon AskForPolygonByRoom(string prompt, bool deleteElement, bool centerLines, out bool b)
+    private PFPolygon AskForPolygonByRoom(string prompt, bool deleteElement, bool centerLines, out bool ok)
     {
         var reference = PickObject(prompt);
         var room = DocUtils.Doc.GetElement(reference);
         if (room.To<Room>(out var roomArch))
         {
-            b = true;
+            ok = true;
             var rooms = roomArch.ToPolygons(centerLines);
             // The picked room is queued for deletion only when requested.
             if (deleteElement) ElementsToDelete.Add(room.Id);
             // Only the first loop of the picked room is used as the boundary.
             return rooms.First();
         }
-        b = false;
+        ok = false;
         return null;
     }
     protected PFPolygon GetPolygon(bool byCenterLines, out bool ok)
@@ -232,11 +232,10 @@ public abstract class InputUser
             WallsToFacade(curtainWalls);
             return true;
         }
-        // Only window inserts are tested, despite the variable name.
-        var doorWindow = walls.Where(w => w.FindInserts(true, false, false, false).Any(i => DocUtils.Doc.GetElement(i).IsOf(BuiltInCategory.OST_Windows))).ToList();
-        if (doorWindow.Any())
+        var wallsWithWindows = walls.Where(w => w.FindInserts(true, false, false, false).Any(i => DocUtils.Doc.GetElement(i).IsOf(BuiltInCategory.OST_Windows))).ToList();
+        if (wallsWithWindows.Any())
         {
-            WallsToFacade(doorWindow);
+            WallsToFacade(wallsWithWindows);
             return true;
         }
         return false;

@@ -18,10 +18,10 @@ public class InputUserFit : InputUser
 
     public override bool FetchInput()
     {
-        var poly = GetPolygon(roomsByCenterlines, out var rs);
+        var poly = GetPolygon(roomsByCenterlines, out var roomPicked);
         // If no room is chosen, Boundary keeps its previous value and neither entrance nor facade
         // is collected.
-        if (!rs)
+        if (!roomPicked)
         {
             TaskDialog.Show("Error", "Sorry, but select the room of the apartment");
             return false;

@@ -91,7 +91,7 @@ namespace JalneTix.Shared
             if (extensionIndex >= 0)
             {
                 // For example, "lib\chair.rvt" becomes "lib\chair.0001.rvt".
-                string path = sourceDocumentPath.Substring(0, extensionIndex) + ".0001" + ".rvt";
+                string path = sourceDocumentPath.Substring(0, extensionIndex) + Utils.revitNextVersionString + ".rvt";
                 IO.RemoveFileIfExists(path);
             }
         }
@@ -103,8 +103,7 @@ namespace JalneTix.Shared
         internal static Transform CreateAssetTransform(UIApplication uiApp, Asset asset, Dorvomex.RevitAsset.Transform transform, double additionalRotation, IntPoint vector, bool moveVertical)
         {
             double verticalMovement = moveVertical ? GetVerticalMovement(uiApp, asset) : 0;
-            var t = CreateRevitTransform(transform, verticalMovement, additionalRotation, vector);
-            return t;
+            return CreateRevitTransform(transform, verticalMovement, additionalRotation, vector);
         }
 
         /// <summary>
@@ -192,12 +191,12 @@ namespace JalneTix.Shared
             // The level offset is applied to the temporary instance; the transform passed in is
             // applied afterwards by copying it.
             linkInstance.Location.Move(new XYZ(0, 0, verticalMovement));
-            View doorWindowDestinationView = uiApp.ActiveUIDocument.ActiveView;
+            View activeView = uiApp.ActiveUIDocument.ActiveView;
             List<ElementId> assetIdsToMove = new List<ElementId> { linkInstance.Id };
             CopyPasteOptions copyPasteOptions = CreateDefaultCopyPasteOptions();
             // The instance is copied with the transform inside the active view, and the original
             // untransformed instance is deleted, so only the placed copy is left.
-            var copied = ElementTransformUtils.CopyElements(doorWindowDestinationView, assetIdsToMove, doorWindowDestinationView, transform, copyPasteOptions);
+            var copied = ElementTransformUtils.CopyElements(activeView, assetIdsToMove, activeView, transform, copyPasteOptions);
             doc.Delete(assetIdsToMove);
             return copied;
         }

@@ -132,10 +132,10 @@ namespace JalneTix.Shared
             var revitWalls = docUtils.WallFamilies;
             // The names list and its copy are rebuilt from the current model on every run, so
             // indices stored from earlier sessions are matched again by name.
-            var walTupleList = revitWalls.ToList<IFullName>().ToReadableList();
+            var wallTupleList = revitWalls.ToList<IFullName>().ToReadableList();
             var doorTupleList = docUtils.DoorNamesWithTorbeFenFamilies();
-            CustomSettingsPresenter.CustomSettings.SettingSupportRevit.WallNames = walTupleList.Select(wallFam => wallFam.Item1).ToList();
-            CustomSettingsPresenter.CustomSettings.SettingSupportRevit.WallNamesCopy = walTupleList.Select(wallFam => wallFam.Item1).ToList();
+            CustomSettingsPresenter.CustomSettings.SettingSupportRevit.WallNames = wallTupleList.Select(wallFam => wallFam.Item1).ToList();
+            CustomSettingsPresenter.CustomSettings.SettingSupportRevit.WallNamesCopy = wallTupleList.Select(wallFam => wallFam.Item1).ToList();
             CustomSettingsPresenter.CustomSettings.SettingSupportRevit.DoorNames = doorTupleList.Select(doorFam => doorFam.Item1).ToList();
             CustomSettingsPresenter.CustomSettings.SettingSupportRevit.DoorNamesCopy = doorTupleList.Select(doorFam => doorFam.Item1).ToList();
             CustomSettingsPresenter.CustomSettings.SettingSupportRevit.doorNames = docUtils.DoorNamesWithTorbeFenFamilies();

@@ -221,8 +221,7 @@ namespace JalneTix.Shared
 		{
 			foreach (var ml in mls)
 			{
-				var L = ToLine(ml.GeometryCurve);
-				yield return L;
+				yield return ToLine(ml.GeometryCurve);
 			}
 		}
 
@@ -303,10 +302,10 @@ namespace JalneTix.Shared
 				boundaryLoops[i].MakeCCW();
 			var sortedLoops = boundaryLoops.OrderBy(p => p.Area());
 			// The largest loop is the outline and every smaller loop becomes a hole.
-			var outter = sortedLoops.Last();
+			var outer = sortedLoops.Last();
 			var holes = uNS.Common.TakeAllButLast(sortedLoops).ToList();
 
-			return new UtilsGeometry.Float.Polygon2DWithHoles(outter, holes);
+			return new UtilsGeometry.Float.Polygon2DWithHoles(outer, holes);
 		}
 
 		static private XYZ[] LoopToPointArray(IList<BoundarySegment> loop)
