@@ -195,7 +195,7 @@ namespace TorbeFenGH
       doors.AddRange(plan.Item1.Doors.Select(door => door.Item1));
       var doorBlockInstances = BlockInstancePreviewGeometry.DoorBlockInstances(plan.Item1).ToList();
 
-      var glass = plan.Item1.Glass.Select(glasure => glasure.Item1);
+      var glass = plan.Item1.Glass.Select(pane => pane.Item1);
       var windowFrames = plan.Item1.WindowFrames.Select(windowFrame => windowFrame.Item1);
 
       var furniture = new List<GeometryBase>();

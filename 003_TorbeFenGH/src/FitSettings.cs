@@ -8,7 +8,7 @@ namespace TorbeFenGH
   {
     internal int WallWidthInterior { get; set; } = 100;
 
-    internal int WallWithExterior { get; set; } = 200;
+    internal int WallWidthExterior { get; set; } = 200;
 
     internal double DownScaling { get; set; } = 0.98;
 
@@ -24,10 +24,10 @@ namespace TorbeFenGH
     {
     }
 
-    public FitSettings(int wallWidthInterior, int wallWithExterior, double downScaling, double upScaling, double thresholdScore, int amountOptions, int unitSystem)
+    public FitSettings(int wallWidthInterior, int wallWidthExterior, double downScaling, double upScaling, double thresholdScore, int amountOptions, int unitSystem)
     {
       WallWidthInterior = wallWidthInterior;
-      WallWithExterior = wallWithExterior;
+      WallWidthExterior = wallWidthExterior;
       DownScaling = downScaling;
       UpScaling = upScaling;
       ThresholdScore = thresholdScore;
