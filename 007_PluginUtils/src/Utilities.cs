@@ -64,7 +64,7 @@ namespace PluginUtils
 
         public static string GetChonkSettingsPath()
         {
-            return Path.Combine(GetAppDataDirectoryApp("Chonk"), "chonk_settings.json");
+            return Path.Combine(GetAppDataDirectoryApp(AppNames.Chonk), "chonk_settings.json");
         }
 
         /// <summary>
