@@ -139,9 +139,9 @@ public class Domain
     }
     public void MirrorYZ()
     {
-        var tempVA = Vb;
+        var oldVb = Vb;
         Vb = -Va;
-        Va = -tempVA;
+        Va = -oldVb;
     }
     public void ExtendInAllDirections(int size)
     {

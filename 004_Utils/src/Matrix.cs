@@ -529,14 +529,14 @@ public class Matrix
         {
             for (int x = 0; x < Dimensions[0]; x++)
             {
-                var roundedDouble = Common.ToRoundedInt(Values[ToIndex(x, y)]);
-                if (roundedDouble == -1)
+                var roundedValue = Common.ToRoundedInt(Values[ToIndex(x, y)]);
+                if (roundedValue == -1)
                 {
                     // A rounded value of -1 prints as 9; other values print as their rounded
                     // integer.
-                    roundedDouble = 9;
+                    roundedValue = 9;
                 }
-                Console.Write(roundedDouble);
+                Console.Write(roundedValue);
             }
             Console.Write("\n");
         }

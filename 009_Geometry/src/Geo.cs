@@ -529,10 +529,10 @@ namespace Geometry
                 foundDanglingLines = danglingLines.Any();
             }
 
-            var hasOnlyOnePoint = Common.SelectByIndexes(lines, toExclude);
+            var prunedLines = Common.SelectByIndexes(lines, toExclude);
 
             // Item1 holds the lines that survive pruning, and Item2 holds the pruned lines.
-            var res = Tuple.Create(Common.SelectByIndexes(lines, Enumerable.Range(0, lines.Count).Except(toExclude)), hasOnlyOnePoint);
+            var res = Tuple.Create(Common.SelectByIndexes(lines, Enumerable.Range(0, lines.Count).Except(toExclude)), prunedLines);
             return res;
         }
 
@@ -563,8 +563,8 @@ namespace Geometry
             foreach (var group in lineGroups)
             {
                 var geometries = group.Select(item => item.ToAxisAlignedDomain());
-                var unionDomains = operation(geometries);
-                foreach (var uniqueDomain in unionDomains)
+                var resultDomains = operation(geometries);
+                foreach (var uniqueDomain in resultDomains)
                 {
                     // Each result domain is mapped back onto the carrier line of the group's first
                     // line, and results of zero length are dropped.
@@ -587,10 +587,10 @@ namespace Geometry
         {
             // Only the first resulting segment is used. When there is none, the flag is false and
             // both points are default.
-            var int1 = AxisAlignedOperation(lines, MultiDomain.IntersectDomains).FirstOrDefault();
-            if (int1 != null)
+            var firstOverlap = AxisAlignedOperation(lines, MultiDomain.IntersectDomains).FirstOrDefault();
+            if (firstOverlap != null)
             {
-                return Tuple.Create(int1.Points[0], int1.Points[1], true);
+                return Tuple.Create(firstOverlap.Points[0], firstOverlap.Points[1], true);
             }
             else
             {
@@ -603,20 +603,20 @@ namespace Geometry
             // With no extra lines, the polygon is returned without being rebuilt.
             if (nonCellBoundingLines.None()) return polygon;
 
-            var sp = new List<PFLine>();
-            sp.AddRange(nonCellBoundingLines);
-            sp.AddRange(polygon.ExplodeToLines());
+            var allLines = new List<PFLine>();
+            allLines.AddRange(nonCellBoundingLines);
+            allLines.AddRange(polygon.ExplodeToLines());
             // Here all lines are split against each other first, whereas LinesToInternalPolygons
             // uses its lines as given. Last() throws InvalidOperationException if no internal
             // polygon is built.
-            var he = new HalfEdge(Geo.SplitLinesWithEachOther(sp));
-            return he.ConstructInternalPolygons().Last();
+            var halfEdge = new HalfEdge(Geo.SplitLinesWithEachOther(allLines));
+            return halfEdge.ConstructInternalPolygons().Last();
         }
 
         public static IEnumerable<PFPolygon> LinesToInternalPolygons(this IEnumerable<PFLine> lines)
         {
-            var he = new HalfEdge(lines);
-            return he.ConstructInternalPolygons();
+            var halfEdge = new HalfEdge(lines);
+            return halfEdge.ConstructInternalPolygons();
         }
 
         public static double Rotate90Wrap(double angle)

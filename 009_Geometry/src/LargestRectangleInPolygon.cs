@@ -19,7 +19,7 @@ namespace Geometry
         /// point strictly inside it; points on its border are allowed, and ties keep the earlier
         /// rectangle.
         /// </summary>
-        private static PFBoundingBox StretchRectangle(PFBoundingBox maxRectangle, PFBoundingBox largestRectangleHistogram, List<IntPoint> nonRoomWallPoints, bool largestArea)
+        private static PFBoundingBox KeepBetterRectangle(PFBoundingBox maxRectangle, PFBoundingBox largestRectangleHistogram, List<IntPoint> nonRoomWallPoints, bool largestArea)
         {
             if (largestArea)
             {
@@ -233,7 +233,7 @@ namespace Geometry
                     if (polygon.ConvexCorner(i) && polygon.ConvexCorner(Common.NextIndexWrap(i, polygon.Points.Length)))
                     {
                         var largestRectangleHistogram = LargestRectangleHistogram(line, GetHistoSegment(polygon, i, line), largestArea);
-                        maxRectangle = StretchRectangle(maxRectangle, largestRectangleHistogram, nonRoomWallPoints, largestArea);
+                        maxRectangle = KeepBetterRectangle(maxRectangle, largestRectangleHistogram, nonRoomWallPoints, largestArea);
                     }
                     else
                     {
@@ -272,7 +272,7 @@ namespace Geometry
                         var extendedLine = new PFLine(extendedStart, extendedEnd);
                         var extendedLargestRectangleHistogram = LargestRectangleHistogram(extendedLine, GetHistoSegment(polygon, i, extendedLine), largestArea);
 
-                        maxRectangle = StretchRectangle(maxRectangle, extendedLargestRectangleHistogram, nonRoomWallPoints, largestArea);
+                        maxRectangle = KeepBetterRectangle(maxRectangle, extendedLargestRectangleHistogram, nonRoomWallPoints, largestArea);
                     }
                 }
             }

@@ -47,12 +47,12 @@ public class PFLine : PFMultiPoint
         var points = new List<IntPoint>();
         foreach (var line in lines)
         {
-            var (item1, item2) = Intersects(line);
+            var (intersects, intersectionPoint) = Intersects(line);
             // Hits at this line's own endpoints are dropped, since splitting there would create
             // zero-length pieces.
-            if (item1 && !Geo.PointInCollection(Points, item2))
+            if (intersects && !Geo.PointInCollection(Points, intersectionPoint))
             {
-                points.Add(item2);
+                points.Add(intersectionPoint);
             }
         }
 
@@ -145,8 +145,8 @@ public class PFLine : PFMultiPoint
     /// </summary>
     public override double Evaluate(IntPoint point)
     {
-        var distance = CPPoint(point);
-        return Geo.Distance(Start(), distance) / Length();
+        var closestPoint = CPPoint(point);
+        return Geo.Distance(Start(), closestPoint) / Length();
     }
 
     public PFLine DeepCopy()
@@ -257,10 +257,10 @@ public class PFLine : PFMultiPoint
     {
         foreach (var otherLine in poly.ExplodeToLines())
         {
-            var (item1, item2) = Intersects(otherLine);
-            if (item1 && !Geo.PointInCollection(Points, item2))
+            var (intersects, intersectionPoint) = Intersects(otherLine);
+            if (intersects && !Geo.PointInCollection(Points, intersectionPoint))
             {
-                yield return item2;
+                yield return intersectionPoint;
             }
         }
     }
@@ -558,16 +558,16 @@ public class PFLine : PFMultiPoint
     public PFPolygon CreateArrowHead(double length, double width)
     {
         var points = new List<IntPoint> { End() };
-        var leftPoint = Offset((width / 2));
-        var rightPoint = Offset(-(width / 2));
+        var leftLine = Offset((width / 2));
+        var rightLine = Offset(-(width / 2));
 
         // Negative extension pulls both offset lines' ends back by the head length. The head's
         // base sits that far before End(), with End() as the tip.
-        leftPoint.Extend(0, -(long)length);
-        rightPoint.Extend(0, -(long)length);
+        leftLine.Extend(0, -(long)length);
+        rightLine.Extend(0, -(long)length);
 
-        points.Add(leftPoint.End());
-        points.Add(rightPoint.End());
+        points.Add(leftLine.End());
+        points.Add(rightLine.End());
 
         return new PFPolygon(points);
     }
@@ -672,10 +672,10 @@ public class PFLine : PFMultiPoint
         var lines = polygon.ExplodeToLines();
         foreach (var line in lines)
         {
-            var (item1, item2, item3) = AxisAlignedOverlap(line);
-            if (item3)
+            var (overlapStart, overlapEnd, overlaps) = AxisAlignedOverlap(line);
+            if (overlaps)
             {
-                return new Tuple<IntPoint, IntPoint, bool>(item1, item2, true);
+                return new Tuple<IntPoint, IntPoint, bool>(overlapStart, overlapEnd, true);
             }
         }
 
@@ -684,12 +684,12 @@ public class PFLine : PFMultiPoint
 
     public bool LiesFullyOnAxisAlignedPolygon(PFPolygon polygon)
     {
-        var (_, _, item3) = AxisAlignedOverlap(polygon);
+        var (_, _, overlaps) = AxisAlignedOverlap(polygon);
         // The overlap length must equal this line's length, which requires the whole segment to
         // coincide with one polygon edge.
         var liesFully = Common.EqualDoubles(Geo.Distance(AxisAlignedOverlap(polygon).Item1,
             AxisAlignedOverlap(polygon).Item2), Length());
-        return item3 && liesFully;
+        return overlaps && liesFully;
     }
 
 
@@ -760,8 +760,8 @@ public class PFLine : PFMultiPoint
         var thisLength = Length();
         // Work is done in whole units along this line. A line shorter than half a unit rounds to
         // zero and yields nothing.
-        var thisFloor = Common.ToRoundedLong(thisLength);
-        if (thisFloor == 0)
+        var roundedLength = Common.ToRoundedLong(thisLength);
+        if (roundedLength == 0)
         {
             return Array.Empty<PFLine>();
         }
@@ -772,7 +772,7 @@ public class PFLine : PFMultiPoint
                 new Domain(Common.ToRoundedLong(Evaluate(cutter.Start()) * thisLength), Common.ToRoundedLong(Evaluate(cutter.End()) * thisLength)))
             .ToList();
 
-        var thisDomain = new Domain(0, thisFloor);
+        var thisDomain = new Domain(0, roundedLength);
         var remainingDomains = thisDomain.Subtract(otherDomains);
         // Empty remainders are dropped so no zero-length lines are produced.
         var nonEmpty = remainingDomains.Where(domain => !domain.Empty());

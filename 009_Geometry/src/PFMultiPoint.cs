@@ -22,7 +22,7 @@ namespace Geometry
             { return Geo.ClosestPointIndex(point, Points); }
         }
 
-        public IntPoint ClosetVertice(IntPoint point)
+        public IntPoint ClosestVertex(IntPoint point)
         {
             // Returns the default point (0,0) when there are no points; on ties the first vertex
             // in array order wins.

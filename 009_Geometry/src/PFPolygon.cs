@@ -373,9 +373,9 @@ namespace Geometry
         {
             var clipper = new ClipperLib.Clipper();
             clipper.AddPolygon(Points.ToList(), ClipperLib.PolyType.ptSubject);
-            foreach (var intPoint in cutters.PolygonsToIntPoints())
+            foreach (var cutterPoints in cutters.PolygonsToIntPoints())
             {
-                clipper.AddPolygon(intPoint, ClipperLib.PolyType.ptClip);
+                clipper.AddPolygon(cutterPoints, ClipperLib.PolyType.ptClip);
             }
 
             var result = new List<List<ClipperLib.IntPoint>>();
@@ -396,9 +396,9 @@ namespace Geometry
             var neighbourLines = this.ExplodeToLines().Where(l => line.Touches(l.Centroid())).ToList();
             if (neighbourLines.Count == 2)
             {
-                var projectedPoint = line.ToVector();
-                var a = Geo.AngleBetweenPositive(projectedPoint, neighbourLines.First().ToVector());
-                var b = Geo.AngleBetweenPositive(projectedPoint, neighbourLines.Last().ToVector());
+                var lineVector = line.ToVector();
+                var a = Geo.AngleBetweenPositive(lineVector, neighbourLines.First().ToVector());
+                var b = Geo.AngleBetweenPositive(lineVector, neighbourLines.Last().ToVector());
                 // Picks the neighbour edge that is less turned away from the line, then uses that
                 // edge's perpendicular.
                 int index = a < b ? 0 : 1;
@@ -413,9 +413,9 @@ namespace Geometry
                 return FindPerpVector(line.Centroid());
             }
 
-            var closestLine = line.DeepCopy();
-            closestLine.Rotate(1, Math.PI / 2);
-            return closestLine.ToVector();
+            var perpendicularLine = line.DeepCopy();
+            perpendicularLine.Rotate(1, Math.PI / 2);
+            return perpendicularLine.ToVector();
         }
 
         public double FindRotationPerpVector(ClipperLib.IntPoint point)
@@ -528,8 +528,8 @@ namespace Geometry
                 {
                     // Sums only overlaps that Geo reports as collinear; touching at a point adds
                     // nothing.
-                    var (start, end, sameY) = Geo.AxisAlignedLineIntersection(line, otherLine);
-                    if (sameY)
+                    var (start, end, overlaps) = Geo.AxisAlignedLineIntersection(line, otherLine);
+                    if (overlaps)
                         totalConnectivity += (long)Geo.Distance(start, end);
                 }
             }

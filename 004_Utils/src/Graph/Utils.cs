@@ -18,7 +18,7 @@ namespace Utils.Graph
             {
                 var edge = edges[i];
 
-                List<int> indiciesOfConnectedGroups = new List<int>();
+                List<int> indicesOfConnectedGroups = new List<int>();
                 // Walks backward so that the collected group indexes are in descending order.
                 for (int j = connectedEdgeGroups.Count - 1; j >= 0; j--)
                 {
@@ -26,26 +26,26 @@ namespace Utils.Graph
                     var indices = Common.SelectByIndexes(edges, group).SelectMany(e => e.NodeIndices());
                     if (indices.Contains(edge.From) || indices.Contains(edge.To))
                     {
-                        indiciesOfConnectedGroups.Add(j);
+                        indicesOfConnectedGroups.Add(j);
                     }
                 }
 
-                if (Common.None(indiciesOfConnectedGroups))
+                if (Common.None(indicesOfConnectedGroups))
                 {
                     connectedEdgeGroups.Add(new HashSet<int> { i });
                     continue;
                 }
-                if (indiciesOfConnectedGroups.Count == 1)
+                if (indicesOfConnectedGroups.Count == 1)
                 {
-                    connectedEdgeGroups[indiciesOfConnectedGroups[0]].Add(i);
+                    connectedEdgeGroups[indicesOfConnectedGroups[0]].Add(i);
                     continue;
                 }
 
-                var newSingleGroup = Common.UnionMultiple(Common.SelectByIndexes(connectedEdgeGroups, indiciesOfConnectedGroups));
+                var newSingleGroup = Common.UnionMultiple(Common.SelectByIndexes(connectedEdgeGroups, indicesOfConnectedGroups));
                 newSingleGroup.Add(i);
                 // Removes from the highest index down, so earlier removals do not move the groups
                 // still to be removed.
-                foreach (var index in indiciesOfConnectedGroups)
+                foreach (var index in indicesOfConnectedGroups)
                 {
                     connectedEdgeGroups.RemoveAt(index);
                 }

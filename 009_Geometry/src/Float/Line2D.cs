@@ -20,15 +20,15 @@ namespace Geometry.Float
         /// </summary>
         public Line2D(Point2D point, Point2D vector, double length)
         {
-            var radius = vector.Length();
-            var scaleFactor = length / radius;
+            var vectorLength = vector.Length();
+            var scaleFactor = length / vectorLength;
 
-            var start = new Point2D(
+            var end = new Point2D(
                 point.X + vector.X * scaleFactor,
                 point.Y + vector.Y * scaleFactor
             );
 
-            Points = new[] { point, start };
+            Points = new[] { point, end };
         }
 
         public Point2D Start()
@@ -166,7 +166,7 @@ namespace Geometry.Float
         /// Points closer than tolerance merge into the first one seen. Every endpoint has such a
         /// representative, so edge indices are never -1.
         /// </summary>
-        public static UndirectedGraph<Point2D, Edge> CreateConnectivitGraph(IList<Line2D> lines, double tolerance)
+        public static UndirectedGraph<Point2D, Edge> CreateConnectivityGraph(IList<Line2D> lines, double tolerance)
         {
             var points = lines.SelectMany(l => l.Points);
 

@@ -19,26 +19,26 @@ namespace Geometry.Float
 
             var sortedDomains = domains.OrderBy(d => d.Min).ToList();
 
-            List<Domain1D> unitedDoamin = new List<Domain1D>();
+            List<Domain1D> unitedDomains = new List<Domain1D>();
 
             foreach (var domain in sortedDomains)
             {
-                if (!unitedDoamin.Any())
+                if (!unitedDomains.Any())
                 {
-                    unitedDoamin.Add(domain);
+                    unitedDomains.Add(domain);
                     continue;
                 }
 
-                if (domain.Min <= unitedDoamin.Last().Max)
+                if (domain.Min <= unitedDomains.Last().Max)
                 {
-                    unitedDoamin.Last().Max = Math.Max(unitedDoamin.Last().Max, domain.Max);
+                    unitedDomains.Last().Max = Math.Max(unitedDomains.Last().Max, domain.Max);
                     continue;
                 }
 
-                unitedDoamin.Add(domain);
+                unitedDomains.Add(domain);
             }
 
-            return unitedDoamin;
+            return unitedDomains;
         }
     }
 }

@@ -87,10 +87,10 @@ namespace Geometry.Float
         /// </summary>
         public bool Contains(Point2D point)
         {
-            var cp = Polygon.Contains(point);
+            var insideOuter = Polygon.Contains(point);
             if (Holes.None())
-                return cp;
-            return cp && Holes.None(h => h.Contains(point));
+                return insideOuter;
+            return insideOuter && Holes.None(h => h.Contains(point));
         }
     }
 }

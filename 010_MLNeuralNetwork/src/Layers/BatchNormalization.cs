@@ -61,17 +61,17 @@ public class BatchNormalization : ILayer
 
         for (var i = 0; i < Weights.Dimensions[1]; i++)
         {
-            var leftPart = Weights.Values[Weights.ToIndex(0, i)];
-            var rightPart = Weights.Values[Weights.ToIndex(1, i)];
+            var gamma = Weights.Values[Weights.ToIndex(0, i)];
+            var beta = Weights.Values[Weights.ToIndex(1, i)];
             var meanPart = Weights.Values[Weights.ToIndex(2, i)];
             var sqrtPart = Math.Sqrt(Weights.Values[Weights.ToIndex(3, i)] + 1e-3);
             for (var j = 0; j < list.Count; j++)
             {
                 var location = list[j];
                 var index = i * stride + location;
-                existingResult.Values[index] = leftPart *
+                existingResult.Values[index] = gamma *
                                                (matrices[0].Values[index] -
-                                                meanPart) / sqrtPart + rightPart;
+                                                meanPart) / sqrtPart + beta;
             }
         }
     }

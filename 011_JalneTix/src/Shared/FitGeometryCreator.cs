@@ -15,7 +15,7 @@ public static class FitGeometryCreator
     {
         // Endpoints closer than 0.01 are joined as one node, so lines only need to meet within
         // that tolerance to connect.
-        var connectivityGraph = Line2D.CreateConnectivitGraph(lines, 0.01);
+        var connectivityGraph = Line2D.CreateConnectivityGraph(lines, 0.01);
         var clusters = connectivityGraph.CreateEdgeClusters();
         // This query is lazy, so IsCycle runs again every time cycles is enumerated below.
         var cycles = clusters.Where(cluster => connectivityGraph.IsCycle(cluster));
