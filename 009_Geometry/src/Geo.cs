@@ -206,9 +206,7 @@ namespace Geometry
         public static PFPolygon RectangleTwoPoint(IntPoint pointA, IntPoint pointC)
         {
             var bb = new PFBoundingBox(pointA, pointC);
-            var rect = bb.ToPolygon();
-
-            return rect;
+            return bb.ToPolygon();
         }
 
         public static IntPoint TranslatePoint(this IntPoint point, IntPoint vector)
@@ -243,16 +241,14 @@ namespace Geometry
         {
             // !!! Although this is returned as IntPoint (vector scaling), it is still a point, meaning it will be snapped at the tolerance we are working in
 
-            var scaledVector = new IntPoint(ScaleScalar(vector.X, scaleFactor), ScaleScalar(vector.Y, scaleFactor));
-            return scaledVector;
+            return new IntPoint(ScaleScalar(vector.X, scaleFactor), ScaleScalar(vector.Y, scaleFactor));
         }
 
 
         static long ScaleScalar(long scalar, double scaleFactor)
         {
             // Math.Round defaults to round-half-to-even, so 2.5 becomes 2 and 3.5 becomes 4.
-            var res = (long)(Math.Round(scalar * scaleFactor, 0));
-            return res;
+            return (long)Math.Round(scalar * scaleFactor, 0);
         }
 
         public static IntPoint ScaleVectorToAbsoluteLength(this IntPoint vector, double absLength)
@@ -356,8 +352,7 @@ namespace Geometry
             long snappingDistance)
         {
             var newPoint = ScalePoint(point, anchor, scaleFactorX, scaleFactorY);
-            var snapped = SnapToGrid(newPoint, snappingDistance);
-            return snapped;
+            return SnapToGrid(newPoint, snappingDistance);
         }
 
         public static IntPoint RotatePoint(IntPoint anchor, IntPoint toRotate, double angleInRadians)
@@ -532,8 +527,7 @@ namespace Geometry
             var prunedLines = Common.SelectByIndexes(lines, toExclude);
 
             // Item1 holds the lines that survive pruning, and Item2 holds the pruned lines.
-            var res = Tuple.Create(Common.SelectByIndexes(lines, Enumerable.Range(0, lines.Count).Except(toExclude)), prunedLines);
-            return res;
+            return Tuple.Create(Common.SelectByIndexes(lines, Enumerable.Range(0, lines.Count).Except(toExclude)), prunedLines);
         }
 
         public static bool ContainsDonuts(IList<PFPolygon> polygons)

@@ -52,8 +52,7 @@ namespace Geometry
         
         public PFBoundingBox(IEnumerable<PFMultiPoint> polys)    
         {
-            var aggregatePoints = polys.SelectMany(poly => poly.Points);
-            StretchWithPoints(aggregatePoints);
+            StretchWithPoints(polys.SelectMany(poly => poly.Points));
         }
 
         public PFBoundingBox(IntPoint a, IntPoint b)

@@ -163,8 +163,7 @@ public class PFLine : PFMultiPoint
         var lineRight = Offset(halfWidth);
         // The corners run left-start, left-end, right-end, right-start so the ring goes round
         // without crossing itself.
-        var poly = new PFPolygon(new[] { lineLeft.Points[0], lineLeft.Points[1], lineRight.Points[1], lineRight.Points[0] });
-        return poly;
+        return new PFPolygon(new[] { lineLeft.Points[0], lineLeft.Points[1], lineRight.Points[1], lineRight.Points[0] });
     }
 
     public PFPolygon ThickenAndExtend(int width)
@@ -546,7 +545,7 @@ public class PFLine : PFMultiPoint
 
     public double NormalizedDistanceFromStart(IntPoint point)
     {
-        if (Length() < 0.00001)
+        if (Length() < Geo.tolerance)
         {
             return 0;
         }

@@ -20,7 +20,7 @@ namespace Geometry
         public override double Evaluate(IntPoint point)
         {
             var totalLength = Length();
-            if (System.Math.Abs(totalLength) < 0.00001) return 0;
+            if (System.Math.Abs(totalLength) < Geo.tolerance) return 0;
 
             var lines = ExplodeToLines();
 

@@ -93,7 +93,7 @@ namespace Geometry
 
             // A near-zero edge would make Dot and Cross trivially zero and pass the orthogonality
             // test, so such edges are rejected first.
-            if (pfLines.Any(segment => segment.Length() <= 0.00001))
+            if (pfLines.Any(segment => segment.Length() <= Geo.tolerance))
                 return false;
 
             return
@@ -455,9 +455,7 @@ namespace Geometry
             // subtraction cancels the current length.
             segment.Extend(extendStart, extendEnd - lenSegment);
 
-            var result = segment.Thicken((int)Math.Round(halfWidth * 2));
-
-            return result;
+            return segment.Thicken((int)Math.Round(halfWidth * 2));
         }
 
         public bool IsClockwise()

@@ -61,8 +61,7 @@ namespace Utils.Graph
             Dictionary<int, HashSet<int>> ret = new Dictionary<int, HashSet<int>>();
             for (int i = 0; i < Nodes.Count; i++)
             {
-                HashSet<int> connecter = this.ConnectingNodeIndexes(i).ToHashSet();
-                ret.Add(i, connecter);
+                ret.Add(i, this.ConnectingNodeIndexes(i).ToHashSet());
             }
             return ret;
         }

@@ -21,15 +21,13 @@ namespace Utils.InputFeedback
         /// </summary>
         public static Tuple<bool, string> OkPolygon(List<double[]> points)
         {
-            var numLevels = points.Count;
             // Fewer than three points cannot enclose an area.
-            if (numLevels < 3)
+            if (points.Count < 3)
             {
                 return Tuple.Create(false, errorBoundaryNoArea);
             }
 
-            var flat = Flat(points);
-            if (!flat)
+            if (!Flat(points))
                 return Tuple.Create(false, errorNotOnXYPlane);
 
             // An empty message goes with a passing result.

@@ -152,8 +152,7 @@ namespace Geometry.Float
                 var quadrantAngles = Enumerable.Range(0, 4).Select(quadrant => quadrant * Math.PI / 2);
                 foreach (var quadrantAngle in quadrantAngles)
                 {
-                    var c = domain.Contains(quadrantAngle, false);
-                    if (c)
+                    if (domain.Contains(quadrantAngle, false))
                     {
                         var ray = new Point2D(1, 0);
                         ray.Rotate(quadrantAngle);

@@ -38,8 +38,7 @@ namespace Geometry.Float
         {
             for (int i = 0; i < Points.Length; i++)
             {
-                var point = Points[i];
-                Points[i] = polygon.CPPoint(point);
+                Points[i] = polygon.CPPoint(Points[i]);
             }
         }
         protected Point2D[] DeepCopyPoints()

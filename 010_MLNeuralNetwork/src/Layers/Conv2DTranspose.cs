@@ -37,8 +37,7 @@ public class Conv2DTranspose : ILayer
             {
                 for (var j = 0; j < 2; j++)
                 {
-                    var tuple = weightKernel.Get2DSlice(i, j, i + 1, j + 1);
-                    list[i * 2 + j] = tuple.Values;
+                    list[i * 2 + j] = weightKernel.Get2DSlice(i, j, i + 1, j + 1).Values;
                 }
             }
 
