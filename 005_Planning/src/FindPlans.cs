@@ -697,7 +697,7 @@ namespace Planning
             var minboth = Math.Min(min, minLine);
             // The distance counts fully up to 3000 units and adds only 0.001 per unit beyond that,
             // then converts to meters. For example, 5000 gives (3000 + 5) / 1000 = 3.005.
-            return (Math.Min(minboth, 3000) + minboth * 0.001) / 1000.0;
+            return (Math.Min(minboth, 3000) + minboth * 0.001) / GeometryUnits.PerMetre;
         }
 
         double ComputeScoreBiased(LibraryPlanFitGeometry libraryFloorplan)

@@ -482,7 +482,7 @@ namespace Planning.Generate
         {
             // Area is divided by 1,000,000 and the rectangle side by 1,000, so a 3000 by 4000 room
             // gives 12 square units and a side of 3.
-            var area = room.Area() / 1_000_000;
+            var area = room.Area() / GeometryUnits.PerSquareMetre;
             var isValidRoomArea = area >= minimalArea;
 
             if (!isValidRoomArea) return false;

@@ -71,7 +71,7 @@ internal class RoomConfig
         // Boundary area is in square millimetres while the setting is in square metres, so the
         // factor is 1,000,000; e.g. a 9 m² minimum requires at least 9,000,000 mm² of net room
         // area.
-        return relevantRooms.All(r => r.Boundary.Area() >= minimalAreaMeters * 1000000d);
+        return relevantRooms.All(r => r.Boundary.Area() >= minimalAreaMeters * GeometryUnits.PerSquareMetre);
     }
 
     private bool AllowsMinimalDimension(string roomFunction, double minimalDimension)
@@ -89,7 +89,7 @@ internal class RoomConfig
             // The setting is in metres and the rectangle size in millimetres; e.g. 2.4 m becomes
             // 2400. Only the shorter side of the largest empty rectangle is compared, so a long,
             // thin room fails.
-            if (lerSizes.MinSize() < minimalDimension * 1000)
+            if (lerSizes.MinSize() < minimalDimension * GeometryUnits.PerMetre)
                 return false;
         }
         return true;

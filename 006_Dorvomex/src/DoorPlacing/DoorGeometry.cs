@@ -21,8 +21,8 @@ public class DoorGeometry
     /// Coordinates are taken to be in millimetres, so this only rounds to the integer grid.
     /// </summary>
     internal static int Mm(double millimetres) => (int)Math.Round(millimetres);
-    private static double M(double length) => length / 1000.0;
-    private static double M2(double area) => area / 1e6;
+    private static double M(double length) => length / GeometryUnits.PerMetre;
+    private static double M2(double area) => area / GeometryUnits.PerSquareMetre;
 
     public DoorGeometry(Plan plan)
     {

@@ -41,23 +41,23 @@ namespace Dorvomex.Entities
         {
             SortedDictionary<string, double> map = new SortedDictionary<string, double>
             {
-                { planArea, Common.Normalize(plan.Boundary.Area() /1000000, 10, 300) },
-                { planLength, Common.Normalize(plan.Boundary.Length() /1000, 16, 100) },
+                { planArea, Common.Normalize(plan.Boundary.Area() / GeometryUnits.PerSquareMetre, 10, 300) },
+                { planLength, Common.Normalize(plan.Boundary.Length() / GeometryUnits.PerMetre, 16, 100) },
                 { planConvexity, Common.Normalize(plan.Boundary.Convexity(), 0, 1) },
-                { planBBMin, Common.Normalize((double)new PFBoundingBox(plan.Boundary).MinSize() /1000, 2, 20) },
-                { planBBMax, Common.Normalize((double)new PFBoundingBox(plan.Boundary).MaxSize() /1000, 2, 30) },
+                { planBBMin, Common.Normalize((double)new PFBoundingBox(plan.Boundary).MinSize() / GeometryUnits.PerMetre, 2, 20) },
+                { planBBMax, Common.Normalize((double)new PFBoundingBox(plan.Boundary).MaxSize() / GeometryUnits.PerMetre, 2, 30) },
                 { planFacadeCount, Common.Normalize((double)plan.Facades.Length, 1, 10) },
-                { planFacadeLength, Common.Normalize(Geo.SumLengthMultiPoints(plan.Facades) /1000, 2, 60) },
+                { planFacadeLength, Common.Normalize(Geo.SumLengthMultiPoints(plan.Facades) / GeometryUnits.PerMetre, 2, 60) },
                 { planRoomCount, Common.Normalize((double)plan.Rooms.Length, 1, 16) },
-                { planSmallestAreaRoom, Common.Normalize(SmallestRoomArea(plan) /1000000, 0.1, 12) },
-                { planLargestAreaRoom, Common.Normalize(LargestRoomArea(plan) /1000000, 12, 120) },
-                { planSecondLargestAreaRoom, Common.Normalize(SecondLargestRoomArea(plan) /1000000, 8, 50) },
-                { planEntranceRoomArea, Common.Normalize(plan.Rooms[plan.EntranceRoomIndex].Boundary.Area() /1000000, 2, 120) },
-                { planEntranceRoomLength, Common.Normalize(plan.Rooms[plan.EntranceRoomIndex].Boundary.Length() /1000, 5, 80) },
+                { planSmallestAreaRoom, Common.Normalize(SmallestRoomArea(plan) / GeometryUnits.PerSquareMetre, 0.1, 12) },
+                { planLargestAreaRoom, Common.Normalize(LargestRoomArea(plan) / GeometryUnits.PerSquareMetre, 12, 120) },
+                { planSecondLargestAreaRoom, Common.Normalize(SecondLargestRoomArea(plan) / GeometryUnits.PerSquareMetre, 8, 50) },
+                { planEntranceRoomArea, Common.Normalize(plan.Rooms[plan.EntranceRoomIndex].Boundary.Area() / GeometryUnits.PerSquareMetre, 2, 120) },
+                { planEntranceRoomLength, Common.Normalize(plan.Rooms[plan.EntranceRoomIndex].Boundary.Length() / GeometryUnits.PerMetre, 5, 80) },
                 { planEntranceRoomConvexity, Common.Normalize(plan.Rooms[plan.EntranceRoomIndex].Boundary.Convexity(), -1, 1) },
-                { planEntranceRoomBBMin, Common.Normalize((double)new PFBoundingBox(plan.Rooms[plan.EntranceRoomIndex].Boundary).MinSize() /1000, 2, 16) },
-                { planEntranceRoomBBMax, Common.Normalize((double)new PFBoundingBox(plan.Rooms[plan.EntranceRoomIndex].Boundary).MaxSize() /1000, 3, 30) },
-                { planEntranceFacadeMinDist, Common.Normalize(Geo.CPDistancePolylines(plan.Facades, plan.Entrance.Point.ToIntPoint()) / 1000, 0.5, 16) },
+                { planEntranceRoomBBMin, Common.Normalize((double)new PFBoundingBox(plan.Rooms[plan.EntranceRoomIndex].Boundary).MinSize() / GeometryUnits.PerMetre, 2, 16) },
+                { planEntranceRoomBBMax, Common.Normalize((double)new PFBoundingBox(plan.Rooms[plan.EntranceRoomIndex].Boundary).MaxSize() / GeometryUnits.PerMetre, 3, 30) },
+                { planEntranceFacadeMinDist, Common.Normalize(Geo.CPDistancePolylines(plan.Facades, plan.Entrance.Point.ToIntPoint()) / GeometryUnits.PerMetre, 0.5, 16) },
                 { maxConnectivityCount, Common.Normalize(MaxConnectivityCount(plan), 1, 10) }
             };
 

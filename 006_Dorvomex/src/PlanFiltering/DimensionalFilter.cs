@@ -137,7 +137,7 @@ public class DimensionalFilter
         {
             // Area is in square millimetres, so dividing by 1 000 000 gives m², e.g. 12 500 000
             // becomes 12.5.
-            var areaSquareMeters = room.InternalBoundary.Area() / 1000000.0;
+            var areaSquareMeters = room.InternalBoundary.Area() / GeometryUnits.PerSquareMetre;
             if (MinAreaSquareMeters.HasValue && areaSquareMeters < MinAreaSquareMeters.Value)
                 return false;
             if (MaxAreaSquareMeters.HasValue && areaSquareMeters > MaxAreaSquareMeters.Value)

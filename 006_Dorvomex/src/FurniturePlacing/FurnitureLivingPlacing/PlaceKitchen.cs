@@ -209,7 +209,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
             // The ray-depth limits depend on area divided by 1,000,000. Below 50, one quarter
             // point must be deeper than 2000, otherwise deeper than 2400. Both points must always
             // be deeper than 1600.
-            double maxDistRay = area / 1000000 < 50 ? 2000 : 2400;
+            double maxDistRay = area / GeometryUnits.PerSquareMetre < 50 ? 2000 : 2400;
             foreach (PFLine option in longOptions)
             {
                 double ra1 = living.LivingRepresentation.BoundaryWithoutHallwayWithNonRoomWalls.InternalRayDist(option.PointOnRelativeLength(0.25));

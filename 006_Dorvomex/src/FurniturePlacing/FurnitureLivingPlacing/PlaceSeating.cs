@@ -206,9 +206,9 @@ public static class PlaceSeating
     {
         var whole = plan.Rooms[livingRoomIndex] as LivingRoom;
         // Areas are converted from square millimetres to square metres.
-        var areaHull = whole.LivingRepresentation.BoundaryWithoutHallwayWithNonRoomWalls.Area() / 1e6;
-        var area = whole.Boundary.Area() / 1e6;
-        var areaPlan = plan.Boundary.Area() / 1e6;
+        var areaHull = whole.LivingRepresentation.BoundaryWithoutHallwayWithNonRoomWalls.Area() / GeometryUnits.PerSquareMetre;
+        var area = whole.Boundary.Area() / GeometryUnits.PerSquareMetre;
+        var areaPlan = plan.Boundary.Area() / GeometryUnits.PerSquareMetre;
         var distCenter = whole.Boundary.InternalRayDist(option.Item1);
         var wallLength = option.Item2.Length();
         // Tiers run from the least room to the centre (under 3000, then under 3500) up to large
