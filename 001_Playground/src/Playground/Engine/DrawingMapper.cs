@@ -19,11 +19,11 @@ public static class DrawingMapper
     /// </summary>
     public static object Map(Plan plan, int[] indices, JObject? furnishingState = null)
     {
-        var b = plan.Drawing; var roomIndices = new RoomIndexMap(indices, plan.Rooms.Length);
+        var drawing = plan.Drawing; var roomIndices = new RoomIndexMap(indices, plan.Rooms.Length);
         // Door furniture items are paired by order with the rooms that have an entrance, so both
         // sequences must list them in the same room order; an unmatched room gets no entry and the
         // lookup below then throws.
-        var doorObjects = plan.Rooms.Select((room,index)=>(room,index)).Where(item=>item.room.Entrance is not null).Select(item=>item.index).Zip(b.FurniturePoints.Where(item=>Furniture.doors.Contains(item.Name)))
+        var doorObjects = plan.Rooms.Select((room,index)=>(room,index)).Where(item=>item.room.Entrance is not null).Select(item=>item.index).Zip(drawing.FurniturePoints.Where(item=>Furniture.doors.Contains(item.Name)))
             .ToDictionary(pair=>pair.First,pair=>pair.Second);
         // Each output room follows the order of indices, and engine indices are translated through
         // roomIndices so every cross-reference uses display positions.
@@ -36,15 +36,15 @@ public static class DrawingMapper
         // general furniture list.
         return new{
             source="torbefen-plugin",r=furnishingState,selected=roomIndices[plan.EntranceRoomIndex],rooms,
-            walls=b.Walls.Select(wall=>Points(wall.Points)).ToArray(),wallsTop=b.InteriorWallsAboveDoors.Concat(b.ExteriorWallsAboveDoors).Select(wall=>Points(wall.Points)).ToArray(),doors=b.Doors.Select(door=>Points(door.Points)).ToArray(),
-            frames=b.WindowFrames.Select(window=>Points(window.Points)).ToArray(),
-            glass=b.Glass.Select(window=>Points(window.Points)).ToArray(),
-            furniture=b.FurniturePoints.Where(item=>!Furniture.doors.Contains(item.Name)).Select(item=>new{n=item.Name.ToString(),i=roomIndices[item.RoomIndex],p=item.Polylines.Select(line=>Points(line.Points)).ToArray(),b=Point(item.BasePoint.ToIntPoint()),r=item.Rotation,m=item.Mirror}).ToArray(),
-            p=b.FurniturePolygons.Select(item=>new{n=item.Name.ToString(),i=roomIndices[item.RoomIndex],p=Points(item.Polygon.Points),h=GeometryUnits.ToMetres(item.Name==Dorvomex.Furnishing.FurnitureType.Closet?Dorvomex.Settings.Drawing.closetHeight:Dorvomex.Settings.Drawing.kitchenHeight)}).ToArray(),
-            k=b.KitchenLines.Select(item=>new{a=Point(item.Item1.Start()),b=Point(item.Item1.End()),h=GeometryUnits.ToMetres(item.Item2)}).ToArray(),
-            c=b.ClosetLines.Select(line=>new{a=Point(line.Start()),b=Point(line.End())}).ToArray(),
-            cc=b.ClosetsContents.Select(line=>Points(line.Points)).ToArray(),
-            cr=b.ClosetContentRoomIndices.Select(index=>roomIndices[index]).ToArray()
+            walls=drawing.Walls.Select(wall=>Points(wall.Points)).ToArray(),wallsTop=drawing.InteriorWallsAboveDoors.Concat(drawing.ExteriorWallsAboveDoors).Select(wall=>Points(wall.Points)).ToArray(),doors=drawing.Doors.Select(door=>Points(door.Points)).ToArray(),
+            frames=drawing.WindowFrames.Select(window=>Points(window.Points)).ToArray(),
+            glass=drawing.Glass.Select(window=>Points(window.Points)).ToArray(),
+            furniture=drawing.FurniturePoints.Where(item=>!Furniture.doors.Contains(item.Name)).Select(item=>new{n=item.Name.ToString(),i=roomIndices[item.RoomIndex],p=item.Polylines.Select(line=>Points(line.Points)).ToArray(),b=Point(item.BasePoint.ToIntPoint()),r=item.Rotation,m=item.Mirror}).ToArray(),
+            p=drawing.FurniturePolygons.Select(item=>new{n=item.Name.ToString(),i=roomIndices[item.RoomIndex],p=Points(item.Polygon.Points),h=GeometryUnits.ToMetres(item.Name==Dorvomex.Furnishing.FurnitureType.Closet?Dorvomex.Settings.Drawing.closetHeight:Dorvomex.Settings.Drawing.kitchenHeight)}).ToArray(),
+            k=drawing.KitchenLines.Select(item=>new{a=Point(item.Item1.Start()),b=Point(item.Item1.End()),h=GeometryUnits.ToMetres(item.Item2)}).ToArray(),
+            c=drawing.ClosetLines.Select(line=>new{a=Point(line.Start()),b=Point(line.End())}).ToArray(),
+            cc=drawing.ClosetsContents.Select(line=>Points(line.Points)).ToArray(),
+            cr=drawing.ClosetContentRoomIndices.Select(index=>roomIndices[index]).ToArray()
         };
     }
     private static double[][] Points(IEnumerable<IntPoint> points) => points.Select(Point).ToArray();
