@@ -64,8 +64,8 @@ public sealed class NormalizedGenerateGeometry
             feedback = "TorbeFen could not align the orthogonal Zone boundary for Generate.";
             return false;
         }
-        // 19000 matches the 19 m limit in the message, so one unit is a millimetre.
-        if (boundary.MakeBoundingBox().ExceedsDim(19000))
+        // maxDimension matches the 19 m limit in the message, so one unit is a millimetre.
+        if (boundary.MakeBoundingBox().ExceedsDim(Planning.Generate.Settings.maxDimension))
         {
             feedback = "Generate requires a Zone smaller than 19 m x 19 m.";
             return false;
