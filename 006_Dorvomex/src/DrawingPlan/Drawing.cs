@@ -135,7 +135,7 @@ namespace Dorvomex.DrawingPlan
             line.Extend(-Settings.Drawing.facadeExtension, -Settings.Drawing.facadeExtension);
             // The glass is a fixed 60 units thick. The frame uses the full exterior wall width, so
             // it covers the whole wall opening.
-            Glass.Add(line.Thicken(60));
+            Glass.Add(line.Thicken(Settings.Drawing.glassWidth));
             WindowFrames.Add(line.Thicken(CustomSettingsPresenter.CustomSettings.SelectedWallWidthExterior));
         }
         
@@ -611,11 +611,11 @@ namespace Dorvomex.DrawingPlan
                     {
                         // Kitchen runs are stored with a depth of 600, and the deeper KitchenThicc
                         // runs with a depth of 900.
-                        KitchenLines.Add(Tuple.Create(resultLineUpperBound, 600));
+                        KitchenLines.Add(Tuple.Create(resultLineUpperBound, Settings.Furniture.widthKitchen));
                     }
                     else if (furnitureLine.FurnitureType == FurnitureType.KitchenThicc)
                     {
-                        KitchenLines.Add(Tuple.Create(resultLineUpperBound, 900));
+                        KitchenLines.Add(Tuple.Create(resultLineUpperBound, Settings.Furniture.widthKitchenThicc));
                     }
                     else
                     {

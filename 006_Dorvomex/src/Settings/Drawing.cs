@@ -875,12 +875,12 @@ namespace Dorvomex.Settings
         /// These Old* values are what the matching setters show listeners in their first
         /// notification: 0.98, 1.05 and 10 until changed.
         /// </summary>
-        public double OldMinimalScalingFit { get; set; } = 0.98;
-        double minimalScalingFit = 0.98;
-        public double OldMaximalScalingFit { get; set; } = 1.05;
-        double maximalScalingFit = 1.05;
-        public int OldAmountPlansFit { get; set; } = 10;
-        int amountPlansFit = 10;
+        public double OldMinimalScalingFit { get; set; } = HP.minimalScalingFit;
+        double minimalScalingFit = HP.minimalScalingFit;
+        public double OldMaximalScalingFit { get; set; } = HP.maximalScalingFit;
+        double maximalScalingFit = HP.maximalScalingFit;
+        public int OldAmountPlansFit { get; set; } = HP.AmountPlansFit;
+        int amountPlansFit = HP.AmountPlansFit;
         bool filterOnPrivateLibrary;
         bool selectedBedStudio;
         bool selectedBedOne;
