@@ -123,8 +123,8 @@ namespace Dorvomex.Furnishing
             // Each layer is filled separately, so a cell can be set in more than one channel.
             IEnumerable<PFPolygon> internalWalls = plan.InteriorWall.Select(w => w.ThickenAndExtend(gridSize));
             Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, internalWalls, PlanRaster.channelIndexInternalWall, 1);
-            IEnumerable<PFPolygon> nonRoomed = plan.NonRoomWall.Select(w => w.ThickenAndExtend(gridSize));
-            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, nonRoomed, PlanRaster.channelIndexNonRoomWall, 1);
+            IEnumerable<PFPolygon> nonRoomWalls = plan.NonRoomWall.Select(w => w.ThickenAndExtend(gridSize));
+            Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, nonRoomWalls, PlanRaster.channelIndexNonRoomWall, 1);
             IEnumerable<PFPolygon> backWall = plan.BackWall.SelectMany(b => b.ExplodeToLines()).Select(l => l.ThickenAndExtend(gridSize));
             Raster.Fill2D(PlanRasters[gridSizeIndex], gridSize, padding, backWall, PlanRaster.channelIndexBackWall, 1);
             IEnumerable<PFPolygon> facades = plan.Facades.SelectMany(b => b.ExplodeToLines()).Select(l => l.ThickenAndExtend(gridSize));
@@ -149,8 +149,7 @@ namespace Dorvomex.Furnishing
                 Room room = plan.Rooms[roomIndex];
                 if (toLearn.Contains(room.RoomFunction))
                 {
-                    DataPoint roomTrainingData = CreateDataPointRoomClassification(plan, room, roomIndex);
-                    yield return roomTrainingData;
+                    yield return CreateDataPointRoomClassification(plan, room, roomIndex);
                 }
             }
         }
@@ -161,8 +160,7 @@ namespace Dorvomex.Furnishing
             for (int gridSizeIndex = 0; gridSizeIndex < gridSizes.Length; gridSizeIndex++)
             {
                 var matrix = CreateRoomRaster(room.Boundary, gridSizeIndex);
-                byte[] channelPiece = ToBoolBytes(matrix.Values);
-                bytes.AddRange(channelPiece);
+                bytes.AddRange(ToBoolBytes(matrix.Values));
             }
 
             // The bytes are appended per grid size, giving a shape of grid sizes by six channels
@@ -196,8 +194,7 @@ namespace Dorvomex.Furnishing
             PFPolygon square = Geo.RectangleFromCenter(roomPolygon.MakeBoundingBox().Centroid(), gridSize / 2);
             // The first cell covered by the square around the box centre becomes the patch centre.
             Tuple<int, int> roomPatchCenter = Raster.GetCoordinatesInPolygon(gridSize, padding, polygon: square).ToList()[0];
-            (int, int) roomPatchCenterCoordinate = (roomPatchCenter.Item1, roomPatchCenter.Item2);
-            Matrix matrix = planRaster.Get2DSliceFromCenter(roomPatchCenterCoordinate.Item1, roomPatchCenterCoordinate.Item2, PlanRaster.radius, channelIndexInternalWall, channelsRoomClassification);
+            Matrix matrix = planRaster.Get2DSliceFromCenter(roomPatchCenter.Item1, roomPatchCenter.Item2, PlanRaster.radius, channelIndexInternalWall, channelsRoomClassification);
             Raster.Fill2D(planRaster, gridSize, padding, roomPolygon, PlanRaster.channelIndexRoom, 0.0);
             return matrix;
         }
@@ -249,20 +246,19 @@ namespace Dorvomex.Furnishing
                 List<PFLine> doorLines = room.DoorDesigner.DoorOptions.Select(o => o.Line).ToList();
                 if (!doorLines.Any()) continue;
                 List<PFLine> doorLinesExtended = EnsureDoorLineLength(doorLines, gridSizeIndex);
-                var thicc = doorLinesExtended.Select(l => l.Thicken(gridSizes[gridSizeIndex])).ToList();
+                var doorOptionPolygons = doorLinesExtended.Select(l => l.Thicken(gridSizes[gridSizeIndex])).ToList();
                 PFPolygon patchTrue = Geo.RectangleFromCenter(plan.Rooms[roomIndex].Entrance.Point.ToIntPoint(), gridSizes[gridSizeIndex] / 2);
                 // The cell of the actual entrance. Exactly this cell is labelled 1.
                 Tuple<int, int> coordinateTrue = Raster.GetCoordinatesInPolygon(gridSizes[gridSizeIndex], padding, patchTrue).First();
 
-                for (int lineIndex = 0; lineIndex < thicc.Count; lineIndex++)
+                for (int lineIndex = 0; lineIndex < doorOptionPolygons.Count; lineIndex++)
                 {
-                    PFPolygon patch = thicc[lineIndex];
+                    PFPolygon patch = doorOptionPolygons[lineIndex];
                     IEnumerable<Tuple<int, int>> rasterCoordinates = Raster.GetCoordinatesInPolygon(gridSizes[gridSizeIndex], padding, patch);
 
                     foreach (Tuple<int, int> coordinate in rasterCoordinates)
                     {
-                        byte[] trainingPoint = CreateDataPointDoorOption(gridSizeIndex, coordinate, radiusPatch, room, lineIndex, coordinateTrue);
-                        yield return trainingPoint;
+                        yield return CreateDataPointDoorOption(gridSizeIndex, coordinate, radiusPatch, room, lineIndex, coordinateTrue);
                     }
 
                 }
@@ -310,8 +306,7 @@ namespace Dorvomex.Furnishing
                 if (makeData && room.Entrance == null) continue;
                 List<PFLine> roomLines = room.DoorDesigner.DoorOptions.Select(o => o.Line).ToList();
                 if (!roomLines.Any()) continue;
-                List<PFLine> extendedRoomLines = EnsureDoorLineLength(roomLines, gridSizeIndex);
-                doorLines.AddRange(extendedRoomLines);
+                doorLines.AddRange(EnsureDoorLineLength(roomLines, gridSizeIndex));
             }
             return doorLines;
         }
@@ -349,8 +344,8 @@ namespace Dorvomex.Furnishing
             Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, plan.Rooms.Where(rm => rm.RoomFunction == "Circulation").Select(c => c.Boundary), PlanRaster.channelIndexCirculation, 1);
             Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, plan.Rooms.Where(rm => rm.RoomFunction == "Living").Select(c => c.Boundary), PlanRaster.channelIndexLiving, 1);
             List<PFLine> doorLines = AllDoorLinesExtended(plan, gridSizeIndex, onlyRoomsWithDoors);
-            IEnumerable<PFPolygon> thicc = doorLines.Select(l => l.Thicken(gridSizes[gridSizeIndex]));
-            Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, thicc, PlanRaster.channelIndexEmpty, 1);
+            IEnumerable<PFPolygon> doorOptionPolygons = doorLines.Select(l => l.Thicken(gridSizes[gridSizeIndex]));
+            Raster.Fill2D(planRaster, gridSizes[gridSizeIndex], padding, doorOptionPolygons, PlanRaster.channelIndexEmpty, 1);
         }
     }
 

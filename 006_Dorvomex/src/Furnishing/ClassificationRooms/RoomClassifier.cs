@@ -56,10 +56,9 @@ namespace Dorvomex.Furnishing.ClassificationRooms
             }
             // turn meta into 0-255
             double[] meta = raster.CreateMetaRoom(plan.Rooms.Length, index).Select(r => Math.Round(r * 255) / 255).ToArray(); // some doubles require double precision otherwise 0.9999999 -> 255
-            Matrix mata = new Matrix(values: meta, new[] { meta.Length });
-            data.Add("meta", mata);
-            var result = model.PassForward(data).First().Value;
-            return result.Values;
+            Matrix metaMatrix = new Matrix(values: meta, new[] { meta.Length });
+            data.Add("meta", metaMatrix);
+            return model.PassForward(data).First().Value.Values;
         }
     }
 }
