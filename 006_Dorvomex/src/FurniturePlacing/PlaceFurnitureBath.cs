@@ -237,7 +237,7 @@ public static class PlaceFurnitureBath
         }).Values.First().Values;
         var sets = IO.DeserializedObjectFromFilePath<List<HashSet<FurnitureType>>>(
             HP.modelDirectory + "bath_furnishing_sets.json", false);
-        var predictions = output.Select((car, index) => Tuple.Create(car, index));
+        var predictions = output.Select((score, index) => Tuple.Create(score, index));
         // When the plan has no room with function "WC", only sets containing a toilet are offered.
         // The three highest scoring sets are kept.
         var predictedSets = (plan.Rooms.Any(r => r.RoomFunction == "WC")
@@ -292,8 +292,8 @@ public static class PlaceFurnitureBath
         boundingBoxes.Add(doorBoundingBox);
         var bbIntersect = Geo.BBIntersection(boundingBoxes);
         // Every point item must lie on the room boundary.
-        var pointsOnCorners = option.Points.All(p => room.Boundary.Touches(p.Point.ToIntPoint()));
-        return !overlappingWalls && !bbIntersect && pointsOnCorners;
+        var pointsOnBoundary = option.Points.All(p => room.Boundary.Touches(p.Point.ToIntPoint()));
+        return !overlappingWalls && !bbIntersect && pointsOnBoundary;
     }
 
     private static PFBoundingBox FurnitureByPointToBoundingBox(PFPolygon planBoundary, Room room, FurnitureType furnitureType,
@@ -307,16 +307,16 @@ public static class PlaceFurnitureBath
         if (furnitureType == FurnitureType.Toilet)
             furniture.Polylines.Add(new PFPolyline(new List<IntPoint>
             {
-                new(-width / 2, depth + 130),
-                new(width / 2, depth + 130),
-                new(-width / 2 - 140, 0),
-                new(width / 2 + 140, 0)
+                new(-width / 2, depth + Furnish.depthToiletKneeBuffer),
+                new(width / 2, depth + Furnish.depthToiletKneeBuffer),
+                new(-width / 2 - Furnish.widthToiletBuffer, 0),
+                new(width / 2 + Furnish.widthToiletBuffer, 0)
             }));
         else if (furnitureType == FurnitureType.Sink || furnitureType == FurnitureType.DoubleSink)
             furniture.Polylines.Add(new PFPolyline(new List<IntPoint>
             {
-                new(-width / 2, depth + 250),
-                new(width / 2, depth + 250)
+                new(-width / 2, depth + Furnish.depthSinkBuffer),
+                new(width / 2, depth + Furnish.depthSinkBuffer)
             }));
 
         furniture.Translate(location);
@@ -341,8 +341,7 @@ public static class PlaceFurnitureBath
             // Each box is shrunk by 10 first so boxes only touching the internal space outline do
             // not count as overlapping.
             var nearbb = bb.ToPolygon().Offset(-10)[0];
-            var isInter = internalSpace.Intersects(nearbb);
-            if (isInter) return true;
+            if (internalSpace.Intersects(nearbb)) return true;
         }
 
         return false;
@@ -352,7 +351,7 @@ public static class PlaceFurnitureBath
         IEnumerable<Tuple<int, IntPoint>> prevPoints)
     {
         var boundaryPoints = room.Boundary.Points;
-        var os = new List<IntPoint>();
+        var pointsOfInterest = new List<IntPoint>();
         var points = plan.FindEntrancePointsOnRoom(roomIndex).Select(p => p.Point.ToIntPoint()).ToList();
         points.AddRange(room.NonRoomWall.SelectMany(w => w.Points).Where(p => room.Boundary.Touches(p)));
         points.Add(candidate);
@@ -363,11 +362,11 @@ public static class PlaceFurnitureBath
         // starting there, ordered by distance from that corner.
         for (var i = 0; i < boundaryPoints.Length; i++)
         {
-            os.Add(boundaryPoints[i]);
-            os.AddRange(points.Where(p => segments[i].Touches(p)).OrderBy(p => p.Distance(boundaryPoints[i])));
+            pointsOfInterest.Add(boundaryPoints[i]);
+            pointsOfInterest.AddRange(points.Where(p => segments[i].Touches(p)).OrderBy(p => p.Distance(boundaryPoints[i])));
         }
 
-        return os;
+        return pointsOfInterest;
     }
 
     public static double[] CreatePointFeatures(Room room, IEnumerable<DoorPoint> doorPoints,
@@ -429,11 +428,11 @@ public static class PlaceFurnitureBath
         for (var i = 0; i < boundarySegments.Length; i++)
         {
             var angle = boundarySegments[i].Angle();
-            var colorSegments = new List<PFPolygon>();
+            var cutters = new List<PFPolygon>();
             for (var j = 0; j < boundarySegmentRectangles.Count(); j++)
                 if (Common.EqualDoubles(Math.Abs(boundarySegments[j].Angle() - angle), Math.PI))
-                    colorSegments.Add(boundarySegmentRectangles[j]);
-            colorSegments.AddRange(doorPoints);
+                    cutters.Add(boundarySegmentRectangles[j]);
+            cutters.AddRange(doorPoints);
             var original = boundarySegments[i].DeepCopy();
             // Segments are shortened by 300 at each end; a segment that flips direction was
             // shorter than 600 and is dropped.
@@ -442,7 +441,7 @@ public static class PlaceFurnitureBath
             {
                 // What remains after removing the opposite wall strips and the door squares
                 // becomes candidate lines.
-                var differenced = boundarySegments[i].Difference(colorSegments);
+                var differenced = boundarySegments[i].Difference(cutters);
                 lineCandidates.AddRange(differenced);
             }
         }

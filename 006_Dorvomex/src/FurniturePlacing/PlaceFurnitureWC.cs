@@ -38,9 +38,9 @@ namespace Dorvomex.FurniturePlacing
             IEnumerable<PFLine> shortestSegments;
             // When some wall is shorter than 800, the candidates come from KeepLongLines(800)
             // rather than from the walls of the minimum length.
-            if (minLength < 800)
+            if (minLength < Settings.Furnish.minWidthToiletWall)
             {
-                shortestSegments = boundarySegments.KeepLongLines(800).ToList();
+                shortestSegments = boundarySegments.KeepLongLines(Settings.Furnish.minWidthToiletWall).ToList();
             }
             else
             {

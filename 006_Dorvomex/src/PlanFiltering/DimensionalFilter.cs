@@ -59,7 +59,7 @@ public class DimensionalFilter
         // Contact needs a shared stretch longer than 1e-5; a null boundary is no contact.
         return boundary?
             .IntersectLineLevel(facades ?? Enumerable.Empty<PFPolyline>())
-            .Any(segment => segment.Length() > 1e-5) == true;
+            .Any(segment => segment.Length() > Geo.tolerance) == true;
     }
 
     public static string NormalizeRoomFunction(string roomFunction)

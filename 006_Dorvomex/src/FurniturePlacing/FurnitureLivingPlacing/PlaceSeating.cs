@@ -49,8 +49,7 @@ public static class PlaceSeating
                         defaultOption = seating.FurnitureType;
                         first = false;
                     }
-                    var option2 = option.Item2;
-                    if (!ValidOption(plan, livingRoomIndex, doorsOnLiving, seating, option2)) continue;
+                    if (!ValidOption(plan, livingRoomIndex, doorsOnLiving, seating, option.Item2)) continue;
                     seatings.Add(seating);
                     break;
 
@@ -204,12 +203,12 @@ public static class PlaceSeating
 
     private static FurniturePoint FindSeatingType(Tuple<IntPoint, PFLine, int> option, Plan plan, int livingRoomIndex, int indexTry)
     {
-        var whole = plan.Rooms[livingRoomIndex] as LivingRoom;
+        var living = plan.Rooms[livingRoomIndex] as LivingRoom;
         // Areas are converted from square millimetres to square metres.
-        var areaHull = whole.LivingRepresentation.BoundaryWithoutHallwayWithNonRoomWalls.Area() / GeometryUnits.PerSquareMetre;
-        var area = whole.Boundary.Area() / GeometryUnits.PerSquareMetre;
+        var areaHull = living.LivingRepresentation.BoundaryWithoutHallwayWithNonRoomWalls.Area() / GeometryUnits.PerSquareMetre;
+        var area = living.Boundary.Area() / GeometryUnits.PerSquareMetre;
         var areaPlan = plan.Boundary.Area() / GeometryUnits.PerSquareMetre;
-        var distCenter = whole.Boundary.InternalRayDist(option.Item1);
+        var distCenter = living.Boundary.InternalRayDist(option.Item1);
         var wallLength = option.Item2.Length();
         // Tiers run from the least room to the centre (under 3000, then under 3500) up to large
         // rooms. Each tier returns the first type whose wall length fits. A higher indexTry skips
@@ -218,12 +217,12 @@ public static class PlaceSeating
         {
             if (areaPlan > 50 && wallLength > 2100)
             {
-                return PlaceSeatingPoint(option, FurnitureType.SeatingXSWide, 2100);
+                return PlaceSeatingPoint(option, FurnitureType.SeatingXSWide, Furnish.depthSeatingXSWide);
             }
             
             if (wallLength > 1500)
             {
-                return PlaceSeatingPoint(option, FurnitureType.SeatingXS, 1500);
+                return PlaceSeatingPoint(option, FurnitureType.SeatingXS, Furnish.depthSeatingXS);
             }
             
         }
@@ -233,17 +232,17 @@ public static class PlaceSeating
         {
             if (area > 20 + 20 * HP.ScaleFactor6 &&indexTry == 0 && wallLength > 2500)
             {
-                return PlaceSeatingPoint(option, FurnitureType.SeatingSWide, 2500);
+                return PlaceSeatingPoint(option, FurnitureType.SeatingSWide, Furnish.depthSeatingSWide);
             }
 
             if (indexTry == 0 && wallLength > 1700)
             {
-                return PlaceSeatingPoint(option, FurnitureType.SeatingS, 1700);
+                return PlaceSeatingPoint(option, FurnitureType.SeatingS, Furnish.depthSeatingS);
             }
             
             if ( wallLength > 1500)
             {
-                return PlaceSeatingPoint(option, FurnitureType.SeatingXS, 1500);
+                return PlaceSeatingPoint(option, FurnitureType.SeatingXS, Furnish.depthSeatingXS);
             }
         }
 
@@ -255,12 +254,12 @@ public static class PlaceSeating
             {
                 if (indexTry > 0 && wallLength > 1700)
                 {
-                    return PlaceSeatingPoint(option, FurnitureType.SeatingS, 1700);
+                    return PlaceSeatingPoint(option, FurnitureType.SeatingS, Furnish.depthSeatingS);
                 }
 
                 if (wallLength > 2400)
                 {
-                    return PlaceSeatingPoint(option, FurnitureType.SeatingM, 2400);
+                    return PlaceSeatingPoint(option, FurnitureType.SeatingM, Furnish.depthSeatingM);
                 }
             }
             
@@ -272,29 +271,29 @@ public static class PlaceSeating
         {
             if (indexTry > 1 && wallLength > 2100)
             {
-                return PlaceSeatingPoint(option, FurnitureType.SeatingMDeep, 2100);
+                return PlaceSeatingPoint(option, FurnitureType.SeatingMDeep, Furnish.depthSeatingMDeep);
             }
             
             if (indexTry > 0 && wallLength > 2400)
             {
-                return PlaceSeatingPoint(option, FurnitureType.SeatingM, 2400);
+                return PlaceSeatingPoint(option, FurnitureType.SeatingM, Furnish.depthSeatingM);
             }
 
             if (wallLength > 2400 && wallLength > 2400)
             {
-                return PlaceSeatingPoint(option, FurnitureType.SeatingL, 2400);
+                return PlaceSeatingPoint(option, FurnitureType.SeatingL, Furnish.depthSeatingL);
             }
         }
 
         
         if (indexTry > 0 && wallLength > 1500)
         {
-            return PlaceSeatingPoint(option, FurnitureType.SeatingXS, 1500);
+            return PlaceSeatingPoint(option, FurnitureType.SeatingXS, Furnish.depthSeatingXS);
         }
         
         if (wallLength > 1700)
         {
-            return PlaceSeatingPoint(option, FurnitureType.SeatingS, 1700);
+            return PlaceSeatingPoint(option, FurnitureType.SeatingS, Furnish.depthSeatingS);
         }
         
         return null;

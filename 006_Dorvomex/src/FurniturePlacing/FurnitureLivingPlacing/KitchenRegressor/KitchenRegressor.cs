@@ -15,7 +15,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing.KitchenRegressor
             SortedDictionary<string, double> planFeatures = PlanFeatures.Compute(plan);
             planFeatures.Add("kitchen_count", 1.0 * amount);
             planFeatures.Add("kitchen_corners", 1.0 * cornerCount);
-            return NN.PassForward(planFeatures) * 1000;
+            return NN.PassForward(planFeatures) * Geometry.GeometryUnits.PerMetre;
         }
     }
 }
