@@ -22,7 +22,7 @@ public static class PlaceFurnitureBed
 	    var room = plan.Rooms[indexRoom];
         if (room.Entrance == null) return new List<FurnitureSet>();
 	    var pointOfInterestMargin = 4;
-	    var isBed = WhichBed(plan, indexRoom);
+	    var doubleBed = IsDoubleBed(plan, indexRoom);
 	    var bedPreview = CreateBedLineCandidates(plan, room, indexRoom);
 	    var entrancePointsOnRoom = plan.FindEntrancePointsOnRoom(indexRoom);
 	    var roomEntranceCandidate = new List<Tuple<IntPoint, double>>();
@@ -54,7 +54,7 @@ public static class PlaceFurnitureBed
 			    var img = new Matrix(image, 2 * pointOfInterestMargin, 7);
 			    // Meta inputs: whether this is the largest bedroom, and whether a single bed is
 			    // placed. Their order must match the trained model.
-			    var meta = new double[] { plan.LargestBedroom(indexRoom) ? 1 : 0, !isBed ? 1 : 0 };
+			    var meta = new double[] { plan.LargestBedroom(indexRoom) ? 1 : 0, !doubleBed ? 1 : 0 };
 			    var met = new Matrix(meta, meta.Length);
 			    var possibility = nn.PassForward(new Dictionary<string, Matrix> { { "image", img }, { "meta", met } })
 				    .First().Value.Values.First();
@@ -69,14 +69,14 @@ public static class PlaceFurnitureBed
 	    var topN = 3;
 	    var topIndex = 0;
 	    for (var i = 0; i < sortedCandidates.Count; i++)
-		    if (PlaceAble(sortedCandidates[i].Item1, entrancePointsOnRoom, room, true, isBed) &&
+		    if (PlaceAble(sortedCandidates[i].Item1, entrancePointsOnRoom, room, true, doubleBed) &&
 		        topIndex < topN)
 		    {
 			    // Snaps the chosen point onto the room boundary before building furniture, since
 			    // rotation is derived from the wall it lies on.
 			    var candidate = room.Boundary.CPPoint(sortedCandidates[i].Item1);
 			    sets.AddRange(MakeFurnitureSets(room, entrancePointsOnRoom, candidate,
-				    isBed ? Bed : BedSingle));
+				    doubleBed ? Bed : BedSingle));
 			    topIndex++;
 		    }
 
@@ -86,7 +86,7 @@ public static class PlaceFurnitureBed
     /// <summary>
     /// True means a double bed: either the largest bedroom or the user setting forces double beds.
     /// </summary>
-    private static bool WhichBed(Plan plan, int indexRoom)
+    private static bool IsDoubleBed(Plan plan, int indexRoom)
     {
 	    return plan.LargestBedroom(indexRoom) ||
 	           CustomSettingsPresenter.CustomSettings.MaximizeDoubleBeds == 1;
@@ -104,12 +104,12 @@ public static class PlaceFurnitureBed
 	    var roomPointIndex = room.Boundary.IndexClosestPoint(point);
 	    // Corner flag is only set when the point coincides with a boundary vertex; otherwise it
 	    // stays 0.
-	    if (room.Boundary.Points[roomPointIndex].Distance(point) < 0.00001)
+	    if (room.Boundary.Points[roomPointIndex].Distance(point) < Geo.tolerance)
 		    pointFeatures[0] = room.Boundary.ConvexCorner(roomPointIndex) ? 1 : 0;
 	    pointFeatures[1] = room.Facade.Any(f => f.Touches(point)) ? 1 : 0;
 	    pointFeatures[2] = room.BackWall.Any(f => f.Touches(point)) ? 1 : 0;
 	    pointFeatures[3] = room.NonRoomWall.Any(f => f.Touches(point)) ? 1 : 0;
-	    pointFeatures[4] = doorPoints.Any(p => p.Point.ToIntPoint().Distance(point) < 0.00001) ? 1 : 0;
+	    pointFeatures[4] = doorPoints.Any(p => p.Point.ToIntPoint().Distance(point) < Geo.tolerance) ? 1 : 0;
 	    pointFeatures[5] = Math.Round(Math.Min(point.Distance(points.Prev(pointIndex)), 6000) / 6000 * 255);
 	    pointFeatures[6] = Math.Round(Math.Min(point.Distance(points.Next(pointIndex)), 6000) / 6000 * 255);
 	    if (normalize)
@@ -183,7 +183,7 @@ public static class PlaceFurnitureBed
     private static bool CheckIfBedOverlapsDoors(IntPoint bedPoint, Room room, bool sides, bool doubleBed,
 	    IEnumerable<DoorPoint> entrancePoints)
     {
-	    var sizeDoor = false;
+	    var overlapsDoor = false;
 
 	    foreach (var p in entrancePoints)
 	    {
@@ -223,14 +223,14 @@ public static class PlaceFurnitureBed
 					    room.Boundary.PerpRectangleFromCenterline(bedPoint, -10, 400,
 						    DrawingPlan.FurnitureLibrary.GetFurnitureWidth(Bed) / 2);
 				    if (sideOfBedPf.Intersects(side))
-					    sizeDoor = true;
+					    overlapsDoor = true;
 			    }
 		    }
 
-		    if (bedOnWall.Intersects(side)) sizeDoor = true;
+		    if (bedOnWall.Intersects(side)) overlapsDoor = true;
 	    }
 
-	    return sizeDoor;
+	    return overlapsDoor;
     }
 
     private static bool CheckIfBedOverlapsBoundary(IntPoint bedPoint, Room room, bool sides, bool doubleBed)

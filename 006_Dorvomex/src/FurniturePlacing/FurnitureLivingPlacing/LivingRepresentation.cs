@@ -105,21 +105,20 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                         {
                             continue;
                         }
-                        // Despite the name, this takes the smaller of the two parts, which is the
-                        // strip that would be cut off.
-                        var biggerArea = divided[0].Area() < divided[1].Area() ? divided[0] : divided[1];
-                        var biggerAreaSize = biggerArea.Area();
-                        var facadeOnHallway = ((PFPoly)biggerArea).IntersectLineLevel(room.Facade);
+                        // The smaller of the two parts is the strip that would be cut off.
+                        var strippedPart = divided[0].Area() < divided[1].Area() ? divided[0] : divided[1];
+                        var strippedAreaSize = strippedPart.Area();
+                        var facadeOnHallway = strippedPart.IntersectLineLevel(room.Facade);
                         var eatingTooMuchFacade = EatingTooMuchFacade(facadeOnHallway, room.Facade);
 
                         // Among valid cuts the one with the largest strip wins; a strip is refused
                         // when a door lies within 0.1 of it or it takes too much facade.
-                        if (!(biggerAreaSize > maxArea) || !(biggerArea.CP(doors) < 0.1) || eatingTooMuchFacade)
+                        if (!(strippedAreaSize > maxArea) || !(strippedPart.CP(doors) < 0.1) || eatingTooMuchFacade)
                         {
                             continue;
                         }
                         touchedCurveBoundary = true;
-                        maxArea = biggerAreaSize;
+                        maxArea = strippedAreaSize;
                         newSegments = divided;
                         connectors.Add(new PFLine(startPoint, restCurvePoint));
                     }

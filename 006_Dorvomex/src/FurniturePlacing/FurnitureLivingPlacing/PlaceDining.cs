@@ -32,19 +32,19 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
 
         private static Tuple<bool, FurniturePoint> PlacePoint(Room room, Geometry.PFBoundingBox largestRectangle)
         {
-            var tupel = FitDining(largestRectangle, room.FurnitureDesigner.Estimator.DiningType);
-            if (tupel.Item1)
+            var diningFit = FitDining(largestRectangle, room.FurnitureDesigner.Estimator.DiningType);
+            if (diningFit.Item1)
             {
-                var bbDining = new PFBoundingBox(DrawingPlan.FurnitureLibrary.GetFurniture(tupel.Item2).Polylines);
+                var bbDining = new PFBoundingBox(DrawingPlan.FurnitureLibrary.GetFurniture(diningFit.Item2).Polylines);
                 var longDirection = largestRectangle.DiffX() > largestRectangle.DiffY();
-                if (tupel.Item2 == FurnitureType.DiningSix || tupel.Item2 == FurnitureType.DiningFour || tupel.Item2 == FurnitureType.DiningRound)
+                if (diningFit.Item2 == FurnitureType.DiningSix || diningFit.Item2 == FurnitureType.DiningFour || diningFit.Item2 == FurnitureType.DiningRound)
                 {
                     // Six and four seat tables are centred when the rectangle's short side exceeds
                     // 2000, and round tables always are.
-                    if (largestRectangle.MinSize() > 2000 || tupel.Item2 == FurnitureType.DiningRound)
+                    if (largestRectangle.MinSize() > 2000 || diningFit.Item2 == FurnitureType.DiningRound)
                     {
                         var dPoint = PlaceDiningInCenter(largestRectangle, bbDining);
-                        return Tuple.Create(true, new FurniturePoint(new PFPoint(dPoint), tupel.Item2, false, longDirection ? Math.PI / 2 : 0));
+                        return Tuple.Create(true, new FurniturePoint(new PFPoint(dPoint), diningFit.Item2, false, longDirection ? Math.PI / 2 : 0));
                     }
                 }
 
@@ -73,20 +73,20 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                 if (!touchesAnyWall)
                 {
                     var dPoint = PlaceDiningInCenter(largestRectangle, bbDining);
-                    return Tuple.Create(true, new FurniturePoint(new PFPoint(dPoint), tupel.Item2, false, longDirection ? Math.PI / 2 : 0));
+                    return Tuple.Create(true, new FurniturePoint(new PFPoint(dPoint), diningFit.Item2, false, longDirection ? Math.PI / 2 : 0));
                 }
 
                 // The side after the chosen one gives the depth available away from the wall;
                 // under 2000 a six-seat table becomes a four-seat one.
                 var nextLength = sides[(indexMaxRanking + 1) % 4].Length();
-                if (tupel.Item2 == FurnitureType.DiningSix && nextLength < 2000)
+                if (diningFit.Item2 == FurnitureType.DiningSix && nextLength < 2000)
                 {
                     // choose a smaller one if its smaller then
-                    tupel = Tuple.Create(true, FurnitureType.DiningFour);
+                    diningFit = Tuple.Create(true, FurnitureType.DiningFour);
                 }
-                return Tuple.Create(true, new FurniturePoint(new PFPoint(sides[indexMaxRanking].Centroid()), tupel.Item2, false));
+                return Tuple.Create(true, new FurniturePoint(new PFPoint(sides[indexMaxRanking].Centroid()), diningFit.Item2, false));
             }
-            return Tuple.Create(false, new FurniturePoint(null, tupel.Item2));
+            return Tuple.Create(false, new FurniturePoint(null, diningFit.Item2));
         }
 
         private static IntPoint PlaceDiningInCenter(Geometry.PFBoundingBox largestRectangle, Geometry.PFBoundingBox bbDining)

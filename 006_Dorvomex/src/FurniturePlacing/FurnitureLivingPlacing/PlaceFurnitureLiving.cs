@@ -21,9 +21,8 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
 
         public static List<FurnitureSet> Compute(Plan plan, int livingIndex)
         {
-            // None returns true when no room is a kitchen. In that case the flag holds the
-            // opposite of its name, and every branch below is keyed on this value.
-            var hasKitchen = plan.Rooms.None(r => r.RoomFunction.Equals("Kitchen"));
+            // None returns true when no room is a kitchen; every branch below is keyed on this value.
+            var hasNoKitchenRoom = plan.Rooms.None(r => r.RoomFunction.Equals("Kitchen"));
 
 
             var livingRoom = plan.Rooms[livingIndex] as LivingRoom;
@@ -43,7 +42,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
             foreach (var seating in PlaceSeating.Compute(plan, livingIndex))
             {
 
-                if (hasKitchen)
+                if (hasNoKitchenRoom)
                 {
                     foreach (var kitchen in PlaceKitchen.Compute(plan, livingIndex, seating))
                     {
@@ -98,7 +97,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                 var kitchenMinDist = MinKitchenFacadeDistance(livingRoom, allOptions[i].Polys);
                 // Distance is divided by 1000, so 300 units from the facade adds -0.3 *
                 // ScaleFactor1.
-                penaltyOptions[i] -= kitchenMinDist / 1000.0 * Settings.HP.ScaleFactor1;
+                penaltyOptions[i] -= kitchenMinDist / GeometryUnits.PerMetre * Settings.HP.ScaleFactor1;
                 //mid impact: use as small seating as possible acc to group sizes
                 foreach (var fp in allOptions[i].Points)
                 {
@@ -139,7 +138,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                 }
 
                 //mid impact: do not place seating to close to the kitchen if the house has kitchen
-                if (hasKitchen)
+                if (hasNoKitchenRoom)
                 {
                     foreach (var fp in allOptions[i].Points)
                     {
@@ -173,10 +172,10 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
             for (int i = 1; i < sortedOptionsList.Count; i++)
             {
                 var polylines = sortedOptionsList[i].Polys;
-                // An option starts as skippable only when hasKitchen is true. It is kept when any
+                // An option starts as skippable only when hasNoKitchenRoom is true. It is kept when any
                 // of its lines has an end off every facade; options whose lines sit on the facade
                 // at both ends are dropped as duplicates. The best option is always kept.
-                var skip = hasKitchen; //skip if house does not have kitchen
+                var skip = hasNoKitchenRoom; //skip if house does not have kitchen
                 foreach (var line in polylines)
                 {
                     var start = line.Polyline.Start();

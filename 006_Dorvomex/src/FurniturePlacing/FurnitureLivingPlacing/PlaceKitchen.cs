@@ -48,8 +48,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                 {
                     lines.Add(new FurnitureLine(line, FurnitureType.Kitchen));
                 }
-                var res = new FurnitureSet(points, lines, new List<FurnitureCorner>());
-                others.Add(res);
+                others.Add(new FurnitureSet(points, lines, new List<FurnitureCorner>()));
             }
 
             return others;
@@ -361,9 +360,9 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                             optionTmp.ExtendOneSide(-(long)Math.Round(sumLengths - kitchenLength), connectionInfo.Item3 == 1);
                         }
 
-                        PFPolyline uppPoly = Geo.RandomlyJoinLines(new List<PFLine>() { currentOption, optionTmp })[0];
-                        uppPoly.AlignWithPolygon(living.Boundary);
-                        uniteOptions.Add(Tuple.Create(uppPoly, j, true));
+                        PFPolyline cornerPolyline = Geo.RandomlyJoinLines(new List<PFLine>() { currentOption, optionTmp })[0];
+                        cornerPolyline.AlignWithPolygon(living.Boundary);
+                        uniteOptions.Add(Tuple.Create(cornerPolyline, j, true));
                     }
                 }
             }
@@ -500,10 +499,10 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
 
             // The box is then grown by 1300 to the front and to both sides, so that no counter is
             // placed within that distance of the seating.
-            long doorSize = 1300;
-            boxForCut.Y.Vb += doorSize;
-            boxForCut.X.Va -= doorSize;
-            boxForCut.X.Vb += doorSize;
+            long seatingClearance = 1300;
+            boxForCut.Y.Vb += seatingClearance;
+            boxForCut.X.Va -= seatingClearance;
+            boxForCut.X.Vb += seatingClearance;
 
             PFPolygon cutter = boxForCut.ToPolygon();
             cutter.Translate(seatingPoint.Point.ToIntPoint());
@@ -529,7 +528,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
             List<PFLine> bdSplitted = new List<PFLine>();
             // Each door clears its width divided by 2, plus 300, on each side along its own wall.
             // Example: a door width of 900 clears 750 on each side.
-            long halfWidthOfDoor = Furniture.doorWidths[FurnitureType.Door] / 2 + 300;
+            long halfWidthOfDoor = Furniture.doorWidths[FurnitureType.Door] / 2 + Furnish.doorOnLineCutterKitchenAdditionOneSide;
             for (int i = 0; i < bdLinesAligned.Count; i++)
             {
                 List<double> dists = new List<double>();
@@ -608,8 +607,8 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
 
                 PFPolygon doorCutter = new PFPolygon(new List<IntPoint>() { veUpper.Start(), veUpper.End(), veLower.End(), veLower.Start() });
                 doorCutter.MakeCCW();
-                int borderSegmenId = boundary.ClosestSegmentIndex(ve.Centroid());
-                cutters.Add(Tuple.Create(doorCutter, borderSegmenId));
+                int borderSegmentId = boundary.ClosestSegmentIndex(ve.Centroid());
+                cutters.Add(Tuple.Create(doorCutter, borderSegmentId));
             }
 
             List<PFLine> newLines = new List<PFLine>();

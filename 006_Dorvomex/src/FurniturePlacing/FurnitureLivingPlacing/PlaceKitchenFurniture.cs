@@ -33,11 +33,11 @@ public static class PlaceKitchenFurniture
         var dist = GetSnappingDist(fridge, room, planBoundary);
         fridge = kitchen.PointAtAbsoluteLength((int) fridgeSize / 2 + dist);
         FurniturePoint fridgeF = new FurniturePoint(PointExtensions.ToPFPoint(fridge), FurnitureType.KitchenFridge);
-        var sink = kitchen.PointAtAbsoluteLength((int) kitchen.Length().ToRoundedInt() - 300 - 100);
+        var sink = kitchen.PointAtAbsoluteLength(kitchen.Length().ToRoundedInt() - 300 - 100);
         dist = GetSnappingDist(sink, room, planBoundary);
         // The sink sits 400 from the end, minus the snapping distance, but never beyond 84% of the
         // run. For a 3000 run with no snap, that is min(2520, 2600) = 2520.
-        sink = kitchen.PointAtAbsoluteLength(Math.Min((int) (kitchen.Length() * 0.84).ToRoundedInt(), (int)kitchen.Length().ToRoundedInt() - 300 - 100 - dist));
+        sink = kitchen.PointAtAbsoluteLength(Math.Min((kitchen.Length() * 0.84).ToRoundedInt(), kitchen.Length().ToRoundedInt() - 300 - 100 - dist));
         // On a run with a corner, the sink is kept at least 1000 from the first bend.
         if (kitchen.Points.Length > 2)
         {
@@ -48,7 +48,7 @@ public static class PlaceKitchenFurniture
         // A straight run puts the stove at 45% of its length, between fridge and sink.
         if (kitchen.Points.Length == 2)
         {
-            FurniturePoint stoveF = new FurniturePoint(PointExtensions.ToPFPoint(kitchen.PointAtAbsoluteLength((int) (kitchen.Length() * 0.45).ToRoundedInt())), FurnitureType.KitchenStove);
+            FurniturePoint stoveF = new FurniturePoint(PointExtensions.ToPFPoint(kitchen.PointAtAbsoluteLength((kitchen.Length() * 0.45).ToRoundedInt())), FurnitureType.KitchenStove);
             return new List<FurniturePoint> { fridgeF, stoveF, sinkF };
         }
 

@@ -61,11 +61,11 @@ namespace Dorvomex.RevitAsset.Asset
 
             // Example: "plan_a.rvt" splits into "plan" and "a.rvt", giving
             // "plan_fitting_geometry_a.rvt".
-            string fileFithGeoWithoutDirectory = parts[0] + "_fitting_geometry_" + parts[1];
+            string fitGeometryFileName = parts[0] + "_fitting_geometry_" + parts[1];
 
             // Only the file name is kept, so this file is looked up directly in the library
             // folder, outside any subfolder of relativeFilePath.
-            IO.RemoveFileIfExists(CustomSettingsPresenter.CustomSettings.FolderPathRevitLibrary + IO.directorySeparator + fileFithGeoWithoutDirectory); // the fitgeo
+            IO.RemoveFileIfExists(CustomSettingsPresenter.CustomSettings.FolderPathRevitLibrary + IO.directorySeparator + fitGeometryFileName); // the fitgeo
         }
 
         public void AddAsset(Asset asset)

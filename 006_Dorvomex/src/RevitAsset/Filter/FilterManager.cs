@@ -159,7 +159,7 @@ public class FilterManager
 
         var cellGrid = new LargestRectangleInPolygonWithHolesCellGrid(room.Shape);
         cellGrid.LargestRectangle();
-        var plines = (cellGrid.LargestRectanglePolygon as MultiPoint)?.ExplodeToLines();
+        var plines = cellGrid.LargestRectanglePolygon?.ExplodeToLines();
         width = plines != null && plines.Length >= 2
             ? Math.Min(plines[0].Length(), plines[1].Length())
             : 0;
