@@ -139,6 +139,8 @@ public class ArchicadEngineTests
             new Planning.Generate.Input.Preferences(new Planning.Generate.Input.Program(1, 1, 1, 1, 1, 0, 1, 0), "Netherlands"),
             new Planning.Generate.Input.Settings(true, 0), License.Email);
         var plans = new System.Collections.ObjectModel.ObservableCollection<Dorvomex.Entities.Plan>();
+        // Made with no synchronization context, as 002's console EngineRunner makes it.
+        System.Threading.SynchronizationContext.SetSynchronizationContext(null);
         var generator = new Planning.Generate.Generate(input, plans, new());
         await generator.RunMultipleAsync(4);
         Assert.True(plans.Count > 0, generator.FailureFeedback);

@@ -51,6 +51,8 @@ public class GenerateTests
             new Request.Settings(true, 0),
             "user@example.com");
         var results = new ObservableCollection<bool>();
+        // Made with no synchronization context, as 002's console EngineRunner makes it.
+        System.Threading.SynchronizationContext.SetSynchronizationContext(null);
         var generate = new Planning.Generate.Generate(input, new ObservableCollection<Plan>(), results);
 
         await generate.RunMultipleAsync(2);
