@@ -186,14 +186,13 @@ namespace Dorvomex.DoorPlacing
             bool roomIsLiving = room.RoomFunction == RoomFunctions.Living;
             // A living room prefers a door into the entrance room whenever one with candidates
             // exists, even if another option scores higher.
-            bool doorOptionExistsConnectingEntranceRoom =
-                doorOptions.Any(option => option.IndexConnectingRoom == plan.EntranceRoomIndex && option.Candidates.Any());
-            if (roomIsLiving && doorOptionExistsConnectingEntranceRoom)
+            var optionsConnectingEntranceRoom = doorOptions
+                .Where(option => option.IndexConnectingRoom == plan.EntranceRoomIndex && option.Candidates.Any()).ToList();
+            if (roomIsLiving && optionsConnectingEntranceRoom.Any())
             {
                 // For each option the highest candidate probability is taken, and the option with
                 // the largest value wins. Options without candidates are not considered.
-                room.DoorDesigner.PreferredDoorOptionIndex = doorOptions.IndexOf(doorOptions
-                    .Where(option => option.IndexConnectingRoom == plan.EntranceRoomIndex && option.Candidates.Any())
+                room.DoorDesigner.PreferredDoorOptionIndex = doorOptions.IndexOf(optionsConnectingEntranceRoom
                     .OrderBy(d => d.Candidates.MaxIfAny(c => c.Probability)).Last());
             }
             else

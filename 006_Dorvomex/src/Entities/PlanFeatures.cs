@@ -39,6 +39,8 @@ namespace Dorvomex.Entities
         /// </summary>
         public static SortedDictionary<string, double> Compute(Plan plan)
         {
+            var entranceRoomBoundary = plan.Rooms[plan.EntranceRoomIndex].Boundary;
+            var entranceRoomBox = new PFBoundingBox(entranceRoomBoundary);
             SortedDictionary<string, double> map = new SortedDictionary<string, double>
             {
                 { planArea, Common.Normalize(plan.Boundary.Area() / GeometryUnits.PerSquareMetre, 10, 300) },
@@ -52,11 +54,11 @@ namespace Dorvomex.Entities
                 { planSmallestAreaRoom, Common.Normalize(SmallestRoomArea(plan) / GeometryUnits.PerSquareMetre, 0.1, 12) },
                 { planLargestAreaRoom, Common.Normalize(LargestRoomArea(plan) / GeometryUnits.PerSquareMetre, 12, 120) },
                 { planSecondLargestAreaRoom, Common.Normalize(SecondLargestRoomArea(plan) / GeometryUnits.PerSquareMetre, 8, 50) },
-                { planEntranceRoomArea, Common.Normalize(plan.Rooms[plan.EntranceRoomIndex].Boundary.Area() / GeometryUnits.PerSquareMetre, 2, 120) },
-                { planEntranceRoomLength, Common.Normalize(plan.Rooms[plan.EntranceRoomIndex].Boundary.Length() / GeometryUnits.PerMetre, 5, 80) },
-                { planEntranceRoomConvexity, Common.Normalize(plan.Rooms[plan.EntranceRoomIndex].Boundary.Convexity(), -1, 1) },
-                { planEntranceRoomBBMin, Common.Normalize((double)new PFBoundingBox(plan.Rooms[plan.EntranceRoomIndex].Boundary).MinSize() / GeometryUnits.PerMetre, 2, 16) },
-                { planEntranceRoomBBMax, Common.Normalize((double)new PFBoundingBox(plan.Rooms[plan.EntranceRoomIndex].Boundary).MaxSize() / GeometryUnits.PerMetre, 3, 30) },
+                { planEntranceRoomArea, Common.Normalize(entranceRoomBoundary.Area() / GeometryUnits.PerSquareMetre, 2, 120) },
+                { planEntranceRoomLength, Common.Normalize(entranceRoomBoundary.Length() / GeometryUnits.PerMetre, 5, 80) },
+                { planEntranceRoomConvexity, Common.Normalize(entranceRoomBoundary.Convexity(), -1, 1) },
+                { planEntranceRoomBBMin, Common.Normalize((double)entranceRoomBox.MinSize() / GeometryUnits.PerMetre, 2, 16) },
+                { planEntranceRoomBBMax, Common.Normalize((double)entranceRoomBox.MaxSize() / GeometryUnits.PerMetre, 3, 30) },
                 { planEntranceFacadeMinDist, Common.Normalize(Geo.CPDistancePolylines(plan.Facades, plan.Entrance.Point.ToIntPoint()) / GeometryUnits.PerMetre, 0.5, 16) },
                 { maxConnectivityCount, Common.Normalize(MaxConnectivityCount(plan), 1, 10) }
             };

@@ -346,7 +346,7 @@ namespace Dorvomex.FurniturePlacing.FurnitureLivingPlacing
                         && !living.Boundary.OuterCorner(living.Boundary.IndexClosestPoint(currentOption.Points[connectionInfo.Item2]))
                         && !(Geo.AngleBetween(currentOption.ToVector(), options[j].ToVector()) % Math.PI).EqualDoubles(0))
                     {
-                        PFLine optionTmp = new PFLine(options[j].Start(), options[j].End());
+                        PFLine optionTmp = options[j].DeepCopy();
                         double kitchenLength = Math.Min(estimatedKitchenLength, 5500);
 
                         // The second leg is shortened so the two legs total min(estimate, 5500).
