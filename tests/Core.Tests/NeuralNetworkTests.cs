@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ML.NeuralNetwork;
+using ML.NeuralNetwork.Layers;
 using Utils;
 using Xunit;
 
@@ -27,5 +28,26 @@ public class NeuralNetworkTests
 
         var value = output.Values.Single().Values.Single();
         Assert.Equal(1 / (1 + System.Math.Exp(-1.5)), value, 6);
+    }
+
+    [Fact]
+    public void SparseForwardFillsTheCallersResultMatrix()
+    {
+        var x = new Matrix(new[] { 2.0, 1.0 });
+        var dense = new Dense { Weights = new Matrix(new[] { 1.0, -1.0 }, 1, 2), Biases = new[] { 0.5 }, ActivationType = ActivationType.Linear };
+        var layers = new (ILayer Layer, Matrix[] Inputs, double[] Expected)[]
+        {
+            (new Input("x"), new[] { x }, new[] { 2.0, 1.0 }),
+            (new DropOut(), new[] { x }, new[] { 2.0, 1.0 }),
+            (new Reshape { TargetShape = new[] { 2, 1 } }, new[] { x }, new[] { 2.0, 1.0 }),
+            (new Add(), new[] { x, x }, new[] { 4.0, 2.0 }),
+            (dense, new[] { x }, new[] { 1.5 }),
+        };
+        foreach (var (layer, inputs, expected) in layers)
+        {
+            var result = new Matrix(new double[expected.Length]);
+            layer.ForwardSparse(inputs, new HashSet<int> { 0 }, result);
+            Assert.Equal(expected, result.Values);
+        }
     }
 }

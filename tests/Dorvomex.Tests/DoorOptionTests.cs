@@ -4,6 +4,7 @@ using ClipperLib;
 using Dorvomex;
 using Dorvomex.DoorPlacing;
 using Dorvomex.Entities;
+using Dorvomex.Furnishing;
 using Geometry;
 using Xunit;
 
@@ -49,6 +50,20 @@ public class DoorOptionTests
         var ys = new[] { option.Line.Start().Y, option.Line.End().Y }.OrderBy(y => y).ToArray();
         Assert.All(new[] { option.Line.Start().X, option.Line.End().X }, x => Assert.Equal(3000, x));
         Assert.Equal(new long[] { 550, 3450 }, ys);
+    }
+
+    [Fact]
+    public void RoomTrainingDataIsCutFromThePlanItIsGiven()
+    {
+        var plan = TwoRoomPlan("Bed");
+
+        var points = new PlanRaster().CreateTrainingDataPlan(plan).ToList();
+
+        // Circulation and bed are both learned; each slice is 4 grid sizes x 6 channels x 16 x 16
+        // and holds the room it was cut for.
+        Assert.Equal(2, points.Count);
+        Assert.All(points, p => Assert.Equal(4 * 6 * 16 * 16, p.Core.Data.Length));
+        Assert.All(points, p => Assert.Contains((byte)1, p.Core.Data));
     }
 
     [Fact]

@@ -141,6 +141,7 @@ namespace Dorvomex.Furnishing
         /// </summary>
         public IEnumerable<DataPoint> CreateTrainingDataPlan(Plan plan)
         {
+            SetPlan(plan);
             int roomIndex = 0;
             // The room index is passed along so the meta input can encode where the room sits in
             // the list.
