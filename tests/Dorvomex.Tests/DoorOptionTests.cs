@@ -60,7 +60,7 @@ public class DoorOptionTests
         var points = new PlanRaster().CreateTrainingDataPlan(plan).ToList();
 
         // Circulation and bed are both learned; each slice is 4 grid sizes x 6 channels x 16 x 16
-        // and holds the room it was cut for.
+        // and has cells set.
         Assert.Equal(2, points.Count);
         Assert.All(points, p => Assert.Equal(4 * 6 * 16 * 16, p.Core.Data.Length));
         Assert.All(points, p => Assert.Contains((byte)1, p.Core.Data));
